@@ -1,0 +1,7 @@
+namespace velneNex.Umbrella.Builder
+{
+	public interface IBuilder
+	{
+		void Build();
+	}
+}

@@ -1,0 +1,102 @@
+/*
+ * Keeps a collection of source items and an observable collection of converted items in step by
+ * handling change events on either side, converting with To and From. Both handlers run their work
+ * through Update. Its flag drops nested calls, so an edit mirrored to the other side does not
+ * bounce back.
+ */
+using velneNex.Umbrella.Extensions;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+namespace velneNex.Umbrella.Collections
+{
+	public class ObservableCollectionAdapter<TSource, TTarget>
+	{
+		public ICollection<TSource> SourceItems
+		{
+			get;
+			private set;
+		}
+		public ObservableCollection<TTarget> TargetItems
+		{
+			get;
+			private set;
+		}
+		public Func<TSource, TTarget> To
+		{
+			get;
+			private set;
+		}
+		public Func<TTarget, TSource> From
+		{
+			get;
+			private set;
+		}
+		public bool IsUpdating
+		{
+			get;
+			private set;
+		}
+		protected virtual void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			this.Update(delegate
+			{
+				IEnumerable<TTarget> targets = Enumerable.Select<TSource, TTarget>(Enumerable.Cast<TSource>(e.NewItems), this.To);
+
+				targets.ForEach(delegate(TTarget x)
+				{
+					this.TargetItems.Remove(x);
+				});
+			});
+		}
+		protected virtual void OnTargetCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			this.Update(delegate
+			{
+				// Added targets are converted and appended to SourceItems, and removed ones are
+				// converted and removed. Every other action, including Replace, Move and Reset,
+				// clears SourceItems.
+				if (e.Action == NotifyCollectionChangedAction.Add)
+				{
+					Enumerable.Select<TTarget, TSource>(Enumerable.Cast<TTarget>(e.NewItems), this.From).ForEach(new Action<TSource>(this.SourceItems.Add));
+				}
+				else
+				{
+					if (e.Action == NotifyCollectionChangedAction.Remove)
+					{
+						IEnumerable<TSource> sources = Enumerable.Select<TTarget, TSource>(Enumerable.Cast<TTarget>(e.OldItems), this.From);
+						sources.ForEach(delegate(TSource x)
+						{
+							this.SourceItems.Remove(x);
+						});
+					}
+					else
+					{
+						this.SourceItems.Clear();
+					}
+				}
+			});
+		}
+		protected virtual void Update(Action action)
+		{
+			if (this.IsUpdating)
+			{
+				return;
+			}
+			// The flag is reset in finally so a throwing action does not leave later updates
+			// ignored.
+			this.IsUpdating = true;
+			try
+			{
+				action();
+			}
+			finally
+			{
+				this.IsUpdating = false;
+			}
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace velneNex.Umbrella.Diagnostics
+{
+	public class DiagnosticsRuntime : IDiagnosticsRuntime
+	{
+	}
+}

@@ -1,0 +1,8 @@
+namespace velneNex.Umbrella.Extensions
+{
+	public enum InvocationLockingMode
+	{
+		Serial,
+		Share
+	}
+}

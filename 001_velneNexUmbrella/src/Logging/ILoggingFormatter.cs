@@ -1,0 +1,9 @@
+using System.Reactive.Linq;
+
+namespace velneNex.Umbrella.Logging
+{
+	public interface ILoggingFormatter
+	{
+		string Format(LoggingEvent loggingEvent);
+	}
+}

@@ -1,0 +1,11 @@
+using velneNex.Umbrella.Data;
+
+namespace velneNex.Umbrella.Presentation.Activities.Building
+{
+	public interface IActivitiesGroupBuilder
+	{
+		string Name { set; }
+
+		IActivitiesGroup Build();
+	}
+}

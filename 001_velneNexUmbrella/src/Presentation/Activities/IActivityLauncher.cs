@@ -1,0 +1,14 @@
+using System;
+using System.Threading.Tasks;
+using System.Threading;
+using System.Collections.Generic;
+using velneNex.Umbrella.Extensions;
+using velneNex.Umbrella.Data;
+
+namespace velneNex.Umbrella.Presentation.Activities
+{
+	public interface IActivityLauncher
+	{
+		Task<ActivityInstance> Start(CancellationToken ct, IActivity activity, IEnumerable<KeyValuePair<String, object>> parameters = null);
+	}
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using velneNex.Umbrella.Extensions;
+using velneNex.Umbrella.Presentation.Activities.Prerequisites;
+
+namespace velneNex.Umbrella.Presentation.Activities.ViewActivities
+{
+	public sealed class ViewActivity : IActivity, IViewActivity
+	{
+		public ViewActivity(string name, Type viewModel, IActivityPrerequisite[] prerequisites, IViewActivity[] dependencies)
+		{
+			Name = name;
+			ViewModel = viewModel;
+			Prerequisites = prerequisites;
+			Dependencies = dependencies;
+		}
+
+		public string Name { get; }
+
+		public ActivityMultiplicity Multiplicity { get; }
+
+		public Type ViewModel { get; }
+
+		public IEnumerable<IActivityPrerequisite> Prerequisites { get; }
+
+		public IEnumerable<IViewActivity> Dependencies { get; }
+
+		public override bool Equals(object obj) => (obj is ViewActivity comparedTo) && Name.Equals(comparedTo.Name, StringComparison.OrdinalIgnoreCase);
+		public override int GetHashCode() => Name.GetHashCode();
+	}
+}

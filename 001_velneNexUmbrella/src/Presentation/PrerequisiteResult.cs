@@ -1,0 +1,8 @@
+namespace velneNex.Umbrella.Presentation
+{
+	public enum PrerequisiteResult
+	{
+		Completed,
+		Aborted
+	}
+}

@@ -1,0 +1,12 @@
+namespace System.Device.Location
+{
+	public enum GeoPositionStatus
+	{
+		Disabled,
+		Ready,
+		Initializing,
+		NoData,
+		NotInitialized,
+		NotAvailable,
+	}
+}

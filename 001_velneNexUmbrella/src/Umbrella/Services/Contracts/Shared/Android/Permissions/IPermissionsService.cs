@@ -1,0 +1,11 @@
+using System;
+using System.Threading.Tasks;
+using Java.Security;
+
+namespace Umbrella.Services.Contracts.Shared.Android.Permissions
+{
+	public interface IPermissionsService
+	{
+		Task<bool> TryGetPermission(System.Threading.CancellationToken ct, String permissionIdentifier);
+	}
+}

@@ -1,0 +1,7 @@
+namespace Umbrella.Web.Serialization.Json
+{
+	public interface IStaticSerializerProvider
+	{
+		IStaticSerializer Get<T>();
+	}
+}

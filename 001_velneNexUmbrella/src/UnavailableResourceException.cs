@@ -1,0 +1,10 @@
+using System;
+
+namespace velneNex.Umbrella
+{
+    public class UnavailableResourceException : Exception
+    {
+        public UnavailableResourceException()
+        { }
+    }
+}

@@ -1,0 +1,74 @@
+using velneNex.Umbrella.Extensions;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace velneNex.Umbrella.Utilities.CollectionSynchronizer
+{
+	public class ListImplementationSynchronizationStrategy<TItemSource, TItemTarget> : ICollectionSynchronizationStrategy<TItemSource>
+	{
+		private readonly List<TItemTarget> _target;
+		private readonly Func<TItemSource, int, TItemTarget> _targetItemFactory;
+
+		public ListImplementationSynchronizationStrategy(List<TItemTarget> target, Func<TItemSource, TItemTarget> targetItemFactory)
+			: this(target, (s, i) => targetItemFactory(s))
+		{
+		}
+
+		public ListImplementationSynchronizationStrategy(List<TItemTarget> target, Func<TItemSource, int, TItemTarget> targetItemFactory)
+		{
+			_target = target;
+			_targetItemFactory = targetItemFactory;
+		}
+
+		public void Reset(IList<TItemSource> newValues)
+		{
+			_target.Clear();
+			_target.AddRange(newValues.Select(_targetItemFactory));
+		}
+
+		public void Add(IList<TItemSource> values, int startingIndex)
+		{
+			if (startingIndex < 0 || startingIndex == _target.Count)
+			{
+				_target.AddRange(values.Select(_targetItemFactory));
+			}
+			else
+			{
+				_target.InsertRange(startingIndex, values.Select((s, i) => _targetItemFactory(s, i + startingIndex)));
+			}
+		}
+
+		public void Remove(int startingIndex, int itemsCount)
+		{
+			_target.RemoveRange(startingIndex, itemsCount);
+		}
+
+		public void Replace(IList<TItemSource> newValues, int startingIndex)
+		{
+			_target.RemoveRange(startingIndex, newValues.Count);
+			Add(newValues, startingIndex);
+		}
+
+		public void Move(IList<TItemSource> values, int oldStartingIndex, int newStartingIndex)
+		{
+			if (newStartingIndex > oldStartingIndex)
+			{
+				for (var i = values.Count - 1; i >= 0; i--)
+				{
+					_target[newStartingIndex + i] = _target[oldStartingIndex + i];
+					_target[oldStartingIndex + i] = default(TItemTarget);
+				}
+			}
+			else if (newStartingIndex < oldStartingIndex)
+			{
+				for (var i = 0; i < values.Count; i++)
+				{
+					_target[newStartingIndex + i] = _target[oldStartingIndex + i];
+					_target[oldStartingIndex + i] = default(TItemTarget);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using velneNex.Umbrella.Views.Services.ViewPresenters;
+
+namespace velneNex.Umbrella.Views.Activities.Layouts
+{
+	using System;
+	using Windows.UI.Xaml;
+	using DP = Windows.UI.Xaml.DependencyProperty;
+
+	public interface IRegion
+	{
+		string Name { get; }
+
+		IViewPresenter Presenter { get; }
+
+		IObservable<RegionState> GetAndObserveState();
+	}
+}

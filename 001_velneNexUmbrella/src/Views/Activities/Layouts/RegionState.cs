@@ -1,0 +1,9 @@
+namespace velneNex.Umbrella.Views.Activities.Layouts
+{
+	public enum RegionState
+	{
+		Primary,
+		Visible,
+		Hidden,
+	}
+}

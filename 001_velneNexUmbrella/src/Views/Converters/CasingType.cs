@@ -1,0 +1,8 @@
+namespace velneNex.Umbrella.Views.Converters
+{
+	public enum CasingType
+	{
+		UpperCase,
+		LowerCase
+	}
+}

@@ -1,0 +1,10 @@
+namespace velneNex.Umbrella.Views.Converters
+{
+	using Windows.UI.Xaml;
+
+	public enum VisibilityIfTrue
+	{
+		Visible,
+		Collapsed
+	}
+}

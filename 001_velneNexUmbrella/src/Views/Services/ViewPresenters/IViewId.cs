@@ -1,0 +1,9 @@
+namespace velneNex.Umbrella.Views.Services.ViewPresenters
+{
+	using System;
+
+	public interface IViewId : IComparable<IViewId>
+	{
+		string Value { get; }
+	}
+}

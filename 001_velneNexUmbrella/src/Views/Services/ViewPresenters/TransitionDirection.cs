@@ -1,0 +1,9 @@
+namespace velneNex.Umbrella.Views.Services.ViewPresenters
+{
+	public enum TransitionDirection
+	{
+		Unknown,
+		Forward,
+		Backward,
+	}
+}
