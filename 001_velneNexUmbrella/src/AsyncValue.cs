@@ -164,6 +164,28 @@ namespace velneNex.Umbrella
 				subscriptionScheduler);
 		}
 
+		/// <summary>
+		/// Each subscription starts a new task, whose token is cancelled when the subscription is disposed.
+		/// </summary>
+		public static IAsyncValue<T> FromTask<T>(Func<CancellationToken, Task<T>> taskProvider)
+		{
+			return Observable.FromAsync(taskProvider).AsAsyncValue(addTake1: false);
+		}
+
+		public static IAsyncValue<Unit> FromTask(Func<CancellationToken, Task> taskProvider)
+		{
+			return Observable.FromAsync(taskProvider).AsAsyncValue(addTake1: false);
+		}
+
+		public static IAsyncValue<Unit> FromTask(Func<CancellationToken, Task> taskProvider, IScheduler observerScheduler, IScheduler subscriptionScheduler)
+		{
+			return Observable
+				.FromAsync(taskProvider)
+				.SubscribeOn(subscriptionScheduler)
+				.ObserveOn(observerScheduler)
+				.AsAsyncValue(addTake1: false);
+		}
+
 		private static IAsyncValue<T> FromAsync<T>(Func<Task<T>> taskProvider, IScheduler subscriptionScheduler)
 		{
 			return Observable

@@ -24,7 +24,7 @@ namespace velneNex.Umbrella.Async
 		/// <summary>
 		/// A mutual exclusion instance used to ensure current value always match with the current state.
 		/// </summary>
-		private readonly AsyncLock _gate = new AsyncLock();
+		private readonly Threading.AsyncLock _gate = new Threading.AsyncLock();
 
 		private bool _hasValue;
 		private readonly CompositeDisposable _asynchronousOperations = new CompositeDisposable();

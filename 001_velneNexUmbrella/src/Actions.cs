@@ -1,0 +1,22 @@
+/*
+ * Shared no-op delegates and small factories for actions.
+ */
+using System;
+
+namespace velneNex.Umbrella
+{
+	public static class Actions
+	{
+		public static readonly Action Null = () => { };
+
+		public static Action Create(Action action)
+		{
+			return action;
+		}
+
+		public static IDisposable ToDisposable(Action action)
+		{
+			return new DisposableAction(action);
+		}
+	}
+}

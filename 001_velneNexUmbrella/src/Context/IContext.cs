@@ -1,0 +1,7 @@
+namespace velneNex.Umbrella.Context
+{
+	public interface IContext
+	{
+		IContext Parent { get; set; }
+	}
+}

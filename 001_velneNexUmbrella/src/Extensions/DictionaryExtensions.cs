@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+
+namespace velneNex.Umbrella.Extensions
+{
+	public static class DictionaryExtensions
+	{
+		/// <summary>
+		/// Gets the value of the key, or adds the one the factory creates and returns it.
+		/// </summary>
+		public static TValue FindOrCreate<TKey, TValue>(this IDictionary<TKey, TValue> items, TKey key, Func<TValue> factory)
+		{
+			TValue value;
+			if (!items.TryGetValue(key, out value))
+			{
+				value = factory();
+				items[key] = value;
+			}
+			return value;
+		}
+
+		public static void RemoveKeys<TKey, TValue>(this IDictionary<TKey, TValue> items, IEnumerable<TKey> keys)
+		{
+			foreach (var key in keys)
+			{
+				items.Remove(key);
+			}
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Reactive.Disposables;
+
+namespace velneNex.Umbrella.Extensions
+{
+	public static class DisposableExtensions
+	{
+		/// <summary>
+		/// Adds the disposable to the composite, so that it is disposed with it, and returns it.
+		/// </summary>
+		public static T DisposeWith<T>(this T disposable, CompositeDisposable composite)
+			where T : IDisposable
+		{
+			composite.Add(disposable);
+			return disposable;
+		}
+
+		/// <summary>
+		/// Disposes the instance if it is disposable.
+		/// </summary>
+		public static void TryDispose(this object instance)
+		{
+			(instance as IDisposable)?.Dispose();
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Reactive.Concurrency;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace velneNex.Umbrella.Extensions
+{
+	public static class SchedulerExtensions
+	{
+		/// <summary>
+		/// Runs the task on the scheduler; disposing the returned value cancels its token.
+		/// </summary>
+		public static IDisposable ScheduleTask(this IScheduler scheduler, Func<CancellationToken, IScheduler, Task> taskFactory)
+		{
+			return scheduler.ScheduleAsync((s, ct) => taskFactory(ct, s));
+		}
+
+		/// <summary>
+		/// Runs the task on the scheduler; disposing the returned value cancels its token.
+		/// </summary>
+		public static IDisposable Schedule(this IScheduler scheduler, Func<CancellationToken, Task> taskFactory)
+		{
+			return scheduler.ScheduleAsync((s, ct) => taskFactory(ct));
+		}
+	}
+}

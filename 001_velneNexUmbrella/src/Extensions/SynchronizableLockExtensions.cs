@@ -1,0 +1,37 @@
+/*
+ * The forms of ISynchronizableLock calls that wait with no timeout.
+ */
+using System;
+using System.Threading;
+using velneNex.Umbrella.Threading;
+
+namespace velneNex.Umbrella.Extensions
+{
+	public static class SynchronizableLockExtensions
+	{
+		public static TValue Read<T, TValue>(this ISynchronizableLock<T> synchronizableLock, Func<T, TValue> read)
+		{
+			return synchronizableLock.Read(Timeout.Infinite, read);
+		}
+
+		public static void Read<T>(this ISynchronizableLock<T> synchronizableLock, Action<T> read)
+		{
+			synchronizableLock.Read(Timeout.Infinite, instance => { read(instance); return true; });
+		}
+
+		public static TValue Write<T, TValue>(this ISynchronizableLock<T> synchronizableLock, Func<T, TValue> write)
+		{
+			return synchronizableLock.Write(Timeout.Infinite, write);
+		}
+
+		public static void Write<T>(this ISynchronizableLock<T> synchronizableLock, Action<T> write)
+		{
+			synchronizableLock.Write(Timeout.Infinite, instance => { write(instance); return true; });
+		}
+
+		public static IDisposable CreateWriterScope<T>(this ISynchronizableLock<T> synchronizableLock)
+		{
+			return synchronizableLock.CreateWriterScope(Timeout.Infinite);
+		}
+	}
+}

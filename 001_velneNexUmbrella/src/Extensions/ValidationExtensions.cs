@@ -1,0 +1,32 @@
+using System;
+
+namespace velneNex.Umbrella.Extensions
+{
+	public static class ValidationExtensions
+	{
+		public static ValidationExtensionPoint<T> Validation<T>(this T value)
+		{
+			return new ValidationExtensionPoint<T>(value);
+		}
+	}
+
+	/// <summary>
+	/// Checks on an argument, each returning it when it passes.
+	/// </summary>
+	public class ValidationExtensionPoint<T> : ExtensionPoint<T>
+	{
+		public ValidationExtensionPoint(T value)
+			: base(value)
+		{
+		}
+
+		public T NotNull(string name)
+		{
+			if (ExtendedValue == null)
+			{
+				throw new ArgumentNullException(name);
+			}
+			return ExtendedValue;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace velneNex.Umbrella
+{
+	/// <summary>
+	/// Gives access to a value.
+	/// </summary>
+	public interface I<out T>
+	{
+		T Value { get; }
+	}
+}

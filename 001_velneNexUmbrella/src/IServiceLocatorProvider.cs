@@ -1,0 +1,9 @@
+using Microsoft.Practices.ServiceLocation;
+
+namespace velneNex.Umbrella
+{
+	public interface IServiceLocatorProvider
+	{
+		IServiceLocator ServiceLocator { get; }
+	}
+}

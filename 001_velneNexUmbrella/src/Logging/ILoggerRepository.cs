@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace velneNex.Umbrella.Logging
+{
+	public interface ILoggerRepository
+	{
+		void Register(ILogger logger);
+
+		IEnumerable<ILogger> Loggers { get; }
+	}
+}

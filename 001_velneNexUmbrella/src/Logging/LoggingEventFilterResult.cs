@@ -1,0 +1,8 @@
+namespace velneNex.Umbrella.Logging
+{
+	public enum LoggingEventFilterResult
+	{
+		Accept,
+		Ignore
+	}
+}
