@@ -2,6 +2,7 @@
  * Shared delegates and small factories for functions.
  */
 using System;
+using System.Threading;
 
 namespace velneNex.Umbrella
 {
@@ -28,6 +29,41 @@ namespace velneNex.Umbrella
 					return value;
 				}
 			};
+		}
+
+		/// <summary>
+		/// Replaces the value of a field with the result of the update, retrying while another thread changed it meanwhile.
+		/// </summary>
+		/// <returns>The new value.</returns>
+		public static T TransactionalUpdate<T>(ref T field, Func<T, T> update)
+			where T : class
+		{
+			while (true)
+			{
+				var original = field;
+				var updated = update(original);
+				if (Interlocked.CompareExchange(ref field, updated, original) == original)
+				{
+					return updated;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Same as the other form, where the update also gives the result to return.
+		/// </summary>
+		public static TResult TransactionalUpdate<T, TResult>(ref T field, Func<T, Tuple<T, TResult>> update)
+			where T : class
+		{
+			while (true)
+			{
+				var original = field;
+				var updated = update(original);
+				if (Interlocked.CompareExchange(ref field, updated.Item1, original) == original)
+				{
+					return updated.Item2;
+				}
+			}
 		}
 	}
 

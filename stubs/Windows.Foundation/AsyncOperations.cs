@@ -2,6 +2,7 @@
  * Stand-in for the Windows.Foundation asynchronous operation types, not the platform: each one
  * wraps a .NET Task, which AsTask gives back.
  */
+using global::System.Threading;
 using global::System.Threading.Tasks;
 
 namespace Windows.Foundation
@@ -9,6 +10,11 @@ namespace Windows.Foundation
 	public interface IAsyncAction
 	{
 		Task AsTask();
+
+		/// <summary>
+		/// The task of the action; cancelling the token cancels the action if it has not run yet.
+		/// </summary>
+		Task AsTask(CancellationToken ct);
 	}
 
 	public interface IAsyncOperation<TResult>

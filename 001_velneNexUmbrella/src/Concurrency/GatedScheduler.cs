@@ -51,8 +51,9 @@ namespace velneNex.Umbrella.Concurrency
             {
                 _opened = true;
                 // The gate subscription is not needed after opening, so it is released under the
-                // same lock that guards the flag.
-                _gateSubscription.Dispose();
+                // same lock that guards the flag; it is not assigned yet when the gate completes
+                // during Subscribe.
+                _gateSubscription.SafeDispose();
             }
             // One reference time is read for all items so their relative offsets are kept: items
             // queued with 2 s and 5 s delays run 2 s and 5 s after this moment, not after the time

@@ -297,17 +297,17 @@ namespace velneNex.Umbrella.Concurrency
 
 			IDisposable IScheduler.Schedule<TState>(TState state, Func<IScheduler, TState, IDisposable> action)
 			{
-				return _source.InternalSchedule(this, state, action);
+				return _source.InternalSchedule(this, state, Wrap(action));
 			}
 
 			IDisposable IScheduler.Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action)
 			{
-				return _source.InternalSchedule(this, state, dueTime, action);
+				return _source.InternalSchedule(this, state, dueTime, Wrap(action));
 			}
 
 			IDisposable IScheduler.Schedule<TState>(TState state, DateTimeOffset dueTime, Func<IScheduler, TState, IDisposable> action)
 			{
-				return _source.InternalSchedule(this, state, dueTime, action);
+				return _source.InternalSchedule(this, state, dueTime, Wrap(action));
 			}
 
 

@@ -8,7 +8,13 @@ namespace velneNex.Umbrella.Concurrency
         DidNotRun = 0x00,
         TerminatedSuccessfully = 0x01,
         NotTerminatedYet = 0x02,
-        TerminatedWithAnException = 0x03
+        TerminatedWithAnException = 0x03,
+        Cancelled = DidNotRun,
+        Completed = TerminatedSuccessfully,
+        Running = NotTerminatedYet,
+        Executing = NotTerminatedYet,
+        Failed = TerminatedWithAnException,
+        Faulted = TerminatedWithAnException
     }
 
     public interface ISchedulerPerformancePeriodUsage

@@ -27,5 +27,13 @@ namespace velneNex.Umbrella.Concurrency
 				return _provider.Default;
 			}
 		}
+
+		/// <summary>
+		/// The dispatcher scheduler when called on the dispatcher's thread, else null.
+		/// </summary>
+		public static IScheduler FindCurrentDispatcher()
+		{
+			return _provider.FindCurrentDispatcher();
+		}
 	}
 }

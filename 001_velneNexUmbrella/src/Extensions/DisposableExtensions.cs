@@ -22,5 +22,13 @@ namespace velneNex.Umbrella.Extensions
 		{
 			(instance as IDisposable)?.Dispose();
 		}
+
+		/// <summary>
+		/// Disposes the disposable, unless it is null.
+		/// </summary>
+		public static void SafeDispose(this IDisposable disposable)
+		{
+			disposable?.Dispose();
+		}
 	}
 }

@@ -9,7 +9,6 @@ using System.Reactive.Subjects;
 using System.Threading;
 using Windows.System.Threading;
 using velneNex.Umbrella.Services.Concurrency.Profiling;
-using velneNex.Umbrella.Services.Contract.Concurrency;
 using velneNex.Umbrella.Extensions;
 using System.Reactive.Linq;
 namespace velneNex.Umbrella.Concurrency

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace velneNex.Umbrella.Extensions
+namespace velneNex.Umbrella
 {
 	public static class DictionaryExtensions
 	{
@@ -17,6 +17,15 @@ namespace velneNex.Umbrella.Extensions
 				items[key] = value;
 			}
 			return value;
+		}
+
+		/// <summary>
+		/// Gets the value of the key, or the default value when the key is missing.
+		/// </summary>
+		public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> items, TKey key)
+		{
+			TValue value;
+			return items.TryGetValue(key, out value) ? value : default(TValue);
 		}
 
 		public static void RemoveKeys<TKey, TValue>(this IDictionary<TKey, TValue> items, IEnumerable<TKey> keys)

@@ -1,0 +1,8 @@
+using System;
+
+namespace velneNex.Umbrella.Concurrency
+{
+	public interface IDisposableNamedScheduler : INamedScheduler, IDisposable
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Reactive.Concurrency;
+
+namespace velneNex.Umbrella.Concurrency
+{
+	public interface IDisposableScheduler : IScheduler, IDisposable
+	{
+	}
+}
