@@ -17,12 +17,29 @@ namespace velneNex.Umbrella
 		}
 
 		/// <summary>
+		/// Gives the selected value, or the default value of its type when the instance is null.
+		/// </summary>
+		public static TResult Maybe<T, TResult>(this T instance, Func<T, TResult> selector)
+			where T : class
+		{
+			return instance == null ? default(TResult) : selector(instance);
+		}
+
+		/// <summary>
 		/// Gives the selected value, or the default one when the instance is null.
 		/// </summary>
 		public static TResult SelectOrDefault<T, TResult>(this T instance, Func<T, TResult> selector, TResult defaultValue = default(TResult))
 			where T : class
 		{
 			return instance == null ? defaultValue : selector(instance);
+		}
+
+		/// <summary>
+		/// The asynchronous form that the selector makes of the given function, or null when the given one is null.
+		/// </summary>
+		public static Func<IAsyncValue<T>> SelectOrDefault<T>(this Func<T> instance, Func<Func<T>, Func<IAsyncValue<T>>> selector)
+		{
+			return instance == null ? null : selector(instance);
 		}
 
 		/// <summary>

@@ -53,5 +53,15 @@ namespace velneNex.Umbrella.Conversion
 			var strategy = Strategies.First(item => item.CanConvert(extensionPoint.ExtendedValue, type, culture));
 			return strategy.Convert(extensionPoint.ExtendedValue, type, culture);
 		}
+
+		public void RegisterStrategy(IConversionStrategy strategy)
+		{
+			strategies.Insert(0, strategy);
+		}
+
+		public void RegisterFallbackStrategy(IConversionStrategy strategy)
+		{
+			strategies.Add(strategy);
+		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using velneNex.Umbrella.Threading.Tasks;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Observables;
 

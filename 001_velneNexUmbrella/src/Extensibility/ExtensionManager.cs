@@ -1,3 +1,4 @@
+using velneNex.Umbrella.Diagnostics;
 using velneNex.Umbrella.Extensions;
 using System;
 using System.Collections.Generic;

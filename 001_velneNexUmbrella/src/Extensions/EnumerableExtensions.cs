@@ -20,6 +20,27 @@ namespace velneNex.Umbrella.Extensions
 			return !items.Any();
 		}
 
+		public static bool None<T>(this IEnumerable<T> items)
+		{
+			return !items.Any();
+		}
+
+		public static bool None<T>(this IEnumerable<T> items, Func<T, bool> predicate)
+		{
+			return !items.Any(predicate);
+		}
+
+		/// <summary>
+		/// Adds the item unless the collection already holds it.
+		/// </summary>
+		public static void AddDistinct<T>(this ICollection<T> items, T item)
+		{
+			if (!items.Contains(item))
+			{
+				items.Add(item);
+			}
+		}
+
 		public static object[] ToObjectArray(this IEnumerable items)
 		{
 			return items.Cast<object>().ToArray();

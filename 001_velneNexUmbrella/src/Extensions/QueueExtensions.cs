@@ -29,5 +29,13 @@ namespace velneNex.Umbrella.Extensions
 			}
 			return result;
 		}
+
+		/// <summary>
+		/// Dequeues the first item, or gives the default value when the queue is empty.
+		/// </summary>
+		public static T DequeueOrDefault<T>(this Queue<T> queue)
+		{
+			return queue.Count > 0 ? queue.Dequeue() : default(T);
+		}
 	}
 }

@@ -8,6 +8,7 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reactive.Concurrency;
@@ -34,6 +35,22 @@ namespace velneNex.Umbrella.Logging
 		private bool _isEnabled;
 
 		#region Lifecycle
+		/// <summary>
+		/// Loads the saved configuration and, when it is enabled, builds the socket on the socket
+		/// scheduler.
+		/// </summary>
+		public UdpLogger(IScheduler socketOperationScheduler, IScheduler fileOperationsScheduler, ILoggingFormatter formatter)
+		{
+			_socketOperationScheduler = socketOperationScheduler;
+			_fileOperationsScheduler = fileOperationsScheduler;
+			_formatter = formatter;
+			_configuration = Configuration.Load();
+
+			Scheduler.Schedule(
+				_socketOperationScheduler,
+				() => BuildSocket());
+		}
+
 		private void BuildSocket()
 		{
 			// Reading the property refreshes _isEnabled, which WriteToSocket checks, and may reset
@@ -57,7 +74,9 @@ namespace velneNex.Umbrella.Logging
 
 		private void BuildEndpoint()
 		{
-			_endpoint = new DnsEndPoint(RemoteHost, 55852);
+			// The socket sends only to an IP end point, so the host is resolved here.
+			var endpoint = new DnsEndPoint(RemoteHost, 55852);
+			_endpoint = new IPEndPoint(Dns.GetHostAddresses(endpoint.Host).First(a => a.AddressFamily == AddressFamily.InterNetwork), endpoint.Port);
 		}
 		#endregion
 
@@ -162,7 +181,31 @@ namespace velneNex.Umbrella.Logging
 
 			public LogLevel LogLevel { get; set; }
 
-			private Func<IIsolatedStorageService> _isoStore = () => ServiceLocator.Current.GetInstance<IIsolatedStorageService>();
+			private static Func<IIsolatedStorageService> _isoStore = () => ServiceLocator.Current.GetInstance<IIsolatedStorageService>();
+
+			/// <summary>
+			/// Reads the saved configuration, or gives a disabled one when none was saved.
+			/// </summary>
+			public static Configuration Load()
+			{
+				var store = _isoStore();
+				if (!store.FileExists("UdpLogger.config"))
+				{
+					return new Configuration { HostName = string.Empty };
+				}
+
+				using (var stream = store.OpenFile("UdpLogger.config", FileMode.Open, FileAccess.Read))
+				using (var reader = new BinaryReader(stream))
+				{
+					reader.ReadInt32(); // version
+					return new Configuration
+					{
+						IsEnabled = reader.ReadBoolean(),
+						HostName = reader.ReadString(),
+						LogLevel = (LogLevel)reader.ReadInt32()
+					};
+				}
+			}
 
 			public void Save()
 			{

@@ -10,8 +10,6 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Runtime.Reflection;
-using velneNex.Umbrella.Serialization;
 using velneNex.Umbrella.Services.Contract.Settings;
 using velneNex.Umbrella.Threading;
 

@@ -14,7 +14,6 @@ using Windows.UI.Core;
 using velneNex.Umbrella.Collections;
 using System.Collections.Concurrent;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Validation;
 
 namespace velneNex.Umbrella.Patterns.Pooling
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Java.Security;
 
 namespace Umbrella.Services.Contracts.Shared.Android.Permissions
 {

@@ -1,0 +1,7 @@
+namespace velneNex.Umbrella.Diagnostics
+{
+	public interface IDiagnosticsConfiguration
+	{
+		IExtensionManager<IDiagnosticsRuntime> Extensions { get; }
+	}
+}

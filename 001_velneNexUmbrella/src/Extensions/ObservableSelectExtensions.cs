@@ -1,0 +1,38 @@
+using System;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace velneNex.Umbrella.Extensions
+{
+	public static class ObservableSelectExtensions
+	{
+		/// <summary>
+		/// Like SelectMany; with skipSubsequent, the values that come while a projection runs are skipped.
+		/// </summary>
+		public static IObservable<TResult> SkipWhileSelectMany<TSource, TResult>(this IObservable<TSource> source, Func<TSource, IObservable<TResult>> selector, bool skipSubsequent)
+		{
+			return Observable.Defer(() =>
+			{
+				var running = 0;
+				return source.SelectMany(value =>
+				{
+					if (skipSubsequent && Interlocked.CompareExchange(ref running, 1, 0) == 1)
+					{
+						return Observable.Empty<TResult>();
+					}
+					return selector(value).Finally(() => running = 0);
+				});
+			});
+		}
+
+		/// <summary>
+		/// The first value as a task, cancelled with the token.
+		/// </summary>
+		public static Task<T> FirstAsync<T>(this IObservable<T> source, CancellationToken ct)
+		{
+			return source.FirstAsync().ToTask(ct);
+		}
+	}
+}

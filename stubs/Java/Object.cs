@@ -1,0 +1,10 @@
+/*
+ * Stand-in for Java.Lang.Object of the Android bindings, not the platform: the base of the Android
+ * types.
+ */
+namespace Java.Lang
+{
+	public class Object
+	{
+	}
+}
