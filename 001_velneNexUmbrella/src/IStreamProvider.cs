@@ -1,19 +1,23 @@
 using System.IO;
-using System.Threading;
-using System.Threading.Tasks;
 using velneNex.Umbrella.Concurrency;
 
 namespace velneNex.Umbrella
 {
 	public interface IStreamProvider
 	{
-		Task<Stream> GetStream(CancellationToken ct, StreamMode mode, System.Reactive.Concurrency.IScheduler scheduler = null);
+		/// <summary>
+		/// The type of the content, as an HTTP Content-Type.
+		/// </summary>
+		string ContentType { get; }
+
+		IAsyncValue<Stream> GetStream(StreamMode mode, System.Reactive.Concurrency.IScheduler scheduler);
 	}
 
 	public enum StreamMode
 	{
 		ReadWrite,
 		Read,
-		Write
+		Write,
+		Truncate
 	}
 }

@@ -4,6 +4,14 @@ namespace velneNex.Umbrella
 {
 	public static class StringExtensions
 	{
+		/// <summary>
+		/// True when the text is neither null nor empty.
+		/// </summary>
+		public static bool HasValue(this string text)
+		{
+			return !string.IsNullOrEmpty(text);
+		}
+
 		public static string InvariantCultureFormat(this string format, params object[] args)
 		{
 			return string.Format(CultureInfo.InvariantCulture, format, args);

@@ -76,7 +76,15 @@ namespace Windows.Storage.Streams
 		public uint Length { get; set; }
 	}
 
-	internal class StreamInputOutput : IInputStream, IOutputStream
+	/// <summary>
+	/// A stream of the stand-in over a .NET stream.
+	/// </summary>
+	internal interface IStreamHolder
+	{
+		Stream Stream { get; }
+	}
+
+	internal class StreamInputOutput : IInputStream, IOutputStream, IStreamHolder
 	{
 		private readonly Stream _stream;
 
@@ -85,10 +93,15 @@ namespace Windows.Storage.Streams
 			_stream = stream;
 		}
 
+		public Stream Stream
+		{
+			get { return _stream; }
+		}
+
 		public IAsyncOperationWithProgress<IBuffer, uint> ReadAsync(IBuffer buffer, uint count, InputStreamOptions options)
 		{
 			var target = (ArrayBuffer)buffer;
-			return new TaskAsyncOperation<IBuffer, uint>(Read(target, (int)Math.Min(count, target.Capacity)));
+			return new AsyncOperation<IBuffer, uint>(Read(target, (int)Math.Min(count, target.Capacity)));
 		}
 
 		private async Task<IBuffer> Read(ArrayBuffer target, int count)
@@ -100,14 +113,14 @@ namespace Windows.Storage.Streams
 		public IAsyncOperationWithProgress<uint, uint> WriteAsync(IBuffer buffer)
 		{
 			var source = (ArrayBuffer)buffer;
-			return new TaskAsyncOperation<uint, uint>(_stream
+			return new AsyncOperation<uint, uint>(_stream
 				.WriteAsync(source.Array, source.Offset, (int)source.Length)
 				.ContinueWith(t => { t.GetAwaiter().GetResult(); return source.Length; }));
 		}
 
 		public IAsyncOperation<bool> FlushAsync()
 		{
-			return new TaskAsyncOperation<bool, object>(_stream.FlushAsync().ContinueWith(t => { t.GetAwaiter().GetResult(); return true; }));
+			return new AsyncOperation<bool, object>(_stream.FlushAsync().ContinueWith(t => { t.GetAwaiter().GetResult(); return true; }));
 		}
 
 		public void Dispose()
@@ -129,6 +142,16 @@ namespace System.IO
 		public static global::Windows.Storage.Streams.IOutputStream AsOutputStream(this Stream stream)
 		{
 			return new global::Windows.Storage.Streams.StreamInputOutput(stream);
+		}
+
+		public static Stream AsStreamForRead(this global::Windows.Storage.Streams.IInputStream stream)
+		{
+			return ((global::Windows.Storage.Streams.IStreamHolder)stream).Stream;
+		}
+
+		public static Stream AsStream(this global::Windows.Storage.Streams.IRandomAccessStream stream)
+		{
+			return ((global::Windows.Storage.Streams.IStreamHolder)stream).Stream;
 		}
 	}
 }

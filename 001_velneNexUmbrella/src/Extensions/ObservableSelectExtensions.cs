@@ -1,5 +1,7 @@
 using System;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
@@ -25,6 +27,20 @@ namespace velneNex.Umbrella.Extensions
 					return selector(value).Finally(() => running = 0);
 				});
 			});
+		}
+
+		/// <summary>
+		/// The value that the subject replays, or, while it replays null, the value of the factory, which the subject then keeps.
+		/// </summary>
+		public static IAsyncValue<T> LazyValue<T>(this ISubject<T> subject, Func<IAsyncValue<T>> factory, IScheduler scheduler)
+			where T : class
+		{
+			return subject
+				.FirstAsync()
+				.SelectMany(value => value != null
+					? Observable.Return(value, scheduler)
+					: factory().Do(subject.OnNext))
+				.AsAsyncValue();
 		}
 
 		/// <summary>

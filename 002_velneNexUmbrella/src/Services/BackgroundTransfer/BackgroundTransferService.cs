@@ -17,7 +17,6 @@ using Windows.Foundation;
 using Windows.Networking;
 using Windows.Networking.BackgroundTransfer;
 using Windows.Storage;
-using Windows.Storage.FileProperties;
 using Windows.Storage.Streams;
 using velneNex.Umbrella.Collections;
 using velneNex.Umbrella.Concurrency;

@@ -1,0 +1,7 @@
+namespace velneNex.Umbrella.Services.Contract.BackgroundTransfer
+{
+	public enum TransferPreference
+	{
+		Default
+	}
+}
