@@ -1,8 +1,13 @@
+extern alias CommonServiceLocator;
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Reactive.Concurrency;
 using Microsoft.Practices.ServiceLocation;
 using velneNex.Umbrella.Concurrency;
+using Microsoft.Practices.Unity;
 using velneNex.Umbrella.Context;
+using velneNex.Umbrella.Patterns.Serialization;
 using Windows.UI.Core;
 using Xunit;
 
@@ -42,5 +47,33 @@ namespace velneNex.Umbrella.Tests
 			CoreDispatcher.Main.RunAsync(CoreDispatcherPriority.Normal, () => result = func()).AsTask().Wait();
 			return result;
 		}
+	}
+
+	/// <summary>
+	/// A service locator over a Unity container, which resolves services by name too.
+	/// </summary>
+	public class UnityLocator : CommonServiceLocator::Microsoft.Practices.ServiceLocation.ServiceLocatorImplBase
+	{
+		public UnityLocator(IUnityContainer container)
+		{
+			Container = container;
+			container.RegisterInstance<IUnityContainer>(container);
+		}
+
+		public IUnityContainer Container { get; private set; }
+
+		protected override object DoGetInstance(Type serviceType, string key) => Container.Resolve(serviceType, key);
+
+		protected override IEnumerable<object> DoGetAllInstances(Type serviceType) => Container.ResolveAll(serviceType);
+	}
+
+	/// <summary>
+	/// The serializer that the application hands in: JSON.
+	/// </summary>
+	public class JsonSerializer : ISerializer
+	{
+		public T Deserialize<T>(Stream stream) => System.Text.Json.JsonSerializer.Deserialize<T>(stream);
+
+		public Stream Serialize<T>(T instance) => new MemoryStream(System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(instance));
 	}
 }

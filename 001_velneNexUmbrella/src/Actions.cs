@@ -19,4 +19,9 @@ namespace velneNex.Umbrella
 			return new DisposableAction(action);
 		}
 	}
+
+	public static class Actions<T>
+	{
+		public static readonly Action<T> Null = _ => { };
+	}
 }

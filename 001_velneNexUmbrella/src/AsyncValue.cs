@@ -186,7 +186,7 @@ namespace velneNex.Umbrella
 				.AsAsyncValue(addTake1: false);
 		}
 
-		private static IAsyncValue<T> FromAsync<T>(Func<Task<T>> taskProvider, IScheduler subscriptionScheduler)
+		internal static IAsyncValue<T> FromAsync<T>(Func<Task<T>> taskProvider, IScheduler subscriptionScheduler)
 		{
 			return Observable
 				.Create<T>(observer =>

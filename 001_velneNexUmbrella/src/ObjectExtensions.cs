@@ -43,6 +43,15 @@ namespace velneNex.Umbrella
 		}
 
 		/// <summary>
+		/// Gives the selected value, or the default one when there is no value.
+		/// </summary>
+		public static TResult SelectOrDefault<T, TResult>(this T? value, Func<T, TResult> selector, TResult defaultValue = default(TResult))
+			where T : struct
+		{
+			return value.HasValue ? selector(value.Value) : defaultValue;
+		}
+
+		/// <summary>
 		/// Equals that accepts a null instance.
 		/// </summary>
 		public static bool SafeEquals<T>(this T instance, T other)

@@ -12,6 +12,16 @@ namespace velneNex.Umbrella
 			return !string.IsNullOrEmpty(text);
 		}
 
+		public static bool IsNullOrEmpty(this string text)
+		{
+			return string.IsNullOrEmpty(text);
+		}
+
+		public static string ToStringInvariant(this int value)
+		{
+			return value.ToString(CultureInfo.InvariantCulture);
+		}
+
 		public static string InvariantCultureFormat(this string format, params object[] args)
 		{
 			return string.Format(CultureInfo.InvariantCulture, format, args);

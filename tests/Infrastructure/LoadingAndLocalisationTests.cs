@@ -1,4 +1,3 @@
-extern alias CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -57,20 +56,6 @@ namespace velneNex.Umbrella.Tests.Infrastructure
 			public DateTime Today => Now.Date;
 		}
 
-		private class UnityLocator : CommonServiceLocator::Microsoft.Practices.ServiceLocation.ServiceLocatorImplBase
-		{
-			private readonly IUnityContainer _container;
-
-			public UnityLocator(IUnityContainer container)
-			{
-				_container = container;
-			}
-
-			protected override object DoGetInstance(Type serviceType, string key) => _container.Resolve(serviceType, key);
-
-			protected override IEnumerable<object> DoGetAllInstances(Type serviceType) => _container.ResolveAll(serviceType);
-		}
-
 		[Fact]
 		public void Clock_follows_the_registered_clock()
 		{
@@ -82,8 +67,8 @@ namespace velneNex.Umbrella.Tests.Infrastructure
 				Assert.Equal(new DateTime(2000, 1, 1), Clock.Today);
 
 				var container = new UnityContainer();
-				container.RegisterInstance<IUnityContainer>(container);
-				ServiceLocator.SetLocatorProvider(() => new UnityLocator(container));
+				var locator = new UnityLocator(container);
+				ServiceLocator.SetLocatorProvider(() => locator);
 				FixedClock.Register();
 				var first = Clock.Now;
 				Thread.Sleep(20);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -16,53 +15,39 @@ namespace velneNex.Umbrella.Tests.Services
 {
 	public class BackgroundTransferTests : IDisposable
 	{
-		private readonly HttpListener _server = new HttpListener();
-		private readonly string _root;
 		private readonly byte[] _file = Enumerable.Range(0, 100000).Select(i => (byte)i).ToArray();
-		private readonly List<byte[]> _received = new List<byte[]>();
+		private readonly LocalServer _server;
+		private readonly string _root;
 
 		public BackgroundTransferTests()
 		{
-			var free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			var port = ((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
-			_root = "http://127.0.0.1:" + port + "/";
-			_server.Prefixes.Add(_root);
-			_server.Start();
-			Task.Run(Serve);
+			_server = new LocalServer(Serve);
+			_root = _server.Root;
 		}
 
-		private async Task Serve()
+		private async Task Serve(HttpListenerContext context, byte[] body)
 		{
-			while (_server.IsListening)
+			if (context.Request.HttpMethod == "POST")
 			{
-				HttpListenerContext context;
-				try { context = await _server.GetContextAsync(); } catch { return; }
-				if (context.Request.HttpMethod == "POST")
-				{
-					var body = new MemoryStream();
-					await context.Request.InputStream.CopyToAsync(body);
-					lock (_received) _received.Add(body.ToArray());
-					var reply = System.Text.Encoding.UTF8.GetBytes("stored " + context.Request.ContentType);
-					await context.Response.OutputStream.WriteAsync(reply, 0, reply.Length);
-				}
-				else if (context.Request.Url.AbsolutePath == "/slow")
-				{
-					context.Response.ContentLength64 = _file.Length;
-					await context.Response.OutputStream.WriteAsync(_file, 0, 10);
-					await Task.Delay(5000);
-				}
-				else
-				{
-					context.Response.ContentLength64 = _file.Length;
-					await context.Response.OutputStream.WriteAsync(_file, 0, _file.Length);
-				}
-				context.Response.Close();
+				await LocalServer.Write(context, "stored " + context.Request.ContentType);
+				return;
+			}
+			context.Response.ContentLength64 = _file.Length;
+			if (context.Request.Url.AbsolutePath == "/slow")
+			{
+				await context.Response.OutputStream.WriteAsync(_file, 0, 10);
+				await Task.Delay(5000);
+				return;
+			}
+			for (var offset = 0; offset < _file.Length; offset += 25000)
+			{
+				await context.Response.OutputStream.WriteAsync(_file, offset, 25000);
+				await context.Response.OutputStream.FlushAsync();
+				await Task.Delay(50);
 			}
 		}
 
-		public void Dispose() => _server.Close();
+		public void Dispose() => _server.Dispose();
 
 		private static async Task<byte[]> ReadAll(IStreamProvider provider)
 		{
@@ -129,7 +114,7 @@ namespace velneNex.Umbrella.Tests.Services
 			var states = await (await item.Enqueue(Scheduler.Default)).ToArray().ToTask().WaitAsync(TimeSpan.FromSeconds(10));
 
 			Assert.Equal(BackgroundTransferStep.Completed, states.Last().Step);
-			Assert.Equal(new byte[] { 1, 2, 3 }, _received.Single());
+			Assert.Equal("\u0001\u0002\u0003", _server.Requests.Single().Body);
 			Assert.Equal("stored application/octet-stream", System.Text.Encoding.UTF8.GetString(await ReadAll(item.DownloadContent)));
 			await service.Start(Scheduler.Default);
 		}

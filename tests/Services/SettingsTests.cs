@@ -28,13 +28,6 @@ namespace velneNex.Umbrella.Tests.Services
 			Assert.Equal(6, await other.GetValue("k", () => 0).FirstAsync());
 		}
 
-		private class JsonSerializer : ISerializer
-		{
-			public T Deserialize<T>(Stream stream) => System.Text.Json.JsonSerializer.Deserialize<T>(stream);
-
-			public Stream Serialize<T>(T instance) => new MemoryStream(System.Text.Json.JsonSerializer.SerializeToUtf8Bytes(instance));
-		}
-
 		[Fact]
 		public async Task ApplicationDataContainer_settings_go_through_the_serializer()
 		{

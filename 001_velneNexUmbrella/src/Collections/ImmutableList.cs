@@ -26,6 +26,14 @@ namespace velneNex.Umbrella.Collections
 			return new ImmutableList<T>(data);
 		}
 
+		public ImmutableList<T> RemoveAt(int index)
+		{
+			var data = new T[Data.Length - 1];
+			Array.Copy(Data, data, index);
+			Array.Copy(Data, index + 1, data, index, data.Length - index);
+			return new ImmutableList<T>(data);
+		}
+
 		public IEnumerator<T> GetEnumerator()
 		{
 			return ((IEnumerable<T>)Data).GetEnumerator();

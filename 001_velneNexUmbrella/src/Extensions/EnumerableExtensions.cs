@@ -41,6 +41,30 @@ namespace velneNex.Umbrella.Extensions
 			}
 		}
 
+		/// <summary>
+		/// The items, or none when they are null.
+		/// </summary>
+		public static IEnumerable<T> Safe<T>(this IEnumerable<T> items)
+		{
+			return items ?? Enumerable.Empty<T>();
+		}
+
+		public static IEnumerable<T> Concat<T>(this IEnumerable<T> items, T item)
+		{
+			return items.Concat(new[] { item });
+		}
+
+		/// <summary>
+		/// Removes the items that match the predicate.
+		/// </summary>
+		public static void Remove<T>(this ICollection<T> items, Func<T, bool> predicate)
+		{
+			foreach (var item in items.Where(predicate).ToArray())
+			{
+				items.Remove(item);
+			}
+		}
+
 		public static object[] ToObjectArray(this IEnumerable items)
 		{
 			return items.Cast<object>().ToArray();

@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
@@ -41,6 +42,43 @@ namespace velneNex.Umbrella.Extensions
 					? Observable.Return(value, scheduler)
 					: factory().Do(subject.OnNext))
 				.AsAsyncValue();
+		}
+
+		/// <summary>
+		/// Starts with the value of the task that the factory starts on the scheduler. The source is
+		/// subscribed at once, and its values follow that first value.
+		/// </summary>
+		public static IObservable<T> StartWith<T>(this IObservable<T> source, Func<Task<T>> initialValue, IScheduler scheduler)
+		{
+			return Observable.Create<T>(observer =>
+			{
+				var replay = source.Replay();
+				var connection = replay.Connect();
+				return new CompositeDisposable(Observable.FromAsync(initialValue, scheduler).Concat(replay).Subscribe(observer), connection);
+			});
+		}
+
+		/// <summary>
+		/// Like Rx Do, where onAnyCompleted runs when the source ends, by completion or by error (after onError).
+		/// </summary>
+		public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext = null, Action onAnyCompleted = null, Action<Exception> onError = null)
+		{
+			return source.Do(
+				onNext ?? (_ => { }),
+				e =>
+				{
+					onError?.Invoke(e);
+					onAnyCompleted?.Invoke();
+				},
+				() => onAnyCompleted?.Invoke());
+		}
+
+		/// <summary>
+		/// Shares one subscription to the source while it has subscribers, replaying the last value to those that come later.
+		/// </summary>
+		public static IObservable<T> ReplayOneRefCount<T>(this IObservable<T> source, IScheduler scheduler)
+		{
+			return source.Replay(1, scheduler).RefCount();
 		}
 
 		/// <summary>

@@ -29,6 +29,11 @@ namespace velneNex.Umbrella.Extensions
 			synchronizableLock.Write(Timeout.Infinite, instance => { write(instance); return true; });
 		}
 
+		public static bool Write<T>(this ISynchronizableLock<T> synchronizableLock, Func<T, bool> read, Action<T> write)
+		{
+			return synchronizableLock.Write(Timeout.Infinite, read, write);
+		}
+
 		public static IDisposable CreateWriterScope<T>(this ISynchronizableLock<T> synchronizableLock)
 		{
 			return synchronizableLock.CreateWriterScope(Timeout.Infinite);

@@ -25,7 +25,7 @@ namespace velneNex.Umbrella.Web.Cache
     /// 
     /// This version stores files in hashed directories.
     /// </summary>
-    public class HashedIsoStoreCache
+    public class HashedIsoStoreCache : ICacheService
     {
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private readonly IScheduler _cleanupScheduler;
@@ -137,6 +137,43 @@ namespace velneNex.Umbrella.Web.Cache
                 }
 
             }
+        }
+
+        IAsyncValue<CacheItem<Stream>> ICacheService.GetStream(string key)
+        {
+            return AsyncValue.DeferredStart(
+                () => GetStream(key).SelectOrDefault(Notification.CreateOnNext, Notification.CreateOnCompleted<CacheItem<Stream>>()),
+                _cleanupScheduler);
+        }
+
+        IAsyncValue<Unit> ICacheService.AddStreamAsync(string key, Stream stream, TimeSpan timeToLive, CacheMetadata[] metadata)
+        {
+            return AsyncValue.DeferredStart(() => WriteStream(key, stream, timeToLive, metadata), _cleanupScheduler);
+        }
+
+        IAsyncValue<CacheItem<TResult>> ICacheService.GetItem<TResult>(string key)
+        {
+            throw new NotSupportedException();
+        }
+
+        IAsyncValue<Unit> ICacheService.AddItemAsync<T>(string key, T item, TimeSpan timeToLive, CacheMetadata[] metadata)
+        {
+            throw new NotSupportedException();
+        }
+
+        IAsyncValue<Unit> ICacheService.RemoveItemAsync(string key)
+        {
+            return AsyncValue.DeferredStart(() => Remove(key), _cleanupScheduler);
+        }
+
+        IAsyncValue<Unit> ICacheService.ClearAsync()
+        {
+            return AsyncValue.DeferredStart(ClearCache, _cleanupScheduler);
+        }
+
+        IAsyncValue<Unit> ICacheService.Scavenge()
+        {
+            return ScavengeEntries();
         }
 
         public void Remove(string key)
@@ -366,7 +403,14 @@ namespace velneNex.Umbrella.Web.Cache
 
         private static string GetHashCode(string key)
         {
-            return key.GetHashCode().ToString("X8", CultureInfo.InvariantCulture);
+            // string.GetHashCode changes from one run to the next, so the folders are named by a
+            // hash of the key's characters that stays the same (FNV-1a).
+            var hash = 2166136261;
+            foreach (var character in key)
+            {
+                hash = (hash ^ character) * 16777619;
+            }
+            return hash.ToString("X8", CultureInfo.InvariantCulture);
         }
 
         public class CacheFile

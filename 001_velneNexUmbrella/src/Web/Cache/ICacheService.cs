@@ -1,4 +1,3 @@
-using velneNex.Umbrella.Diagnostics.Measure;
 using velneNex.Umbrella.Logging;
 
 namespace velneNex.Umbrella.Web.Cache
@@ -12,7 +11,6 @@ namespace velneNex.Umbrella.Web.Cache
 	using System.Reactive.Subjects;
 	using System.Reactive.Threading.Tasks;
 	using Windows.Foundation;
-	using Annotations;
 
 	public interface ICacheService
 	{

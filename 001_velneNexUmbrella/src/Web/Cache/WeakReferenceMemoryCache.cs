@@ -91,7 +91,7 @@ namespace velneNex.Umbrella.Web.Cache
 
         public IAsyncValue<Unit> RemoveItemAsync(string key)
         {
-			return AsyncValue.DeferredStart(() => _cache.Remove(key), _writeScheduler);
+			return AsyncValue.DeferredStart(() => { _cache.Remove(key); }, _writeScheduler);
 		}
 
         public IAsyncValue<Unit> ClearAsync()

@@ -1,4 +1,3 @@
-using velneNex.Umbrella.Microsoft.Practices.ServiceLocation;
 
 namespace velneNex.Umbrella.Web.Query
 {

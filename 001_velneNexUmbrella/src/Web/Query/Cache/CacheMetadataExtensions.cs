@@ -39,7 +39,7 @@ namespace velneNex.Umbrella.Web.Query.Cache
 		/// If no 'Cache-Control' header can be found in the entity, this method will returns null.
 		/// If the given entity has multiple cache-control headers, this method uses the first one.
 		/// </summary>
-		public static System.TimeSpan? GetEntityMaxAge(object entity)
+		public static System.TimeSpan? GetEntityMaxAge(this object entity)
 		{
 			return GetMaxAgeValue(EntityMetadata.GetMetadata<string[]>(entity, "Cache-Control").Safe().FirstOrDefault());
 		}
@@ -55,7 +55,7 @@ namespace velneNex.Umbrella.Web.Query.Cache
 			return null;
 		}
 
-		public static DateTimeOffset? GetEntityDate(object entity)
+		public static DateTimeOffset? GetEntityDate(this object entity)
 		{
 			return GetRfc1123DateValue(EntityMetadata.GetMetadata<string[]>(entity, "Date").Safe().FirstOrDefault());
 		}
@@ -71,7 +71,7 @@ namespace velneNex.Umbrella.Web.Query.Cache
 			return null;
 		}
 
-		public static DateTimeOffset? GetEntityExpires(object entity)
+		public static DateTimeOffset? GetEntityExpires(this object entity)
 		{
 			return GetRfc1123DateValue(EntityMetadata.GetMetadata<string[]>(entity, "Expires").Safe().FirstOrDefault());
 		}

@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
-using Windows.ApplicationModel;
 using System.Reactive.Concurrency;
 using System.Reactive.Subjects;
 using System.Reactive.Disposables;
