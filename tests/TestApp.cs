@@ -31,6 +31,7 @@ namespace velneNex.Umbrella.Tests
 			ServiceLocator.SetLocatorProvider(() => Context);
 			Schedulers.Provider = new DefaultSchedulersProvider(Scheduler.Default);
 			Context.Publish<ISchedulers>(new GenericSchedulers(e => { }));
+			velneNex.Umbrella.Presentation.Light.ViewModelBaseConfiguration.RaiseViewEventsDefault = true;
 		}
 
 		public static void Setup()

@@ -14,6 +14,11 @@ namespace velneNex.Umbrella
 			return action;
 		}
 
+		public static Action<T> Create<T>(Action<T> action)
+		{
+			return action;
+		}
+
 		public static IDisposable ToDisposable(Action action)
 		{
 			return new DisposableAction(action);

@@ -172,6 +172,12 @@ namespace velneNex.Umbrella
 			return Observable.FromAsync(taskProvider).AsAsyncValue(addTake1: false);
 		}
 
+		public static IAsyncValue<T> FromTask<T>(Func<CancellationToken, Task<T>> taskProvider, IScheduler scheduler)
+		{
+			var source = Observable.FromAsync(taskProvider);
+			return (scheduler == null ? source : source.ObserveOn(scheduler)).AsAsyncValue(addTake1: false);
+		}
+
 		public static IAsyncValue<Unit> FromTask(Func<CancellationToken, Task> taskProvider)
 		{
 			return Observable.FromAsync(taskProvider).AsAsyncValue(addTake1: false);

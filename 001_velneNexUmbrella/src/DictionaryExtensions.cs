@@ -22,10 +22,10 @@ namespace velneNex.Umbrella
 		/// <summary>
 		/// Gets the value of the key, or the default value when the key is missing.
 		/// </summary>
-		public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> items, TKey key)
+		public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> items, TKey key, TValue defaultValue = default(TValue))
 		{
 			TValue value;
-			return items.TryGetValue(key, out value) ? value : default(TValue);
+			return items.TryGetValue(key, out value) ? value : defaultValue;
 		}
 
 		public static void RemoveKeys<TKey, TValue>(this IDictionary<TKey, TValue> items, IEnumerable<TKey> keys)

@@ -17,9 +17,24 @@ namespace Windows.UI.Xaml
 			get { return _current; }
 		}
 
+		private UIElementHost _content;
+
 		public CoreDispatcher Dispatcher
 		{
 			get { return CoreDispatcher.Main; }
+		}
+
+		/// <summary>
+		/// The root element: setting it attaches it to the window (it is loaded) and detaches the previous one.
+		/// </summary>
+		public FrameworkElement Content
+		{
+			get { return _content?.Element; }
+			set
+			{
+				_content?.Detach();
+				_content = value == null ? null : new UIElementHost(value);
+			}
 		}
 	}
 

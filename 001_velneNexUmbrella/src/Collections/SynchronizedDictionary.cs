@@ -155,6 +155,14 @@ namespace velneNex.Umbrella.Collections
 
         #endregion
 
+        /// <summary>
+        /// A copy of the entries, taken under the lock.
+        /// </summary>
+        public KeyValuePair<TKey, TValue>[] ToArrayLocked()
+        {
+            return this.Lock.Read(item => item.ToArray());
+        }
+
         #region ISynchronizable<IDictionary<TKey,TValue>> Members
 
         /// <summary>

@@ -25,11 +25,18 @@ namespace velneNex.Umbrella.Events
 		private readonly CompositeDisposable _raiseSubscriptions = new CompositeDisposable();
 		private readonly SerialDisposable _serialRaiseSubscriptions = new SerialDisposable();
 		private readonly bool _serialRaise;
+		private readonly bool _invokeImmediatlyIfSameSynchronizationContext;
+
+		/// <summary>
+		/// The thread on which the scheduler last ran a raise.
+		/// </summary>
+		private Thread _schedulerThread;
 
 		private int _disposed;
 
-		public SingleSchedulerEventManager(object owner, Func<THandler, Action<object, TArgs>> raiseMethod, IScheduler scheduler, bool serialRaise = false)
+		public SingleSchedulerEventManager(object owner, Func<THandler, Action<object, TArgs>> raiseMethod, IScheduler scheduler, bool serialRaise = false, bool invokeImmediatlyIfSameSynchronizationContext = false)
 		{
+			_invokeImmediatlyIfSameSynchronizationContext = invokeImmediatlyIfSameSynchronizationContext;
 			_owner = owner;
 			_raiseMethod = raiseMethod;
 			_scheduler = scheduler;
@@ -82,12 +89,25 @@ namespace velneNex.Umbrella.Events
 			// handlers share the same args.
 			var args = argsFactory();
 
+			// Already on the scheduler's thread: the handlers are called at once.
+			if (_invokeImmediatlyIfSameSynchronizationContext && _schedulerThread == Thread.CurrentThread)
+			{
+				foreach (var handler in handlers)
+				{
+					_raiseMethod(handler)(_owner, args);
+				}
+
+				return;
+			}
+
 			if (_serialRaise)
 			{
 				// Assigning to the SerialDisposable disposes the previous scheduled raise, so a
 				// raise that has not yet run is dropped.
 				_serialRaiseSubscriptions.Disposable = _scheduler.Schedule(() =>
 				{
+					_schedulerThread = Thread.CurrentThread;
+
 					foreach (var handler in handlers)
 					{
 						_raiseMethod(handler)(_owner, args);
@@ -103,6 +123,7 @@ namespace velneNex.Umbrella.Events
 			{
 				// A raise that runs removes itself, so the composite holds only pending work.
 				_raiseSubscriptions.Remove(subscription);
+				_schedulerThread = Thread.CurrentThread;
 
 				foreach (var handler in handlers)
 				{

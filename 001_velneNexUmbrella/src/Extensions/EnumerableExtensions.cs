@@ -15,6 +15,25 @@ namespace velneNex.Umbrella.Extensions
 			}
 		}
 
+		/// <summary>
+		/// Enumerates the items, for what enumerating them does.
+		/// </summary>
+		public static void ForEach<T>(this IEnumerable<T> items)
+		{
+			foreach (var item in items)
+			{
+			}
+		}
+
+		/// <summary>
+		/// The items that are not null.
+		/// </summary>
+		public static IEnumerable<T> Trim<T>(this IEnumerable<T> items)
+			where T : class
+		{
+			return items.Where(item => item != null);
+		}
+
 		public static bool Empty<T>(this IEnumerable<T> items)
 		{
 			return !items.Any();

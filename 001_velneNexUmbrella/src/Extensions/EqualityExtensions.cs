@@ -35,6 +35,14 @@ namespace velneNex.Umbrella.Extensions
 			return fields(ExtendedValue).SequenceEqual(fields((T)other));
 		}
 
+		/// <summary>
+		/// Equals of the value, which accepts a null value.
+		/// </summary>
+		public new bool Equals(object other)
+		{
+			return object.Equals(ExtendedValue, other);
+		}
+
 		public int GetHashCode(Func<T, IEnumerable<object>> fields)
 		{
 			return fields(ExtendedValue).Aggregate(17, (hash, field) => hash * 31 + (field == null ? 0 : field.GetHashCode()));

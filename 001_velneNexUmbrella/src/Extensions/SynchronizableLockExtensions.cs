@@ -2,6 +2,7 @@
  * The forms of ISynchronizableLock calls that wait with no timeout.
  */
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using velneNex.Umbrella.Threading;
 
@@ -32,6 +33,14 @@ namespace velneNex.Umbrella.Extensions
 		public static bool Write<T>(this ISynchronizableLock<T> synchronizableLock, Func<T, bool> read, Action<T> write)
 		{
 			return synchronizableLock.Write(Timeout.Infinite, read, write);
+		}
+
+		/// <summary>
+		/// Gets the value of the key, or adds the one the factory creates, in one locked write.
+		/// </summary>
+		public static TValue FindOrCreate<TKey, TValue>(this ISynchronizable<IDictionary<TKey, TValue>> store, TKey key, Func<TValue> factory)
+		{
+			return store.Lock.Write(items => velneNex.Umbrella.DictionaryExtensions.FindOrCreate(items, key, factory));
 		}
 
 		public static IDisposable CreateWriterScope<T>(this ISynchronizableLock<T> synchronizableLock)

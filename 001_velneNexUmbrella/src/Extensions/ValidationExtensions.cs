@@ -8,6 +8,15 @@ namespace velneNex.Umbrella.Extensions
 		{
 			return new ValidationExtensionPoint<T>(value);
 		}
+
+		public static string NotNullOrEmpty(this ValidationExtensionPoint<string> point, string name)
+		{
+			if (string.IsNullOrEmpty(point.ExtendedValue))
+			{
+				throw new ArgumentException("The value is null or empty.", name);
+			}
+			return point.ExtendedValue;
+		}
 	}
 
 	/// <summary>

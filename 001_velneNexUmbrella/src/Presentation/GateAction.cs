@@ -1,5 +1,4 @@
 using System;
-using velneNex.Umbrella.Presentation.Callbacks;
 
 namespace velneNex.Umbrella.Presentation
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Patterns.Factories;
 
 namespace velneNex.Umbrella.Client.Commands
 {

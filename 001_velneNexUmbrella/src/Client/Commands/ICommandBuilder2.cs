@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using velneNex.Umbrella.Exceptions;
 using velneNex.Umbrella.Extensions;
 
 

@@ -12,7 +12,6 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using velneNex.Umbrella.Extensions.Services;
 using velneNex.Umbrella.Services;
 using velneNex.Umbrella.Events;
 using System.Diagnostics;

@@ -13,7 +13,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using velneNex.Umbrella.Presentation.Light.Extensions;
-using velneNex.Umbrella.Presentation.Light.Extensions.Collections;
 
 namespace velneNex.Umbrella.Presentation.Light
 {

@@ -16,7 +16,7 @@ namespace velneNex.Umbrella.Presentation.Light
 				Observer.Create<T>(t => innerSubject.OnNext(new PropertyChangedMessage(vm, t)), innerSubject.OnError, innerSubject.OnCompleted);
 			var innerValue = innerSubject.Select(m => m.Value.SelectOrDefault(val => (T)val));
 
-			_value = Subject.Create(observer, innerValue);
+			_value = Subject.Create<T, T>(observer, innerValue);
 		}
 
 		public void Dispose()

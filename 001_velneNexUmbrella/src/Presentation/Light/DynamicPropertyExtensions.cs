@@ -1,8 +1,5 @@
 using Microsoft.Practices.ServiceLocation;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Presentation.Activities.ViewActivities;
-using velneNex.Umbrella.Presentation.Ink;
-using velneNex.Umbrella.ServiceLocation;
 using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
@@ -19,7 +16,7 @@ namespace velneNex.Umbrella.Presentation.Light
 			return property.Value.AsAsyncValue();
 		}
 
-		public static AsyncValueExtensions.AsyncSubject<TSource> GetAwaiter<TSource>(this IDynamicProperty<TSource> property)
+		public static AsyncSubject<TSource> GetAwaiter<TSource>(this IDynamicProperty<TSource> property)
 		{
 			return property.GetValue().GetAwaiter();
 		}

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
-using velneNex.Umbrella.Presentation.Generic;
 using velneNex.Umbrella.Observables;
 using System.Reactive.Subjects;
 using System.Reactive;

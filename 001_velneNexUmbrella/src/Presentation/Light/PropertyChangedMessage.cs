@@ -1,6 +1,5 @@
 using Microsoft.Practices.ServiceLocation;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Presentation.Activities.ViewActivities;
 using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;

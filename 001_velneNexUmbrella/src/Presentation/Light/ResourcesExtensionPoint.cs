@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Threading.Tasks;
 using velneNex.Umbrella.Extensions;
-using Windows.ApplicationModel.Resources;
 
 namespace velneNex.Umbrella.Presentation.Light
 {

@@ -42,7 +42,7 @@ namespace velneNex.Umbrella.Presentation.Light
 	/// <summary>
 	/// A base class for all Viewmodels.
 	/// </summary>
-	[Bindable]
+	[Windows.UI.Xaml.Data.Bindable]
 	[DebuggerTypeProxy(typeof(ViewModelBase.ViewModelBaseDebuggerProxy))]
 	public partial class ViewModelBase : Injectable, IDisposable, INotifyPropertyChanged, IViewModelExtensionProvider, IViewModelExtensionSource
 	{

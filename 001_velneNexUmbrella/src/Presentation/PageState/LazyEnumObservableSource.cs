@@ -13,7 +13,7 @@ namespace velneNex.Umbrella.Presentation.PageState
     /// Lazy proxy of a state source.
     /// The lazy state is mostly used when there is async loading that occurs before an inner (<see cref="StateArea"/>) can be initialized for the **current** page. 
     /// </summary>
-    [Bindable]
+    [Windows.UI.Xaml.Data.Bindable]
 	public class LazyEnumObservableSource : IEnumObservableSource
 	{
         private List<PropertyChangedEventHandler> _propertyChangedList = new List<PropertyChangedEventHandler>();

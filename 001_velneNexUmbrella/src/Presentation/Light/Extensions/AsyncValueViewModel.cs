@@ -11,7 +11,6 @@ using velneNex.Umbrella.Diagnostics.Eventing;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Observables;
-using velneNex.Umbrella.Presentation.Light.Commands;
 using velneNex.Umbrella.Services.Diagnostics;
 using velneNex.Umbrella.Web.Query.Cache;
 using Windows.UI.Xaml.Data;
@@ -25,7 +24,7 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 	[DebuggerDisplay("State='{CurrentState}', LastValue='{_value.PeekLastValue()}', Instance=#{InstanceNo}",
 		Name = "{Name,nq}")]
 	[DebuggerTypeProxy(typeof (AsyncValueViewModelDebuggerProxy))]
-	[Bindable]
+	[Windows.UI.Xaml.Data.Bindable]
 	public sealed class AsyncValueViewModel<TSource, TResult>
 		: IAsyncValueViewModel<TResult>
 		where TSource : class

@@ -34,5 +34,10 @@ namespace velneNex.Umbrella.Web.Query.Cache
 		/// Remove cached item and don't report results.
 		/// </summary>
 		Discard,
+
+		/// <summary>
+		/// The policy that the query was built with.
+		/// </summary>
+		Default = Inherit,
 	}
 }

@@ -9,7 +9,6 @@ using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
-using velneNex.Umbrella.Duende;
 using velneNex.Umbrella.Diagnostics.Eventing;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;

@@ -1,0 +1,6 @@
+namespace velneNex.Umbrella.Client.Commands
+{
+	public interface IAsyncCommand3 : IAsyncCommand2
+	{
+	}
+}

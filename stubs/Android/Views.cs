@@ -1,0 +1,97 @@
+/*
+ * Stand-in for the Android view tree, not the platform: a view knows its parent, and a view group
+ * holds its children. Nothing is drawn.
+ */
+using global::System.Collections.Generic;
+
+namespace Android.Views
+{
+	public class View : global::Java.Lang.Object
+	{
+		public ViewGroup Parent { get; internal set; }
+
+		/// <summary>
+		/// Called when the view joins the window's tree.
+		/// </summary>
+		protected internal virtual void OnAttachedToWindow()
+		{
+		}
+
+		/// <summary>
+		/// Called when the view leaves the window's tree.
+		/// </summary>
+		protected internal virtual void OnDetachedFromWindow()
+		{
+		}
+
+		internal bool IsAttachedToWindow { get; set; }
+	}
+
+	public class ViewGroup : View
+	{
+		private readonly List<View> _children = new List<View>();
+
+		public int ChildCount
+		{
+			get { return _children.Count; }
+		}
+
+		public View GetChildAt(int index)
+		{
+			return _children[index];
+		}
+
+		public void AddView(View child)
+		{
+			AddView(child, _children.Count);
+		}
+
+		public void AddView(View child, int index)
+		{
+			_children.Insert(index, child);
+			child.Parent = this;
+			if (IsAttachedToWindow)
+			{
+				Attach(child);
+			}
+		}
+
+		public void RemoveView(View child)
+		{
+			if (_children.Remove(child))
+			{
+				child.Parent = null;
+				if (child.IsAttachedToWindow)
+				{
+					Detach(child);
+				}
+			}
+		}
+
+		internal static void Attach(View view)
+		{
+			view.IsAttachedToWindow = true;
+			view.OnAttachedToWindow();
+			if (view is ViewGroup group)
+			{
+				foreach (var child in group._children.ToArray())
+				{
+					Attach(child);
+				}
+			}
+		}
+
+		internal static void Detach(View view)
+		{
+			view.IsAttachedToWindow = false;
+			view.OnDetachedFromWindow();
+			if (view is ViewGroup group)
+			{
+				foreach (var child in group._children.ToArray())
+				{
+					Detach(child);
+				}
+			}
+		}
+	}
+}
