@@ -32,6 +32,7 @@ namespace velneNex.Umbrella.Tests
 			Schedulers.Provider = new DefaultSchedulersProvider(Scheduler.Default);
 			Context.Publish<ISchedulers>(new GenericSchedulers(e => { }));
 			velneNex.Umbrella.Presentation.Light.ViewModelBaseConfiguration.RaiseViewEventsDefault = true;
+			velneNex.Umbrella.Conversion.ConversionExtensionsExtensions.RegisterFallbackStrategy<velneNex.Umbrella.Conversion.PrimitiveConversionStrategy>(velneNex.Umbrella.Extensions.ConversionExtensions.Extensions);
 		}
 
 		public static void Setup()
