@@ -23,6 +23,15 @@ namespace velneNex.Umbrella.Tests.Presentation
 			Assert.True(condition());
 		}
 
+		internal static async Task Until(Func<Task<bool>> condition)
+		{
+			for (var i = 0; i < 250 && !await condition(); i++)
+			{
+				await Task.Delay(20);
+			}
+			Assert.True(await condition());
+		}
+
 		private class Form : ViewModelBase
 		{
 			public readonly List<string> Written = new List<string>();
