@@ -1,15 +1,12 @@
-namespace velneNex.Umbrella.Presentation.StructuredContent
+namespace velneNex.Umbrella.Presentation.StructuredContent.Builders
 {
 	using Builders;
 	using Builder;
-	using Framework;
 	using Light;
 	using Fields;
 	using Extensions;
 	using Logging;
-	using Messages;
 	using Microsoft.Practices.ServiceLocation;
-	using Diagnostics.Contracts;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
@@ -19,7 +16,6 @@ namespace velneNex.Umbrella.Presentation.StructuredContent
 	using System.Reactive.Threading.Tasks;
 	using System.Threading;
 	using System.Threading.Tasks;
-	using Exceptions = Extensions.ExceptionExtensions;
 
 	internal partial class StructuredContentBuilder : StructuredContentGroupBuilder, IStructuredContentBuilder
 	{

@@ -22,7 +22,7 @@ using velneNex.Umbrella.Observables;
 
 namespace velneNex.Umbrella.Presentation.StructuredContent.Builders
 {
-	internal class StructuredContentBuilder : StructuredContentGroupBuilder, IStructuredContentBuilder
+	internal partial class StructuredContentBuilder : StructuredContentGroupBuilder, IStructuredContentBuilder
 	{
 		#region ContentSource (Class)
 

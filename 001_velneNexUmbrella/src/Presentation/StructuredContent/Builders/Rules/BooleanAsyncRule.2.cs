@@ -4,6 +4,7 @@ using System.Reactive.Threading.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
 using velneNex.Umbrella.Presentation.Light;
+using velneNex.Umbrella.Extensions;
 
 namespace velneNex.Umbrella.Presentation.StructuredContent.Builders.Rules
 {

@@ -52,7 +52,7 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders.Rules
 
 					return property.Value.Throttle(TimeSpan.FromMilliseconds(100), _scheduler)
 						.SelectManyDisposePrevious(x => _resultSubject.Take(1))
-						.Where(r => r != null && r.Level != RuleResultLevel.Success)
+						.Where(r => r != null && r.Level != RuleResultLevel.NotEvaluated)
 						.Subscribe(r => _resultSubject.OnNext(ValidationResult.NotEvaluatedResult), ex => this.Log().Error(property.Name, ex));
 
 				default:
@@ -71,7 +71,7 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders.Rules
 			if (!forced)
 			{
 				var currentResult = await _resultSubject.FirstAsync(ct);
-				if (currentResult != null && currentResult.Level != RuleResultLevel.Success)
+				if (currentResult != null && currentResult.Level != RuleResultLevel.NotEvaluated)
 				{
 					return currentResult;
 				}

@@ -4,7 +4,7 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders.Rules
 	{
 		internal static readonly IRuleValidationResult NotEvaluatedResult = new ValidationResult(RuleResultLevel.NotEvaluated, null);
 
-		internal ValidationResult(RuleResultLevel level, string message)
+		internal ValidationResult(RuleResultLevel level, string message = null)
 		{
 			Message = message;
 			Level = level;

@@ -1,0 +1,6 @@
+namespace velneNex.Umbrella.Presentation.StructuredContent.Builders
+{
+	public interface IStructuredContentFieldBuilder<T> : IStructuredContentFieldBuilder
+	{
+	}
+}

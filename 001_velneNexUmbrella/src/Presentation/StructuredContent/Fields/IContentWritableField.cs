@@ -1,0 +1,7 @@
+namespace velneNex.Umbrella.Presentation.StructuredContent.Fields
+{
+	public interface IContentWritableField : IContentReadableField
+	{
+		void SetNewValue(object value);
+	}
+}

@@ -1,0 +1,9 @@
+namespace velneNex.Umbrella.Presentation.StructuredContent
+{
+	public interface IRuleValidationResult
+	{
+		RuleResultLevel Level { get; }
+
+		string Message { get; }
+	}
+}
