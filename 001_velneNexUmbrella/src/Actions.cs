@@ -19,6 +19,11 @@ namespace velneNex.Umbrella
 			return action;
 		}
 
+		public static ActionAsync CreateAsync(ActionAsync action)
+		{
+			return action;
+		}
+
 		public static IDisposable ToDisposable(Action action)
 		{
 			return new DisposableAction(action);

@@ -8,6 +8,11 @@ namespace velneNex.Umbrella
 {
 	public static class Funcs
 	{
+		public static Func<T, TResult> Create<T, TResult>(Func<T, TResult> func)
+		{
+			return func;
+		}
+
 		/// <summary>
 		/// Calls the function on the first invocation only, then returns its result.
 		/// </summary>

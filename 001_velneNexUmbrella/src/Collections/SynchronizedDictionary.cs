@@ -46,6 +46,11 @@ namespace velneNex.Umbrella.Collections
         {
         }
 
+        public SynchronizedDictionary(IEqualityComparer<TKey> comparer)
+            : this(new Dictionary<TKey,TValue>(comparer))
+        {
+        }
+
         #region IDictionary<TKey,TValue> Members
 
         public void Add(TKey key, TValue value)

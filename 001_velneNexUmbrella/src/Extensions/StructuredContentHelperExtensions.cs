@@ -7,14 +7,6 @@ namespace velneNex.Umbrella.Extensions
 	public static class StructuredContentHelperExtensions
 	{
 		/// <summary>
-		/// The greatest of the items, or the default of the type when there is none.
-		/// </summary>
-		public static T MaxOrDefault<T>(this IEnumerable<T> items)
-		{
-			return items.Any() ? items.Max() : default(T);
-		}
-
-		/// <summary>
 		/// The index of the first item equal to the given one, or -1.
 		/// </summary>
 		public static int IndexOf<T>(this T[] items, T item)

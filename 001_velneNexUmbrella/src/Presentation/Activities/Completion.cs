@@ -12,8 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
-using velneNex.Umbrella.Presentation.Activities.Conditions;
-using velneNex.Umbrella.Presentation.Overlay;
 using velneNex.Umbrella.Threading;
 
 namespace velneNex.Umbrella.Presentation.Activities
@@ -39,7 +37,7 @@ namespace velneNex.Umbrella.Presentation.Activities
 		}
 
 		private readonly IScheduler _callbackScheduler;
-		private readonly AsyncLock _resultGate = new AsyncLock();
+		private readonly Threading.AsyncLock _resultGate = new Threading.AsyncLock();
 		private readonly TaskCompletionSource<object> _returnValue = new TaskCompletionSource<object>();
 		private readonly List<ActionAsync<object>> _completeCallbacks = new List<ActionAsync<object>>();
 		private readonly List<ActionAsync> _stopCallbacks = new List<ActionAsync>();

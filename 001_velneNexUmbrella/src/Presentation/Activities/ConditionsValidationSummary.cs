@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Presentation.Activities.Conditions;
 
 namespace velneNex.Umbrella.Presentation.Activities
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Threading;
 using System.Collections.Generic;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Data;
 
 namespace velneNex.Umbrella.Presentation.Activities
 {

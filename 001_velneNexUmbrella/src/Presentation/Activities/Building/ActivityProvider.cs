@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Presentation.Activities.Triggers;
 using velneNex.Umbrella.Presentation.Activities.Prerequisites;
 using velneNex.Umbrella.Presentation.Activities.ViewActivities;
 using velneNex.Umbrella.Presentation.Light;

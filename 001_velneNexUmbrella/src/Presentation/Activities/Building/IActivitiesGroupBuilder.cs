@@ -1,5 +1,3 @@
-using velneNex.Umbrella.Data;
-
 namespace velneNex.Umbrella.Presentation.Activities.Building
 {
 	public interface IActivitiesGroupBuilder

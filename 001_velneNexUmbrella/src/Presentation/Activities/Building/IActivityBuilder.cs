@@ -1,5 +1,4 @@
 using System;
-using velneNex.Umbrella.Data;
 using velneNex.Umbrella.Presentation.Activities.Prerequisites;
 
 namespace velneNex.Umbrella.Presentation.Activities.Building

@@ -1,14 +1,12 @@
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Collections;
 using velneNex.Umbrella.Logging;
-using velneNex.Umbrella.Presentation.Activities.Conditions;
 using System.Diagnostics;
 using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using velneNex.Umbrella.Presentation.Activities.Conditions.ViewActivity;
 
 namespace velneNex.Umbrella.Presentation.Activities.ViewActivities
 {

@@ -1,0 +1,6 @@
+namespace velneNex.Umbrella.Presentation.Activities.Prerequisites
+{
+	public class ConditionProvider : IConditionProvider
+	{
+	}
+}
