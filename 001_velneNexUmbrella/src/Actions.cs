@@ -9,6 +9,8 @@ namespace velneNex.Umbrella
 	{
 		public static readonly Action Null = () => { };
 
+		public static readonly ActionAsync NullAsync = ct => System.Threading.Tasks.Task.CompletedTask;
+
 		public static Action Create(Action action)
 		{
 			return action;

@@ -68,6 +68,13 @@ namespace Android.Views
 			}
 		}
 
+		internal void MoveView(int oldIndex, int newIndex)
+		{
+			var child = _children[oldIndex];
+			_children.RemoveAt(oldIndex);
+			_children.Insert(newIndex, child);
+		}
+
 		internal static void Attach(View view)
 		{
 			view.IsAttachedToWindow = true;
@@ -93,5 +100,16 @@ namespace Android.Views
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// The window manager service of a context.
+	/// </summary>
+	public interface IWindowManager
+	{
+	}
+
+	internal class WindowManager : global::Java.Lang.Object, IWindowManager
+	{
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reactive.Disposables;
 
 namespace velneNex.Umbrella.Extensions
@@ -29,6 +30,25 @@ namespace velneNex.Umbrella.Extensions
 		public static void SafeDispose(this IDisposable disposable)
 		{
 			disposable?.Dispose();
+		}
+
+		/// <summary>
+		/// Disposes all the items, logging (instead of throwing) the errors.
+		/// </summary>
+		public static void DisposeAllOrLog<T>(this IEnumerable<T> items, string message)
+			where T : IDisposable
+		{
+			foreach (var item in items)
+			{
+				try
+				{
+					item?.Dispose();
+				}
+				catch (Exception e)
+				{
+					typeof(DisposableExtensions).Log().Error(message, e);
+				}
+			}
 		}
 	}
 }

@@ -76,12 +76,22 @@ namespace velneNex.Umbrella.Extensions
 		/// <summary>
 		/// Removes the items that match the predicate.
 		/// </summary>
-		public static void Remove<T>(this ICollection<T> items, Func<T, bool> predicate)
+		public static int Remove<T>(this ICollection<T> items, Func<T, bool> predicate)
 		{
-			foreach (var item in items.Where(predicate).ToArray())
+			var removed = items.Where(predicate).ToArray();
+			foreach (var item in removed)
 			{
 				items.Remove(item);
 			}
+			return removed.Length;
+		}
+
+		/// <summary>
+		/// Runs all the actions at once, and completes when they all have.
+		/// </summary>
+		public static global::System.Threading.Tasks.Task RunAll(this IEnumerable<ActionAsync> actions, global::System.Threading.CancellationToken ct)
+		{
+			return global::System.Threading.Tasks.Task.WhenAll(actions.Select(action => action(ct)));
 		}
 
 		public static object[] ToObjectArray(this IEnumerable items)

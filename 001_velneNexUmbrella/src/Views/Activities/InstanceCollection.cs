@@ -68,7 +68,7 @@ namespace velneNex.Umbrella.Views.Activities
 
 			lock (_instances)
 			{
-				foreach (var instance in instances)
+				foreach (ViewActivityInstance instance in instances)
 				{
 					var i = _instances.IndexOf(instance);
 					if (i >= 0)

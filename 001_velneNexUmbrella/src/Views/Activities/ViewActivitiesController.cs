@@ -205,7 +205,7 @@ namespace velneNex.Umbrella.Views.Activities
 			}
 
 			await Task.WhenAll(removed.Select(a =>
-				a.Stop(_localCancellation.Token, forceKill: true)
+				a.Stop(_localCancellation.Token, force: true)
 			));
 			DisposableExtensions.DisposeAllOrLog(removed, "Failed to dispose an instance"); // force dispose
 

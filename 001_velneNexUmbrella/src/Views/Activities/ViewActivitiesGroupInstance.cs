@@ -34,7 +34,7 @@ namespace velneNex.Umbrella.Views.Activities
 		private readonly IViewModelFactory _factory;
 		private readonly IScheduler _backgroundScheduler;
 
-		private readonly AsyncLock _launchGate = new AsyncLock();
+		private readonly Threading.AsyncLock _launchGate = new Threading.AsyncLock();
 		private readonly SynchronizedDictionary<string, InstanceCollection> _instanceCollections = new SynchronizedDictionary<string, InstanceCollection>(StringComparer.OrdinalIgnoreCase);
 		private readonly Dictionary<ViewActivityInstance, IDisposable> _activeInstances = new Dictionary<ViewActivityInstance, IDisposable>();
 

@@ -12,7 +12,6 @@ using velneNex.Umbrella.Presentation.Activities.ViewActivities;
 using velneNex.Umbrella.Presentation.Light;
 using velneNex.Umbrella.Views.Activities.Layouting;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Presentation.Activities.ViewActivities.Groups;
 using velneNex.Umbrella.Activities.ViewActivities;
 using Android.Views;
 using velneNex.Umbrella.Threading;
@@ -26,9 +25,9 @@ namespace velneNex.Umbrella.Views.Activities
 {
 	internal class ViewActivityInstance : IViewActivityInstance, ILayoutable, IDisposable
 	{
-		private readonly AsyncLock _instanceGate = new AsyncLock();
-		private readonly AsyncLock _viewModelGate = new AsyncLock();
-		private readonly AsyncLock _completionGate = new AsyncLock();
+		private readonly Threading.AsyncLock _instanceGate = new Threading.AsyncLock();
+		private readonly Threading.AsyncLock _viewModelGate = new Threading.AsyncLock();
+		private readonly Threading.AsyncLock _completionGate = new Threading.AsyncLock();
 		private readonly ReplayOneSubject<LayoutableState> _layoutableState;
 		private readonly AsyncReference<LayoutableView> _view;
 		private readonly SingleAssignmentDisposable _instanceConditions = new SingleAssignmentDisposable();

@@ -15,7 +15,10 @@ using velneNex.Umbrella.Collections;
 
 namespace velneNex.Umbrella.Presentation.Activities.Building
 {
-	public class ActivityProvider : IActivityProvider
+	/// <summary>
+	/// Creates the activities and their groups, and is the registry in which the controller finds them.
+	/// </summary>
+	public class ActivityProvider : IActivityProvider, IViewActivityRegistry
 	{
 		readonly SynchronizedDictionary<string, IActivity> _activities = new SynchronizedDictionary<string, IActivity>(StringComparer.OrdinalIgnoreCase);
 		readonly SynchronizedDictionary<string, IActivitiesGroup> _groups = new SynchronizedDictionary<string, IActivitiesGroup>(StringComparer.OrdinalIgnoreCase);
@@ -29,6 +32,21 @@ namespace velneNex.Umbrella.Presentation.Activities.Building
 		{
 			return (IViewActivitiesGroup)_groups.GetOrAdd(name, n => { var builder = factory(); builder.Name = n; return builder.Build(); });
 		}
+
+		public ViewActivityInfos GetActivity(string name)
+			=> FindActivity(name) ?? throw new KeyNotFoundException("There is no view activity named '{0}' in a group.".InvariantCultureFormat(name));
+
+		public ViewActivityInfos FindActivity(string name)
+			=> Find(item => item.Activity.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+
+		public ViewActivityInfos GetHomeActivity()
+			=> Find(item => item.Activity.IsHome()) ?? throw new InvalidOperationException("There is no home view activity in a group.");
+
+		private ViewActivityInfos Find(Func<ViewActivitiesGroupItem, bool> predicate)
+			=> _groups.Values
+				.OfType<IViewActivitiesGroup>()
+				.SelectMany(group => group.Activities.Where(predicate).Select(item => new ViewActivityInfos(group, item)))
+				.FirstOrDefault();
 	}
 
 	public static class ActivityProviderExtensions
@@ -69,6 +87,16 @@ namespace velneNex.Umbrella.Presentation.Activities.Building
 
 		public string Name { get; set; }
 
+		/// <summary>
+		/// Gets or sets whether the activity is the home one.
+		/// </summary>
+		public bool IsHome { get; set; }
+
+		/// <summary>
+		/// Gets or sets whether the activity clears the others (but the home one) when it is started.
+		/// </summary>
+		public bool IsTop { get; set; }
+
 		public void AddPrerequisite(IActivityPrerequisite prerequisite)
 		{
 			_prerequisites.Add(prerequisite);
@@ -81,7 +109,7 @@ namespace velneNex.Umbrella.Presentation.Activities.Building
 
 		IActivity IActivityBuilder.Build()
 		{
-			var activity = new ViewActivity(Name, _viewModelType, _prerequisites.ToArray(), _dependencies.ToArray());
+			var activity = new ViewActivity(Name, _viewModelType, _prerequisites.ToArray(), _dependencies.ToArray(), IsHome, IsTop);
 
 			_buildActions.ForEach(action => action(activity));
 

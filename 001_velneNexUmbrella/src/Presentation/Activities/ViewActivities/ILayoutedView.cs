@@ -1,3 +1,5 @@
+using System;
+
 namespace velneNex.Umbrella.Presentation.Activities.ViewActivities
 {
 	/// <summary>
@@ -5,5 +7,9 @@ namespace velneNex.Umbrella.Presentation.Activities.ViewActivities
 	/// </summary>
 	public interface ILayoutedView
 	{
+		/// <summary>
+		/// Gets the current state of the view, and observes its changes.
+		/// </summary>
+		IObservable<LayoutedState> GetAndObserveState();
 	}
 }

@@ -22,5 +22,15 @@ namespace velneNex.Umbrella.Presentation.Activities.ViewActivities
 		/// Gets the activities this one depends on.
 		/// </summary>
 		IEnumerable<IViewActivity> Dependencies { get; }
+
+		/// <summary>
+		/// Indicates whether this is the home activity, which stays at the bottom of the stack.
+		/// </summary>
+		bool IsHome();
+
+		/// <summary>
+		/// Indicates whether this activity clears the others (but the home one) when it is started.
+		/// </summary>
+		bool IsTop();
 	}
 }

@@ -7,8 +7,13 @@ namespace velneNex.Umbrella.Presentation.Activities.ViewActivities
 {
 	public sealed class ViewActivity : IActivity, IViewActivity
 	{
-		public ViewActivity(string name, Type viewModel, IActivityPrerequisite[] prerequisites, IViewActivity[] dependencies)
+		private readonly bool _isHome;
+		private readonly bool _isTop;
+
+		public ViewActivity(string name, Type viewModel, IActivityPrerequisite[] prerequisites, IViewActivity[] dependencies, bool isHome = false, bool isTop = false)
 		{
+			_isHome = isHome;
+			_isTop = isTop;
 			Name = name;
 			ViewModel = viewModel;
 			Prerequisites = prerequisites;
@@ -24,6 +29,10 @@ namespace velneNex.Umbrella.Presentation.Activities.ViewActivities
 		public IEnumerable<IActivityPrerequisite> Prerequisites { get; }
 
 		public IEnumerable<IViewActivity> Dependencies { get; }
+
+		public bool IsHome() => _isHome;
+
+		public bool IsTop() => _isTop;
 
 		public override bool Equals(object obj) => (obj is ViewActivity comparedTo) && Name.Equals(comparedTo.Name, StringComparison.OrdinalIgnoreCase);
 		public override int GetHashCode() => Name.GetHashCode();

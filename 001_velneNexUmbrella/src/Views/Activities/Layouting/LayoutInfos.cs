@@ -4,7 +4,7 @@ using velneNex.Umbrella.Activities.ViewActivities;
 
 namespace velneNex.Umbrella.Views.Activities.Layouting
 {
-	public class LayoutInfos : ILayoutBuilder
+	public class LayoutInfos
 	{
 		public LayoutInfos()
 		{

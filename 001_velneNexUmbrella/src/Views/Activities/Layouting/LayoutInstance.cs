@@ -1,4 +1,3 @@
-using velneNex.Umbrella.Exceptions;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Observables;
@@ -22,7 +21,7 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 {
 	internal class LayoutInstance : IDisposable
 	{
-		private readonly AsyncLock _layoutGate = new AsyncLock();
+		private readonly Threading.AsyncLock _layoutGate = new Threading.AsyncLock();
 		private readonly ReplayOneSubject<ViewActivitiesStack> _observeStack;
 		private readonly SingleAssignmentDisposable _layoutedViewsChangedSubscription = new SingleAssignmentDisposable();
 		private readonly List<LayoutStackItem> _stack = new List<LayoutStackItem>();

@@ -7,5 +7,6 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 	{
 		Default = 1 << 0,
 		Valid = 1 << 0,
+		Idle = 1 << 1,
 	}
 }

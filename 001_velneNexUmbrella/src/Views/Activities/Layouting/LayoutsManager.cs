@@ -6,7 +6,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
-using velneNex.Umbrella.Client.Collections;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Presentation.Activities.ViewActivities;
@@ -87,7 +86,7 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 			{
 				await Task.WhenAll(
 					from kvp in alteredLayouts
-					select kvp.Key.Update(ct, instanceInLayout: null, additionals: null, toRemove: kvp.Value, shouldUsePageTransitions: usePageTransisitions)
+					select kvp.Key.Update(ct, main: null, additionals: null, toRemove: kvp.Value, usePageTransitions: usePageTransisitions)
 				);
 			}
 			else
@@ -97,7 +96,7 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 					instance,
 					additionals: additionals.Safe().Where(a => mainLayout.IsALayoutOf(a)).ToArray(),
 					toRemove: alteredLayouts.GetValueOrDefaultAndRemove(mainLayout),
-					shouldUsePageTransitions: usePageTransisitions
+					usePageTransitions: usePageTransisitions
 				);
 
 				await Task.WhenAll(alteredLayouts.Select(kvp => kvp.Key.Update(ct, null, null, kvp.Value, usePageTransisitions)).ToArray().Concat(otherLayoutsUpdate));

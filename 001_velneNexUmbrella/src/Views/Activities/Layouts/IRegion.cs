@@ -4,7 +4,6 @@ namespace velneNex.Umbrella.Views.Activities.Layouts
 {
 	using System;
 	using Windows.UI.Xaml;
-	using DP = Windows.UI.Xaml.DependencyProperty;
 
 	public interface IRegion
 	{

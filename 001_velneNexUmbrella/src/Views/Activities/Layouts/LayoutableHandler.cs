@@ -25,7 +25,7 @@ namespace velneNex.Umbrella.Views.Activities.Layouts
 		private readonly RegionHandler _region;
 		private readonly SerialDisposable _obfuscation = new SerialDisposable();
 		private readonly SingleAssignmentDisposable _layoutedObservableRegistration = new SingleAssignmentDisposable();
-		private readonly ReplayOneSubject<bool> _destroying = new ReplayOneSubject<bool>(Scheduler.Immediate);
+		private readonly ReplayOneSubject<bool> _destroying = new ReplayOneSubject<bool>(Scheduler.Immediate, false);
 		private IViewReference<Android.Views.View> _viewReference;
 		private ILayoutableView _view;
 		private bool _isDestroyed;
@@ -140,7 +140,7 @@ namespace velneNex.Umbrella.Views.Activities.Layouts
 					state |= LayoutedState.Locked;
 			}
 
-			if (regionState == RegionState.Visible
+			if (regionState == RegionState.Primary
 				&& _region.IsTop(this))
 			{
 				state |= LayoutedState.Primary;

@@ -11,7 +11,6 @@ using velneNex.Umbrella.Views.Activities.Layouting;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using velneNex.Umbrella.Views.Extensions;
 using velneNex.Umbrella.Logging;
 
 namespace velneNex.Umbrella.Views.Activities.Layouts

@@ -7,7 +7,6 @@ using Windows.UI.Xaml;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Views.Services.ViewPresenters;
 
-using Binding = Uno.UI.Data.Binding;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation.Activities.ViewActivities;
 using System;

@@ -8,7 +8,6 @@ using velneNex.Umbrella;
 using velneNex.Umbrella.Collections;
 using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Patterns.Pooling;
-using velneNex.Umbrella.Reactive;
 using velneNex.Umbrella.Extensions;
 using Android.Views;
 

@@ -12,7 +12,6 @@ using System.Drawing;
 using System.Linq;
 using Android.Content.Res;
 using Android.Runtime;
-using Android.Util;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Observables;

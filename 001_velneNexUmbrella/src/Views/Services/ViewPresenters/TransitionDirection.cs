@@ -5,5 +5,6 @@ namespace velneNex.Umbrella.Views.Services.ViewPresenters
 		Unknown,
 		Forward,
 		Backward,
+		Stay,
 	}
 }

@@ -26,7 +26,7 @@ namespace velneNex.Umbrella.Views.Services.ViewPresenters
 		public string Value { get; }
 
 		public int CompareTo(IViewId other)
-			=> _priority;
+			=> _priority.CompareTo((other as ViewId)?._priority ?? 0);
 
 		#endregion
 	}

@@ -45,7 +45,7 @@ namespace velneNex.Umbrella.Presentation.Activities.Common.Diagnostics
 				.GetAndObserveStack(200)
 				.Select(stack => ToInstanceViewModels(stack)
 					.GroupBy(vm => vm.Instance.View.WindowId)
-					.Select(activities => CreateItemViewModel(() => new WindowViewModel(activities, stack.DefaultWindow)))
+					.Select(activities => this.CreateItemViewModel(() => new WindowViewModel(activities, stack.DefaultWindow)))
 					.OrderBy(vm => vm.Title)
 					.ToArray());
 		}
@@ -62,7 +62,7 @@ namespace velneNex.Umbrella.Presentation.Activities.Common.Diagnostics
 				.Distinct()
 				.Select(instance =>
 					cached.GetValueOrDefaultAndRemove(instance)
-					?? CreateItemViewModel(() => new ActivityInstanceViewModel(instance)))
+					?? this.CreateItemViewModel(() => new ActivityInstanceViewModel(instance)))
 				.Do(vm =>
 				{
 					vm.IsVisible.Value.OnNext(stack.GlobalVisibles.Contains(vm.Instance));
@@ -100,6 +100,8 @@ namespace velneNex.Umbrella.Presentation.Activities.Common.Diagnostics
 			}
 
 			public string Title { get; }
+
+			public IEnumerable<ActivityInstanceViewModel> Activities => _activities;
 		}
 
 		public class ActivityInstanceViewModel : ViewModelBase
@@ -131,7 +133,7 @@ namespace velneNex.Umbrella.Presentation.Activities.Common.Diagnostics
 						.Attach(IsActive, () => false)
 
 						.Attach(Layoutable, GetAndObserveLayoutable)
-						.Attach(Layouted, () => instance.GetAndObserveView().Select(v => CreateItemViewModel(() => new LayoutedViewViewModel(v))))
+						.Attach(Layouted, () => instance.GetAndObserveView().Select(v => this.CreateItemViewModel(() => new LayoutedViewViewModel(v))))
 
 					));
 			}
