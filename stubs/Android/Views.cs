@@ -6,7 +6,7 @@ using global::System.Collections.Generic;
 
 namespace Android.Views
 {
-	public class View : global::Java.Lang.Object
+	public partial class View : global::Java.Lang.Object
 	{
 		public ViewGroup Parent { get; internal set; }
 
@@ -27,7 +27,7 @@ namespace Android.Views
 		internal bool IsAttachedToWindow { get; set; }
 	}
 
-	public class ViewGroup : View
+	public partial class ViewGroup : View
 	{
 		private readonly List<View> _children = new List<View>();
 

@@ -33,11 +33,26 @@ namespace Windows.UI.Xaml
 		IFrameworkElement FindName(string name);
 	}
 
-	public class FrameworkElement : ViewGroup, IFrameworkElement, DependencyObject
+	public partial class FrameworkElement : ViewGroup, IFrameworkElement, DependencyObject
 	{
 		public string Name { get; set; }
 
-		public object DataContext { get; set; }
+		public object DataContext
+		{
+			get { return _dataContext; }
+			set
+			{
+				var changed = !Equals(_dataContext, value);
+				_dataContext = value;
+				if (changed)
+				{
+					ApplyBindings();
+					OnDataContextChanged();
+				}
+			}
+		}
+
+		private object _dataContext;
 
 		public event RoutedEventHandler Loaded;
 
@@ -45,11 +60,13 @@ namespace Windows.UI.Xaml
 
 		protected internal override void OnAttachedToWindow()
 		{
+			OnLoaded();
 			Loaded?.Invoke(this, new RoutedEventArgs());
 		}
 
 		protected internal override void OnDetachedFromWindow()
 		{
+			OnUnloaded();
 			Unloaded?.Invoke(this, new RoutedEventArgs());
 		}
 

@@ -19,7 +19,7 @@ namespace Windows.UI.Xaml.Controls
 		public UIElementCollection Children { get; }
 	}
 
-	public class UIElementCollection : IEnumerable<View>
+	public partial class UIElementCollection : IEnumerable<View>
 	{
 		private readonly ViewGroup _owner;
 

@@ -82,6 +82,14 @@ namespace velneNex.Umbrella.Extensions
 		}
 
 		/// <summary>
+		/// The function which keeps the result of its first call.
+		/// </summary>
+		public static Func<T> AsMemoized<T>(this Func<T> func)
+		{
+			return Funcs.CreateMemoized(func);
+		}
+
+		/// <summary>
 		/// The function which keeps the result of its first call for each parameter (calls are locked).
 		/// </summary>
 		public static Func<T, TResult> AsLockedMemoized<T, TResult>(this Func<T, TResult> func)

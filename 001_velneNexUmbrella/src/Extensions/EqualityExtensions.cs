@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -9,6 +10,16 @@ namespace velneNex.Umbrella.Extensions
 		public static EqualityExtensionPoint<T> Equality<T>(this T value)
 		{
 			return new EqualityExtensionPoint<T>(value);
+		}
+
+		/// <summary>
+		/// True when both sequences have the same length and their items are equal two by two by the comparer.
+		/// </summary>
+		public static bool Equal(this EqualityExtensionPoint<IEnumerable> point, IEnumerable other, Func<object, object, bool> comparer)
+		{
+			var left = point.ExtendedValue.Cast<object>().ToList();
+			var right = other.Cast<object>().ToList();
+			return left.Count == right.Count && left.Zip(right, comparer).All(equal => equal);
 		}
 	}
 

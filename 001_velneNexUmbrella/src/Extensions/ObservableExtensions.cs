@@ -45,6 +45,14 @@ namespace velneNex.Umbrella.Extensions
 	/// </example>
 	public static class ObservableExtensions
 	{
+		/// <summary>
+		/// Observes the notifications on the given (event loop) scheduler, one after another.
+		/// </summary>
+		public static IObservable<T> ObserveOnEventLoop<T>(this IObservable<T> source, IScheduler scheduler)
+		{
+			return source.ObserveOn(scheduler);
+		}
+
 		#region Synchronous helpers transforms similar to LINQ
 
 		/// <summary>

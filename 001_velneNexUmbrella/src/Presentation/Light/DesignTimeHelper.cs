@@ -11,5 +11,13 @@ namespace velneNex.Umbrella.Presentation.Light
 		{
 			get { return CoreDispatcher.Main.HasThreadAccess; }
 		}
+
+		/// <summary>
+		/// False: the code never runs inside a designer here.
+		/// </summary>
+		public static bool IsInDesignTool
+		{
+			get { return false; }
+		}
 	}
 }

@@ -1,11 +1,9 @@
 using System.Drawing;
 using System.Reactive.Concurrency;
-using Android.OS;
 using velneNex.Umbrella.Views.Extensions;
 using velneNex.Umbrella.Views.Services;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
-using Windows.UI.Xaml.Media.Animation;
 
 namespace velneNex.Umbrella.Views.Controls
 {

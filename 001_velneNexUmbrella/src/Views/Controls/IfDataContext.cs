@@ -156,7 +156,7 @@ namespace velneNex.Umbrella.Views.Controls
 								this.Log().Error("WaitUntilReady-Subscription", ex);
 							},
 							() => { },
-							SubscribeToElementOptions.DisposeOnLoad | SubscribeToElementOptions.DisposeOnUnload);
+							SubscribeToElementOptions.DetectIsLoaded);
 
 				}
 				else if (waitable2 != null)

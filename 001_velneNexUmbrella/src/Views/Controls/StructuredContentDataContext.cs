@@ -27,7 +27,7 @@ namespace velneNex.Umbrella.Views.Controls
 	/// <summary>
 	/// A binding context that allows to extract field properties and observes any validation errors.
 	/// </summary>
-	[Bindable]
+	[Windows.UI.Xaml.Data.Bindable]
 	public sealed class StructuredContentDataContext : IDisposable, INotifyPropertyChanged
 	{
 		/// <summary>

@@ -338,7 +338,7 @@ namespace velneNex.Umbrella.Views.Controls
 							{
 								groupSubscriptions.Remove(oldSubscription);
 							}
-							GetIndexPositions(oldControl).Maybe(s => s.Dispose());
+							GetIndexPositions(oldControl).Maybe(s => (s as IDisposable)?.Dispose());
 							_pool.ReleaseTemplateInstance(oldControl);
 						}
 

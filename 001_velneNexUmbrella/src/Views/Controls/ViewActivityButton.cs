@@ -48,11 +48,11 @@ namespace velneNex.Umbrella.Views.Controls
 		{
 			ViewActivityButton viewActivityButton = d as ViewActivityButton;
 			string text = args.NewValue as string;
-			viewActivityButton.SetBinding(ButtonBase.CommandProperty, new Binding
+			viewActivityButton.SetBinding(ButtonBase.CommandProperty, new Windows.UI.Xaml.Data.Binding
 			{
 				Path = new PropertyPath("[{0}{1}]".InvariantCultureFormat(ViewActivityPropertiesProvider.ShowCommandPrefix, text))
 			});
-			viewActivityButton.SetBinding(IsVisibleProperty, new Binding
+			viewActivityButton.SetBinding(IsVisibleProperty, new Windows.UI.Xaml.Data.Binding
 			{
 				Path = new PropertyPath("[{0}{1}]".InvariantCultureFormat(ViewActivityPropertiesProvider.IsVisiblePrefix, text))
 			});

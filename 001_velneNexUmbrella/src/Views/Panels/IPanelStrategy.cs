@@ -7,7 +7,6 @@ namespace velneNex.Umbrella.Views.Panels
 	using System.Drawing;
 	using Windows.UI.Xaml;
 	using Windows.UI.Xaml.Controls;
-	using Colors = Windows.UI.Colors;
 	using View = global::Android.Views.View;
 
 	public interface IPanelStrategy

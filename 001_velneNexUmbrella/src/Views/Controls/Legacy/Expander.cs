@@ -9,7 +9,6 @@ namespace velneNex.Umbrella.Views.Controls.Legacy
 	using Windows.Foundation;
 	using Windows.UI.Xaml;
 	using Windows.UI.Xaml.Controls;
-	using Windows.UI.Xaml.Automation.Peers;
 
 	public class Expander : ContentControl
 	{
