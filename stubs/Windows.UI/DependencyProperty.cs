@@ -2,7 +2,8 @@
  * Stand-in for the dependency properties of Uno, not the platform: a property is registered with
  * its owner and default value, each object keeps its own values, and setting a different value
  * calls the property's changed callback. DependencyObject is an interface, as in Uno on Android;
- * GetValue, SetValue and ClearValue are extensions on it.
+ * GetValue, SetValue and ClearValue are extensions on it, and on any object (values are kept for
+ * plain objects too).
  */
 using global::System;
 using global::System.Collections.Generic;
@@ -82,10 +83,10 @@ namespace Windows.UI.Xaml
 
 	public static class DependencyObjectExtensions
 	{
-		private static readonly ConditionalWeakTable<IDependencyObject, Dictionary<DependencyProperty, object>> _values =
-			new ConditionalWeakTable<IDependencyObject, Dictionary<DependencyProperty, object>>();
+		private static readonly ConditionalWeakTable<object, Dictionary<DependencyProperty, object>> _values =
+			new ConditionalWeakTable<object, Dictionary<DependencyProperty, object>>();
 
-		public static object GetValue(this IDependencyObject instance, DependencyProperty property)
+		public static object GetValue(this object instance, DependencyProperty property)
 		{
 			var values = _values.GetOrCreateValue(instance);
 			lock (values)
@@ -94,7 +95,7 @@ namespace Windows.UI.Xaml
 			}
 		}
 
-		public static void SetValue(this IDependencyObject instance, DependencyProperty property, object value)
+		public static void SetValue(this object instance, DependencyProperty property, object value)
 		{
 			var values = _values.GetOrCreateValue(instance);
 			object oldValue;
@@ -109,7 +110,7 @@ namespace Windows.UI.Xaml
 			}
 		}
 
-		public static void ClearValue(this IDependencyObject instance, DependencyProperty property)
+		public static void ClearValue(this object instance, DependencyProperty property)
 		{
 			var values = _values.GetOrCreateValue(instance);
 			bool had;

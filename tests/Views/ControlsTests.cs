@@ -1,7 +1,12 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading.Tasks;
+using velneNex.Umbrella.Presentation.Light;
 using velneNex.Umbrella.Presentation.Light.Extensions;
+using velneNex.Umbrella.Presentation.StructuredContent;
+using velneNex.Umbrella.Presentation.StructuredContent.Builders;
 using velneNex.Umbrella.Views.Controls;
 using velneNex.Umbrella.Web.Query.Cache;
 using Windows.UI.Core;
@@ -67,6 +72,59 @@ namespace velneNex.Umbrella.Tests.Views
 			vm.States.OnNext(new AsyncValueState(AsyncValueDataState.Empty));
 			Drain();
 			Assert.Equal(new[] { Visibility.Collapsed, Visibility.Collapsed, Visibility.Collapsed, Visibility.Visible, Visibility.Collapsed }, visibilities());
+			TestApp.OnUIThread(() => Window.Current.Content = null);
+		}
+	
+		private class Person : ViewModelBase
+		{
+			public Person()
+			{
+				Build(vmb => vmb
+					.Properties(pb => pb.Attach("Name", () => "Al").Attach("City", () => "Oslo"))
+					.StructuredContent(Form, sc => sc.Template("Form")
+						.Field(Name).Label("Name").Template("Text").Required("Name is required", 1)
+						.Field(City).Label("City").Template("Text")));
+			}
+
+			public IDynamicProperty<IStructuredContentSource> Form => this.GetProperty<IStructuredContentSource>();
+
+			public IDynamicProperty<string> Name => this.GetProperty<string>();
+
+			public IDynamicProperty<string> City => this.GetProperty<string>();
+		}
+
+		private static async Task Until(Func<bool> condition)
+		{
+			for (var i = 0; i < 100 && !TestApp.OnUIThread(condition); i++)
+			{
+				await Task.Delay(50);
+			}
+			Assert.True(TestApp.OnUIThread(condition));
+		}
+
+		[Fact]
+		public async Task StructuredContentPresenter_shows_a_form_and_writes_its_fields()
+		{
+			TestApp.Setup();
+			var person = new Person { ServiceLocator = TestApp.Context };
+			var source = await person.Form.Value.Where(x => x != null).FirstAsync().Timeout(TimeSpan.FromSeconds(5));
+			var root = new ContentControl { Name = "PART_Root" };
+			var presenter = TestApp.OnUIThread(() =>
+			{
+				var p = new StructuredContentPresenter { DataTemplateLocator = n => new DataTemplate(() => n == "Form" ? new Panel() : new FrameworkElement()) };
+				p.Source = source;
+				p.AddView(root);
+				Window.Current.Content = p;
+				return p;
+			});
+			Func<StructuredContentDataContext[]> fields = () => ((Panel)root.Content).Children.Select(c => (StructuredContentDataContext)((FrameworkElement)c).DataContext).ToArray();
+			await Until(() => fields().Length == 2 && "Oslo".Equals(fields()[1].Value));
+			Assert.Equal(new[] { "Name/Name/Al", "City/City/Oslo" }, TestApp.OnUIThread(() => fields().Select(f => f.Name + "/" + f.Label + "/" + f.Value).ToArray()));
+
+			TestApp.OnUIThread(() => fields()[1].Value = "Rome");
+			await Until(() => "Rome".Equals(person["City"]));
+			TestApp.OnUIThread(() => fields()[0].Value = "");
+			await Until(() => fields()[0].Errors.Contains("Name is required"));
 			TestApp.OnUIThread(() => Window.Current.Content = null);
 		}
 	}
