@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -8,6 +13,8 @@ using velneNex.Umbrella.Presentation.Light.Extensions;
 using velneNex.Umbrella.Presentation.StructuredContent;
 using velneNex.Umbrella.Presentation.StructuredContent.Builders;
 using velneNex.Umbrella.Views.Controls;
+using velneNex.Umbrella.Views.Panels;
+using velneNex.Umbrella.Views.UI.Xaml.Controls.Legacy;
 using velneNex.Umbrella.Web.Query.Cache;
 using Windows.UI.Core;
 using Windows.UI.Xaml;
@@ -125,6 +132,100 @@ namespace velneNex.Umbrella.Tests.Views
 			await Until(() => "Rome".Equals(person["City"]));
 			TestApp.OnUIThread(() => fields()[0].Value = "");
 			await Until(() => fields()[0].Errors.Contains("Name is required"));
+			TestApp.OnUIThread(() => Window.Current.Content = null);
+		}
+	
+		private class Waitable : IWaitable
+		{
+			public readonly Subject<Unit> Ready = new Subject<Unit>();
+
+			public IObservable<Unit> WaitUntilReady => Ready;
+		}
+
+		private class Strategy : IPanelStrategy
+		{
+			public StrategyBasedPanel AttachedTo;
+
+			public IDisposable Attach(StrategyBasedPanel panel)
+			{
+				AttachedTo = panel;
+				return Disposable.Create(() => AttachedTo = null);
+			}
+
+			public SizeF Measure(StrategyBasedPanel parent, IEnumerable<Android.Views.View> children, SizeF availableSize) => availableSize;
+
+			public SizeF Arrange(StrategyBasedPanel parent, IEnumerable<Android.Views.View> children, SizeF finalSize) => finalSize;
+		}
+
+		private static T Loaded<T>(T element, params FrameworkElement[] parts) where T : FrameworkElement
+		{
+			foreach (var part in parts)
+			{
+				element.AddView(part);
+			}
+			Window.Current.Content = element;
+			return element;
+		}
+
+		[Fact]
+		public async Task Controls_follow_their_properties()
+		{
+			TestApp.Setup();
+			var template = new DataTemplate(() => new Border());
+			TestApp.OnUIThread(() =>
+			{
+				var first = Loaded(new DataTemplatePool { PoolName = "p", PooledDataTemplate = template });
+				var pooled = first.Content;
+				Window.Current.Content = null;
+				Assert.Same(pooled, Loaded(new DataTemplatePool { PoolName = "p", PooledDataTemplate = template }).Content);
+
+				foreach (var expander in new ContentControl[] { new Expander(), new ShowMore() })
+				{
+					Loaded(expander);
+					Assert.Equal("Closed", VisualStateManager.GetCurrentState(expander));
+					expander.SetValue(expander is Expander ? Expander.IsOpenedProperty : ShowMore.IsOpenedProperty, true);
+					Assert.Equal("Opened", VisualStateManager.GetCurrentState(expander));
+				}
+
+				var picker = Loaded(new WatermarkedDatePicker { PlaceholderDate = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero) });
+				Assert.Equal("PlaceholderVisible", VisualStateManager.GetCurrentState(picker));
+				picker.Date = new DateTimeOffset(2020, 1, 1, 0, 0, 0, TimeSpan.Zero);
+				Assert.Equal("PlaceholderInvisible", VisualStateManager.GetCurrentState(picker));
+
+				var show = new velneNex.Umbrella.Presentation.DelegateCommand(() => { });
+				var button = new ViewActivityButton { DataContext = new Dictionary<string, object> { ["Show_X"] = show, ["IsVisible_X"] = true } };
+				button.Activity = "X";
+				Assert.Same(show, button.Command);
+				Assert.Equal("Visible", VisualStateManager.GetCurrentState(button));
+
+				var panel = new StrategyBasedPanel();
+				var strategies = new[] { new Strategy(), new Strategy() };
+				panel.Strategy = strategies[0];
+				Assert.Same(panel, strategies[0].AttachedTo);
+				panel.Strategy = strategies[1];
+				Assert.Equal(new[] { null, panel }, strategies.Select(s => s.AttachedTo));
+
+				var content = new ExpanderContent { Content = new Border { Width = 10, Height = 20 } };
+				content.Measure(100, 100);
+				Assert.Equal(new[] { 0, 0 }, new[] { content.MeasuredWidth, content.MeasuredHeight });
+				content.IsExpanded = true;
+				content.Measure(100, 100);
+				Assert.Equal(new[] { 10, 20 }, new[] { content.MeasuredWidth, content.MeasuredHeight });
+				return 0;
+			});
+
+			var waitable = new Waitable();
+			var part = new ContentPresenter { Name = "PART_Content" };
+			var shown = new Border();
+			TestApp.OnUIThread(() => Loaded(new IfDataContext { WaitingTemplate = template, Content = shown, DataContext = waitable }, part));
+			Assert.IsType<Border>(TestApp.OnUIThread(() => part.GetChildAt(0)));
+			Assert.NotSame(shown, TestApp.OnUIThread(() => part.Content));
+			waitable.Ready.OnNext(Unit.Default);
+			await Until(() => part.Content == shown);
+
+			var image = new ImageEx { Source = new MemoryStream(new byte[1]) };
+			TestApp.OnUIThread(() => Loaded(image, new Image { Name = "PART_Image" }, new Image { Name = "PART_DefaultImage" }));
+			await Until(() => VisualStateManager.GetCurrentState(image) == "ImageVisible");
 			TestApp.OnUIThread(() => Window.Current.Content = null);
 		}
 	}
