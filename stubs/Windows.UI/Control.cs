@@ -90,11 +90,7 @@ namespace Windows.UI.Xaml.Controls
 	{
 		public DataTemplate SelectTemplate(object item) => SelectTemplateCore(item);
 
-		public DataTemplate SelectTemplate(object item, DependencyObject container) => SelectTemplateCore(item, container);
-
 		protected virtual DataTemplate SelectTemplateCore(object item) => null;
-
-		protected virtual DataTemplate SelectTemplateCore(object item, DependencyObject container) => SelectTemplateCore(item);
 	}
 
 	public class Control : FrameworkElement

@@ -31,8 +31,6 @@ namespace Windows.UI.Xaml.Controls
 
 		public event RoutedEventHandler ImageFailed;
 
-		public Stretch Stretch { get; set; }
-
 		/// <summary>
 		/// Setting a source opens it: ImageOpened when it can be read, ImageFailed otherwise.
 		/// </summary>
