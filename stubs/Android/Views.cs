@@ -10,6 +10,16 @@ namespace Android.Views
 	{
 		public ViewGroup Parent { get; internal set; }
 
+		public ViewGroup.LayoutParams LayoutParameters { get; set; }
+
+		/// <summary>
+		/// Hands a key event to the view, which reports whether it handled it (a plain view does not).
+		/// </summary>
+		public virtual bool DispatchKeyEvent(KeyEvent e)
+		{
+			return false;
+		}
+
 		/// <summary>
 		/// Called when the view joins the window's tree.
 		/// </summary>
@@ -30,6 +40,29 @@ namespace Android.Views
 	public class ViewGroup : View
 	{
 		private readonly List<View> _children = new List<View>();
+
+		public class LayoutParams : global::Java.Lang.Object
+		{
+			public const int MatchParent = -1;
+
+			public LayoutParams(int width, int height)
+			{
+				Width = width;
+				Height = height;
+			}
+
+			public int Width { get; set; }
+
+			public int Height { get; set; }
+		}
+
+		public void RemoveAllViews()
+		{
+			while (_children.Count > 0)
+			{
+				RemoveView(_children[_children.Count - 1]);
+			}
+		}
 
 		public int ChildCount
 		{

@@ -4,7 +4,15 @@
  */
 namespace Java.Lang
 {
-	public class Object
+	public class Object : global::System.IDisposable
 	{
+		public void Dispose()
+		{
+			Dispose(true);
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+		}
 	}
 }

@@ -43,6 +43,22 @@ namespace Windows.UI.Xaml
 
 		public event RoutedEventHandler Unloaded;
 
+		public Visibility Visibility { get; set; }
+
+		public object GetValue(DependencyProperty property) => DependencyObjectExtensions.GetValue(this, property);
+
+		public void SetValue(DependencyProperty property, object value) => DependencyObjectExtensions.SetValue(this, property, value);
+
+		public event global::Windows.UI.Xaml.Input.TappedEventHandler Tapped;
+
+		/// <summary>
+		/// Raises Tapped, as a tap on the element does.
+		/// </summary>
+		public void RaiseTapped(global::Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
+		{
+			Tapped?.Invoke(this, e);
+		}
+
 		protected internal override void OnAttachedToWindow()
 		{
 			Loaded?.Invoke(this, new RoutedEventArgs());

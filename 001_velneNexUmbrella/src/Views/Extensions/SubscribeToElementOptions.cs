@@ -14,8 +14,6 @@ namespace velneNex.Umbrella.Views.Extensions
 	using Windows.UI.Xaml.Controls;
 	using Windows.UI.Xaml.Data;
 	using Windows.UI.Xaml.Media;
-	using Windows.UI.Xaml.Media.Imaging;
-	using Color = Windows.UI.Color;
 	using DP = Windows.UI.Xaml.DependencyProperty;
 
 	[Flags]

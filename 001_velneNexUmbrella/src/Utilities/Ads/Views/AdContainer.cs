@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Concurrency;
 using Microsoft.Practices.ServiceLocation;
-using velneNex.Umbrella.Controls;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using velneNex.Umbrella.Client;

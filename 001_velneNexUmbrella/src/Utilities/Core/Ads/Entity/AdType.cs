@@ -1,0 +1,10 @@
+namespace velneNex.Umbrella.Utilities.Core.Ads.Entity
+{
+	public enum AdType
+	{
+		Text,
+		Image,
+		Xhtml,
+		Error
+	}
+}
