@@ -33,7 +33,7 @@ namespace Windows.UI.Xaml
 		IFrameworkElement FindName(string name);
 	}
 
-	public class FrameworkElement : ViewGroup, IFrameworkElement, DependencyObject
+	public class FrameworkElement : ViewGroup, IFrameworkElement, DependencyObject, IDataContextProvider
 	{
 		public string Name { get; set; }
 
