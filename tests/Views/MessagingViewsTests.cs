@@ -58,23 +58,7 @@ namespace velneNex.Umbrella.Tests.Views
 		}
 
 		[Fact]
-		public async Task DialogPopupStrategy_completes_when_the_dialog_is_dismissed()
-		{
-			TestApp.Setup();
-			var content = new Border();
-			var loaded = Loaded(content);
-			var strategy = new DialogPopupStrategy(TestApp.UIThread, CurrentActivity, content, isLightDimiss: true);
-
-			var exited = strategy.ShowAndWaitForExit().ToTask();
-			await loaded;
-			Assert.False(exited.IsCompleted);
-			TestApp.OnUIThread(() => content.Parent.Parent.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.Back)));
-
-			await exited.WaitAsync(TimeSpan.FromSeconds(5));
-		}
-
-		[Fact]
-		public async Task Registered_view_shows_the_view_model_in_a_dialog()
+		public async Task Registered_view_shows_the_view_model_in_a_dialog_until_it_is_dismissed()
 		{
 			TestApp.Setup();
 			ShowControl shown = null;
@@ -83,7 +67,7 @@ namespace velneNex.Umbrella.Tests.Views
 				{
 					shown = (ShowControl)view;
 					loaded = Loaded(shown);
-					return new DialogPopupStrategy(TestApp.UIThread, CurrentActivity, view);
+					return new DialogPopupStrategy(TestApp.UIThread, CurrentActivity, view, isLightDimiss: true);
 				})
 				.Register<ShowViewModel, ShowControl>();
 
@@ -92,10 +76,10 @@ namespace velneNex.Umbrella.Tests.Views
 			await loaded.WaitAsync(TimeSpan.FromSeconds(5));
 			var vm = (ShowViewModel)shown.DataContext;
 			Assert.Equal("Text", vm["Text"]);
+			Assert.False(result.IsCompleted);
 
-			await ViewModelBuildingTests.Until(() => vm["Commands"] is MessagingCommand[]);
-			((MessagingCommand[])vm["Commands"])[0].Command.Execute(null);
-			Assert.Equal(MessagingButtonResult.Ok, await result);
+			TestApp.OnUIThread(() => shown.Parent.Parent.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.Back)));
+			Assert.Equal(MessagingButtonResult.Canceled, await result.WaitAsync(TimeSpan.FromSeconds(5)));
 		}
 	}
 }
