@@ -11,6 +11,14 @@ namespace Android.Views
 		public ViewGroup Parent { get; internal set; }
 
 		/// <summary>
+		/// Hands a key event to the view, which reports whether it handled it (a plain view does not).
+		/// </summary>
+		public virtual bool DispatchKeyEvent(KeyEvent e)
+		{
+			return false;
+		}
+
+		/// <summary>
 		/// Called when the view joins the window's tree.
 		/// </summary>
 		protected internal virtual void OnAttachedToWindow()
@@ -30,6 +38,14 @@ namespace Android.Views
 	public partial class ViewGroup : View
 	{
 		private readonly List<View> _children = new List<View>();
+
+		public void RemoveAllViews()
+		{
+			while (_children.Count > 0)
+			{
+				RemoveView(_children[_children.Count - 1]);
+			}
+		}
 
 		public int ChildCount
 		{

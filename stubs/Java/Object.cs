@@ -28,6 +28,11 @@ namespace Java.Lang
 		/// </summary>
 		public void Dispose()
 		{
+			Dispose(true);
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
 			if (_handle != global::System.IntPtr.Zero)
 			{
 				global::System.Runtime.InteropServices.GCHandle.FromIntPtr(_handle).Free();

@@ -107,10 +107,12 @@ namespace Windows.UI.Xaml.Controls
 
 		public HorizontalAlignment HorizontalContentAlignment { get; set; }
 
+		public ControlTemplate Template { get; set; }
+
 		public VerticalAlignment VerticalContentAlignment { get; set; }
 
 		/// <summary>
-		/// Applies the template once: calls OnApplyTemplate. True when it was applied now.
+		/// Applies the template once: adds the tree of its template, if any, and calls OnApplyTemplate. True when it was applied now.
 		/// </summary>
 		public bool ApplyTemplate()
 		{
@@ -119,6 +121,11 @@ namespace Windows.UI.Xaml.Controls
 				return false;
 			}
 			_templateApplied = true;
+			var root = Template?.LoadContent();
+			if (root != null)
+			{
+				AddView(root);
+			}
 			OnApplyTemplate();
 			return true;
 		}

@@ -33,7 +33,7 @@ namespace Windows.UI.Xaml
 		IFrameworkElement FindName(string name);
 	}
 
-	public partial class FrameworkElement : ViewGroup, IFrameworkElement, DependencyObject
+	public partial class FrameworkElement : ViewGroup, IFrameworkElement, DependencyObject, IDataContextProvider
 	{
 		public string Name { get; set; }
 
@@ -57,6 +57,16 @@ namespace Windows.UI.Xaml
 		public event RoutedEventHandler Loaded;
 
 		public event RoutedEventHandler Unloaded;
+
+		public event global::Windows.UI.Xaml.Input.TappedEventHandler Tapped;
+
+		/// <summary>
+		/// Raises Tapped, as a tap on the element does.
+		/// </summary>
+		public void RaiseTapped(global::Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
+		{
+			Tapped?.Invoke(this, e);
+		}
 
 		protected internal override void OnAttachedToWindow()
 		{
