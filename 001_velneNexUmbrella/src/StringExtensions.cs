@@ -17,6 +17,11 @@ namespace velneNex.Umbrella
 			return string.IsNullOrEmpty(text);
 		}
 
+		public static bool IsNullOrWhiteSpace(this string text)
+		{
+			return string.IsNullOrWhiteSpace(text);
+		}
+
 		public static string ToStringInvariant(this int value)
 		{
 			return value.ToString(CultureInfo.InvariantCulture);

@@ -7,6 +7,11 @@ namespace Android.App
 	public class Activity : global::Android.Content.Context
 	{
 		/// <summary>
+		/// The view that has the focus in the activity.
+		/// </summary>
+		public global::Android.Views.View CurrentFocus { get; set; }
+
+		/// <summary>
 		/// Called by the platform (or a test) when the configuration of the activity changed.
 		/// </summary>
 		public virtual void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)

@@ -9,6 +9,8 @@ namespace Android.Content
 	{
 		public const string WindowService = "window";
 
+		public const string InputMethodService = "input_method";
+
 		private readonly global::System.Collections.Generic.Dictionary<string, global::Java.Lang.Object> _services = new global::System.Collections.Generic.Dictionary<string, global::Java.Lang.Object>();
 
 		public Res.Resources Resources { get; } = new Res.Resources();

@@ -11,6 +11,11 @@ namespace Android.Views
 		public ViewGroup Parent { get; internal set; }
 
 		/// <summary>
+		/// The token of the window the view is in.
+		/// </summary>
+		public global::Android.OS.IBinder WindowToken { get; set; }
+
+		/// <summary>
 		/// Called when the view joins the window's tree.
 		/// </summary>
 		protected internal virtual void OnAttachedToWindow()

@@ -17,6 +17,7 @@ using Uno.UI;
 using Android.App;
 using Android.Content;
 using Android.Views.InputMethods;
+using Windows.System;
 
 namespace velneNex.Umbrella.Views.Behaviors
 {
@@ -85,7 +86,7 @@ namespace velneNex.Umbrella.Views.Behaviors
             // Hides the keyboard only when the current context is an Activity; otherwise the
             // null-conditional chain does nothing.
             var c = ContextHelper.Current as Activity                ;
-            (c?.GetSystemService(Context.InputMethodService) as InputMethodManager)?.HideSoftInputFromWindow(c?.CurrentFocus?.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None);
+            (c?.GetSystemService(global::Android.Content.Context.InputMethodService) as InputMethodManager)?.HideSoftInputFromWindow(c?.CurrentFocus?.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None);
 		}
 	}
 }

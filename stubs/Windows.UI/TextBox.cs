@@ -1,0 +1,31 @@
+/*
+ * Stand-in for the text boxes of Windows.UI.Xaml.Controls, not the platform: a text box keeps its
+ * text and input scope and raises KeyUp when a key is released. They derive from FrameworkElement
+ * here (the platform has Control between them).
+ */
+using global::Windows.UI.Xaml.Input;
+
+namespace Windows.UI.Xaml.Controls
+{
+	public class TextBox : FrameworkElement
+	{
+		public string Text { get; set; }
+
+		public InputScopeNameValue InputScope { get; set; }
+
+		public event KeyEventHandler KeyUp;
+
+		/// <summary>
+		/// Raised by the platform (or a test) when a key is released in the box.
+		/// </summary>
+		public void RaiseKeyUp(KeyRoutedEventArgs e)
+		{
+			KeyUp?.Invoke(this, e);
+		}
+	}
+
+	public class PasswordBox : FrameworkElement
+	{
+		public string Password { get; set; }
+	}
+}
