@@ -37,6 +37,10 @@ namespace velneNex.Umbrella.Views.Behaviors
 			DependencyProperty.RegisterAttached("EnterCommand", typeof(ICommand), typeof(TextBoxEnterCommand),
 			new PropertyMetadata(null, EnterCommandChanged));
 
+		// The KeyUp subscription of the box, ended when the command changes.
+		private static readonly DependencyProperty SubscriptionProperty =
+			DependencyProperty.RegisterAttached("Subscription", typeof(IDisposable), typeof(TextBoxEnterCommand), new PropertyMetadata(null));
+
 		static void EnterCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var box = d as TextBox;
@@ -44,7 +48,8 @@ namespace velneNex.Umbrella.Views.Behaviors
 			{
 				// Scheduler.Immediate delivers each KeyUp synchronously on the raising thread, so
 				// setting Handled takes effect within the same event.
-				Observable.FromEventPattern<KeyEventHandler, KeyRoutedEventArgs>(h => box.KeyUp += h, h => box.KeyUp -= h, Scheduler.Immediate)
+				(box.GetValue(SubscriptionProperty) as IDisposable)?.Dispose();
+				box.SetValue(SubscriptionProperty, Observable.FromEventPattern<KeyEventHandler, KeyRoutedEventArgs>(h => box.KeyUp += h, h => box.KeyUp -= h, Scheduler.Immediate)
 					.Where(a => a.EventArgs.Key == VirtualKey.Enter && a.Sender is TextBox)
                     .Do(a => box_KeyUp(a.Sender, a.EventArgs))
 					.Subscribe(_ => {},
@@ -55,7 +60,7 @@ namespace velneNex.Umbrella.Views.Behaviors
 							{
                                 log.DebugFormat("{0}: TextBoxEnterCommand KeyUp EnterCommand error: {1} ; {2}", box.Name, err.Message, err.StackTrace);
 							}
-						});
+						}));
 			}
 		}
 
