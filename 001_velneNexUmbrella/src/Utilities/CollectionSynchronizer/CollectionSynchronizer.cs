@@ -63,7 +63,7 @@ namespace velneNex.Umbrella.Utilities.CollectionSynchronizer
 							return;
 
 						case NotifyCollectionChangedAction.Move:
-							_updateStrategy.Move(args.NewItems.Cast<TItemSource>().ToList(), args.NewStartingIndex, args.OldStartingIndex);
+							_updateStrategy.Move(args.NewItems.Cast<TItemSource>().ToList(), args.OldStartingIndex, args.NewStartingIndex);
 							return;
 
 						case NotifyCollectionChangedAction.Add:

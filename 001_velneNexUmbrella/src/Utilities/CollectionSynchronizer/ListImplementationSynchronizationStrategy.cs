@@ -53,22 +53,9 @@ namespace velneNex.Umbrella.Utilities.CollectionSynchronizer
 
 		public void Move(IList<TItemSource> values, int oldStartingIndex, int newStartingIndex)
 		{
-			if (newStartingIndex > oldStartingIndex)
-			{
-				for (var i = values.Count - 1; i >= 0; i--)
-				{
-					_target[newStartingIndex + i] = _target[oldStartingIndex + i];
-					_target[oldStartingIndex + i] = default(TItemTarget);
-				}
-			}
-			else if (newStartingIndex < oldStartingIndex)
-			{
-				for (var i = 0; i < values.Count; i++)
-				{
-					_target[newStartingIndex + i] = _target[oldStartingIndex + i];
-					_target[oldStartingIndex + i] = default(TItemTarget);
-				}
-			}
+			var moved = _target.GetRange(oldStartingIndex, values.Count);
+			_target.RemoveRange(oldStartingIndex, values.Count);
+			_target.InsertRange(newStartingIndex, moved);
 		}
 	}
 }

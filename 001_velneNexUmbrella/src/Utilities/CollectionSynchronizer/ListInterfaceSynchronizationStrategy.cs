@@ -53,21 +53,11 @@ namespace velneNex.Umbrella.Utilities.CollectionSynchronizer
 
 		public void Move(IList<TItemSource> values, int oldStartingIndex, int newStartingIndex)
 		{
-			if (newStartingIndex > oldStartingIndex)
+			var moved = _target.Skip(oldStartingIndex).Take(values.Count).ToList();
+			Remove(oldStartingIndex, values.Count);
+			for (var i = 0; i < moved.Count; i++)
 			{
-				for (var i = values.Count - 1; i >= 0; i--)
-				{
-					_target[newStartingIndex + i] = _target[oldStartingIndex + i];
-					_target[oldStartingIndex + i] = _targetItemFactory(default(TItemSource));
-				}
-			}
-			else if (newStartingIndex < oldStartingIndex)
-			{
-				for (var i = 0; i < values.Count; i++)
-				{
-					_target[newStartingIndex + i] = _target[oldStartingIndex + i];
-					_target[oldStartingIndex + i] = _targetItemFactory(default(TItemSource));
-				}
+				_target.Insert(newStartingIndex + i, moved[i]);
 			}
 		}
 	}
