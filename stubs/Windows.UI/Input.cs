@@ -1,7 +1,7 @@
 /*
  * Stand-in for Windows.UI.Xaml.Input, not the platform: key and tap event arguments that a handler
  * marks handled, the input scope names of a text box, and a focus manager that keeps the focused
- * element and moves focus to the next element of the same parent.
+ * element and moves the focus to the next element of the same parent.
  */
 using global::Windows.System;
 
@@ -36,18 +36,12 @@ namespace Windows.UI.Xaml.Input
 
 	public enum FocusNavigationDirection
 	{
-		Next,
-		Previous
+		Next
 	}
 
 	public static class FocusManager
 	{
 		private static FrameworkElement _focused;
-
-		public static object GetFocusedElement()
-		{
-			return _focused;
-		}
 
 		/// <summary>
 		/// Gives the focus to an element (the platform does so when the user touches it).
@@ -58,7 +52,7 @@ namespace Windows.UI.Xaml.Input
 		}
 
 		/// <summary>
-		/// Moves the focus to the element before or after the focused one under its parent.
+		/// Moves the focus to the element after the focused one under its parent.
 		/// </summary>
 		public static bool TryMoveFocus(FocusNavigationDirection direction)
 		{
@@ -72,8 +66,8 @@ namespace Windows.UI.Xaml.Input
 			{
 				index++;
 			}
-			index += direction == FocusNavigationDirection.Next ? 1 : -1;
-			if (index < 0 || index >= parent.ChildCount || !(parent.GetChildAt(index) is FrameworkElement next))
+			index++;
+			if (index >= parent.ChildCount || !(parent.GetChildAt(index) is FrameworkElement next))
 			{
 				return false;
 			}

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the text boxes of Windows.UI.Xaml.Controls, not the platform: a text box keeps its
- * text and input scope and raises KeyUp when a key is released. They derive from FrameworkElement
+ * input scope and raises KeyUp when a key is released. They derive from FrameworkElement
  * here (the platform has Control between them).
  */
 using global::Windows.UI.Xaml.Input;
@@ -9,8 +9,6 @@ namespace Windows.UI.Xaml.Controls
 {
 	public class TextBox : FrameworkElement
 	{
-		public string Text { get; set; }
-
 		public InputScopeNameValue InputScope { get; set; }
 
 		public event KeyEventHandler KeyUp;
@@ -26,6 +24,5 @@ namespace Windows.UI.Xaml.Controls
 
 	public class PasswordBox : FrameworkElement
 	{
-		public string Password { get; set; }
 	}
 }
