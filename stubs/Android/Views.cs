@@ -19,6 +19,11 @@ namespace Android.Views
 		}
 
 		/// <summary>
+		/// The token of the window the view is in.
+		/// </summary>
+		public global::Android.OS.IBinder WindowToken { get; set; }
+
+		/// <summary>
 		/// Called when the view joins the window's tree.
 		/// </summary>
 		protected internal virtual void OnAttachedToWindow()

@@ -19,7 +19,7 @@ namespace velneNex.Umbrella.Tests.Utilities
 		{
 			TestApp.Setup();
 			var ads = new StandInAdsService();
-			var browser = new StandInBrowser();
+			var browser = new Browser();
 			var root = new Panel { Name = "PART_VisualRoot" };
 			var presenter = new ContentPresenter { Name = "PART_ContentPresenter" };
 			var control = TestApp.OnUIThread(() => Window.Current.Content = new AdsControl(ads, browser)
@@ -38,7 +38,7 @@ namespace velneNex.Umbrella.Tests.Utilities
 			var tap = new TappedRoutedEventArgs();
 			TestApp.OnUIThread(() => { control.RaiseTapped(tap); return tap; });
 			Assert.True(tap.Handled);
-			await ViewModelBuildingTests.Until(() => browser.Opened.TryPeek(out _));
+			await ViewModelBuildingTests.Until(() => browser.Opened.Count == 1);
 			Assert.Equal(new Uri(ad.ClickUrl), Assert.Single(browser.Opened));
 		}
 

@@ -17,6 +17,7 @@ using Uno.UI;
 using Android.App;
 using Android.Content;
 using Android.Views.InputMethods;
+using Windows.System;
 
 namespace velneNex.Umbrella.Views.Behaviors
 {
@@ -36,6 +37,10 @@ namespace velneNex.Umbrella.Views.Behaviors
 			DependencyProperty.RegisterAttached("EnterCommand", typeof(ICommand), typeof(TextBoxEnterCommand),
 			new PropertyMetadata(null, EnterCommandChanged));
 
+		// The KeyUp subscription of the box, ended when the command changes.
+		private static readonly DependencyProperty SubscriptionProperty =
+			DependencyProperty.RegisterAttached("Subscription", typeof(IDisposable), typeof(TextBoxEnterCommand), new PropertyMetadata(null));
+
 		static void EnterCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var box = d as TextBox;
@@ -43,7 +48,8 @@ namespace velneNex.Umbrella.Views.Behaviors
 			{
 				// Scheduler.Immediate delivers each KeyUp synchronously on the raising thread, so
 				// setting Handled takes effect within the same event.
-				Observable.FromEventPattern<KeyEventHandler, KeyRoutedEventArgs>(h => box.KeyUp += h, h => box.KeyUp -= h, Scheduler.Immediate)
+				(box.GetValue(SubscriptionProperty) as IDisposable)?.Dispose();
+				box.SetValue(SubscriptionProperty, Observable.FromEventPattern<KeyEventHandler, KeyRoutedEventArgs>(h => box.KeyUp += h, h => box.KeyUp -= h, Scheduler.Immediate)
 					.Where(a => a.EventArgs.Key == VirtualKey.Enter && a.Sender is TextBox)
                     .Do(a => box_KeyUp(a.Sender, a.EventArgs))
 					.Subscribe(_ => {},
@@ -54,7 +60,7 @@ namespace velneNex.Umbrella.Views.Behaviors
 							{
                                 log.DebugFormat("{0}: TextBoxEnterCommand KeyUp EnterCommand error: {1} ; {2}", box.Name, err.Message, err.StackTrace);
 							}
-						});
+						}));
 			}
 		}
 
@@ -85,7 +91,7 @@ namespace velneNex.Umbrella.Views.Behaviors
             // Hides the keyboard only when the current context is an Activity; otherwise the
             // null-conditional chain does nothing.
             var c = ContextHelper.Current as Activity                ;
-            (c?.GetSystemService(Context.InputMethodService) as InputMethodManager)?.HideSoftInputFromWindow(c?.CurrentFocus?.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None);
+            (c?.GetSystemService(global::Android.Content.Context.InputMethodService) as InputMethodManager)?.HideSoftInputFromWindow(c?.CurrentFocus?.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None);
 		}
 	}
 }

@@ -1,0 +1,35 @@
+/*
+ * Stand-in for Windows.UI.Xaml.Input, not the platform: key and tap event arguments that a handler
+ * marks handled and the input scope names of a text box.
+ */
+using global::Windows.System;
+
+namespace Windows.UI.Xaml.Input
+{
+	public class KeyRoutedEventArgs : RoutedEventArgs
+	{
+		public KeyRoutedEventArgs(VirtualKey key)
+		{
+			Key = key;
+		}
+
+		public VirtualKey Key { get; }
+
+		public bool Handled { get; set; }
+	}
+
+	public delegate void KeyEventHandler(object sender, KeyRoutedEventArgs e);
+
+	public class TappedRoutedEventArgs : RoutedEventArgs
+	{
+		public bool Handled { get; set; }
+	}
+
+	public delegate void TappedEventHandler(object sender, TappedRoutedEventArgs e);
+
+	public enum InputScopeNameValue
+	{
+		Default,
+		EmailSmtpAddress
+	}
+}
