@@ -155,7 +155,8 @@ namespace velneNex.Umbrella.Tests.Navigation
 
 			await app.Controller.RestorePrevious(CancellationToken.None);
 
-			stack = await app.Stack(s => App.Names(s.Actives).SequenceEqual(new[] { "Home" }));
+			// Unthrottled, the stack can show Home active again while Detail is still last in it.
+			stack = await app.Stack(s => App.Names(s.Actives).SequenceEqual(new[] { "Home" }) && App.Names(s.Stack).Last() == "Home");
 			Assert.Equal("Home", App.Names(stack.Stack).Last());
 			await ViewModelBuildingTests.Until(() => app.Children.LastOrDefault() is HomePage);
 
