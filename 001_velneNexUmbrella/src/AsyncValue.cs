@@ -169,7 +169,7 @@ namespace velneNex.Umbrella
 		/// </summary>
 		public static IAsyncValue<T> FromTask<T>(Func<CancellationToken, Task<T>> taskProvider)
 		{
-			return Observable.FromAsync(taskProvider).AsAsyncValue(addTake1: false);
+			return FromTask(taskProvider, null);
 		}
 
 		public static IAsyncValue<T> FromTask<T>(Func<CancellationToken, Task<T>> taskProvider, IScheduler scheduler)
