@@ -16,14 +16,14 @@ namespace velneNex.Umbrella.Tests.Presentation
 	public class StructuredContentTests
 	{
 		/// <summary>
-		/// A view model with a form over its Name and Confirm properties, set up by the given builder.
+		/// A view model with a form over its Name, Confirm and Age properties, set up by the given builder.
 		/// </summary>
 		private class Person : ViewModelBase
 		{
 			public Person(string name, Action<Person, IStructuredContentBuilder> form)
 			{
 				Build(vmb => vmb
-					.Properties(pb => pb.Attach("Name", () => name).Attach("Confirm", () => name))
+					.Properties(pb => pb.Attach("Name", () => name).Attach("Confirm", () => name).Attach("Age", () => 12))
 					.StructuredContent(Form, sc => form(this, sc)));
 			}
 
@@ -32,6 +32,8 @@ namespace velneNex.Umbrella.Tests.Presentation
 			public IDynamicProperty<string> Name => this.GetProperty<string>();
 
 			public IDynamicProperty<string> Confirm => this.GetProperty<string>();
+
+			public IDynamicProperty<int> Age => this.GetProperty<int>();
 		}
 
 		private static Task<T> First<T>(IObservable<T> source, Func<T, bool> predicate)
@@ -115,6 +117,31 @@ namespace velneNex.Umbrella.Tests.Presentation
 		}
 
 		[Fact]
+		public async Task Thirty_forms_built_at_once_each_evaluate_every_rule()
+		{
+			TestApp.Setup();
+			var people = Enumerable.Range(0, 30).Select(_ => new Person("", (p, sc) =>
+			{
+				sc.Field(p.Name).Required("Required");
+				sc.Field(p.Age).CustomRule(async (int age, CancellationToken ct) => { await Task.Yield(); return age >= 18; }, () => "Too young");
+				sc.Field(p.Confirm).CustomRule(p.Name, async (string confirm, string name, CancellationToken ct) => { await Task.Yield(); return confirm == name; }, () => "Mismatch");
+			}) { ServiceLocator = TestApp.Context }).ToArray();
+
+			await Task.WhenAll(people.Select(async person =>
+			{
+				var children = await Children(await Root(person), 3);
+				await Result(children[0], RuleResultLevel.Error, "Required");
+				await Result(children[1], RuleResultLevel.Error, "Too young");
+				((IContentWritableField)children[1]).SetNewValue(18);
+				await Result(children[1], RuleResultLevel.Success);
+				((IContentWritableField)children[0]).SetNewValue("Bob");
+				await Result(children[2], RuleResultLevel.Error, "Mismatch");
+				((IContentWritableField)children[2]).SetNewValue("Bob");
+				await Result(children[2], RuleResultLevel.Success);
+			}));
+		}
+
+		[Fact]
 		public async Task Visibility_removes_the_field_and_enability_combines_with_the_group()
 		{
 			TestApp.Setup();
@@ -145,29 +172,31 @@ namespace velneNex.Umbrella.Tests.Presentation
 		}
 
 		[Fact]
-		public async Task A_list_gives_one_sub_form_per_item()
+		public async Task A_form_holds_fields_groups_sub_forms_and_lists_in_order()
 		{
 			TestApp.Setup();
-			var first = new Person("Al", (p, sc) => sc.Field(p.Name)) { ServiceLocator = TestApp.Context };
-			var second = new Person("Bob", (p, sc) => sc.Field(p.Name)) { ServiceLocator = TestApp.Context };
-			var items = new BehaviorSubject<object[]>(new object[] { first });
-			var person = new Person("Cy", (p, sc) =>
+			var people = new[] { "Al", "Bob", "Cy" }.Select(n => new Person(n, (p, sc) => sc.Field(p.Name)) { ServiceLocator = TestApp.Context }).ToArray();
+			var items = new BehaviorSubject<object[]>(new object[] { people[0], people[1] });
+			var person = new Person("Di", (p, sc) =>
 			{
-				sc.Children.Add(new StructuredContentListBuilder(sc, "People", items, item => ((Person)item).Form));
-				sc.Children.Add(new StructuredContentSubFormBuilder(sc, "Self", first.Form.Value.Where(x => x != null)));
+				sc.Field(p.Name);
+				sc.Group("Extra", g => g.Field(p.Confirm));
+				sc.SubForm("Self", people[2].Form.Value.Where(x => x != null));
+				sc.List("People", items, item => ((Person)item).Form);
+				sc.Field(p.Name);
 			}) { ServiceLocator = TestApp.Context };
-			var children = await Children(await Root(person), 2);
-			var list = (IContentGroup)children[0];
-			var subForm = (IContentGroup)children[1];
+			var children = await Children(await Root(person), 4);
+			Assert.Equal(new[] { "Name", "Extra", "Self", "People" }, children.Select(x => x.Name));
+			Assert.Equal("Confirm", (await Children((IContentGroup)children[1], 1)).Single().Name);
+			Assert.Same(await Root(people[2]), (await Children((IContentGroup)children[2], 1)).Single());
 
-			Assert.Same(await Root(first), (await Children(subForm, 1)).Single());
-			Assert.Same(await Root(first), (await Children(list, 1)).Single());
-			items.OnNext(new object[] { second, first });
-			var groups = await Children(list, 2);
-			Assert.Equal(new[] { await Root(second), await Root(first) }, groups);
-			Assert.Equal("Bob", await First(((IContentReadableField)(await Children((IContentGroup)groups[0], 1)).Single()).Values, x => true));
-			items.OnNext(new object[] { second });
-			Assert.Same(await Root(second), (await Children(list, 1)).Single());
+			var list = (IContentGroup)children[3];
+			Assert.Equal(new[] { await Root(people[0]), await Root(people[1]) }, await Children(list, 2));
+			items.OnNext(new object[] { people[2], people[0], people[1] });
+			var groups = await Children(list, 3);
+			Assert.Equal(new[] { await Root(people[2]), await Root(people[0]), await Root(people[1]) }, groups);
+			((IContentWritableField)(await Children((IContentGroup)groups[2], 1)).Single()).SetNewValue("Ben");
+			await ViewModelBuildingTests.Until(() => "Ben".Equals(people[1]["Name"]));
 		}
 	}
 }

@@ -68,10 +68,13 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders
 				name = name ?? property.Name;
 				var fieldDefinition =
 					groupBuilder.Children.OfType<IStructuredContentFieldBuilder<T>>()
-						.FirstOrDefault(x => x.Name == name) ??
-					new StructuredContentFieldBuilder<T>(groupBuilder, property, name);
+						.FirstOrDefault(x => x.Name == name);
 
-				groupBuilder.Children.Add(fieldDefinition);
+				if (fieldDefinition == null)
+				{
+					fieldDefinition = new StructuredContentFieldBuilder<T>(groupBuilder, property, name);
+					groupBuilder.Children.Add(fieldDefinition);
+				}
 
 				if (fieldBuilder != null)
 				{
@@ -87,6 +90,57 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders
 			}
 
 			return Field<T>(builder.Owner, property, name, fieldBuilder);
+		}
+
+		/// <summary>
+		/// Adds a sub-form whose content is the root of the last source given.
+		/// </summary>
+		public static IStructuredContentItemBuilder SubForm(this IStructuredContentItemBuilder builder, string name, IObservable<IStructuredContentSource> subFormSource)
+		{
+			return AddChild(builder, group => new StructuredContentSubFormBuilder(group, name, subFormSource));
+		}
+
+		/// <summary>
+		/// Adds a list with the sub-form that the selector picks from each item of the last collection given.
+		/// </summary>
+		public static IStructuredContentItemBuilder List(this IStructuredContentItemBuilder builder, string name, IObservable<object[]> viewModelsCollectionSource, Func<object, IDynamicProperty<IStructuredContentSource>> subFormSelector)
+		{
+			return AddChild(builder, group => new StructuredContentListBuilder(group, name, viewModelsCollectionSource, subFormSelector));
+		}
+
+		/// <summary>
+		/// Adds a group whose own children the action adds.
+		/// </summary>
+		public static IStructuredContentGroupBuilder Group(this IStructuredContentItemBuilder builder, string name, Action<IStructuredContentGroupBuilder> groupBuilder = null)
+		{
+			var group = AddChild(builder, owner => new StructuredContentGroupBuilder(owner, name));
+
+			if (groupBuilder != null)
+			{
+				groupBuilder(group);
+			}
+
+			return group;
+		}
+
+		private static TChild AddChild<TChild>(IStructuredContentItemBuilder builder, Func<IStructuredContentGroupBuilder, TChild> create)
+			where TChild : IStructuredContentItemBuilder
+		{
+			var groupBuilder = builder as IStructuredContentGroupBuilder;
+			if (groupBuilder != null)
+			{
+				var child = create(groupBuilder);
+				groupBuilder.Children.Add(child);
+
+				return child;
+			}
+
+			if (builder.Owner == null)
+			{
+				throw new InvalidOperationException("Owner group is null.");
+			}
+
+			return AddChild(builder.Owner, create);
 		}
 
 		public static TBuilder Container<TBuilder>(this TBuilder builder, string name, double priority = 0)

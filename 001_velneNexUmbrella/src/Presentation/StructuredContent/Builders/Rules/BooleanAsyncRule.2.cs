@@ -25,7 +25,7 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders.Rules
 			RuleOperationMode mode,
 			RuleResultLevel invalidLevel,
 			IScheduler scheduler)
-			: base(property1, mode, scheduler)
+			: base(property1, scheduler)
 		{
 			_property1 = property1;
 			_property2 = property2;
@@ -34,6 +34,7 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders.Rules
 			_invalidLevel = invalidLevel;
 
 			_subscriptionToProperty2 = this.SubscribeToProperty(property2, mode, InnerValidate2);
+			SubscribeToProperty(mode);
 		}
 
 		protected async override Task<IRuleValidationResult> InnerValidate(T1 value, CancellationToken ct)

@@ -19,11 +19,13 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders.Rules
 			RuleOperationMode mode,
 			RuleResultLevel invalidLevel,
 			IScheduler scheduler)
-			: base(property, mode, scheduler)
+			: base(property, scheduler)
 		{
 			_validation = validation;
 			_errorMessage = errorMessage;
 			_invalidLevel = invalidLevel;
+
+			SubscribeToProperty(mode);
 		}
 
 		protected async override Task<IRuleValidationResult> InnerValidate(T value, CancellationToken ct)

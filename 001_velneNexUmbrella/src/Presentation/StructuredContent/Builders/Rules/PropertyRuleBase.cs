@@ -15,18 +15,24 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders.Rules
 		private readonly IDynamicProperty<T> _property;
 		private readonly IScheduler _scheduler;
 		private readonly Observables.ReplayOneSubject<IRuleValidationResult> _resultSubject;
-		private readonly IDisposable _subscription;
+		private IDisposable _subscription;
 
 		protected abstract Task<IRuleValidationResult> InnerValidate(T value, CancellationToken ct);
 
-		protected PropertyRuleBase(IDynamicProperty<T> property, RuleOperationMode mode, IScheduler scheduler)
+		protected PropertyRuleBase(IDynamicProperty<T> property, IScheduler scheduler)
 		{
 			_property = property;
 			_scheduler = scheduler;
 			_resultSubject = new Observables.ReplayOneSubject<IRuleValidationResult>(Scheduler.Immediate, Observables.ReplayOneSubjectMode.Default);
 
 			InvalidateResult();
+		}
 
+		/// <summary>
+		/// Starts validating the property's values; a rule calls it last in its constructor, once it is built.
+		/// </summary>
+		protected void SubscribeToProperty(RuleOperationMode mode)
+		{
 			_subscription = SubscribeToProperty(_property, mode, InnerValidate);
 		}
 
