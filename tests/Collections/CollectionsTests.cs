@@ -68,6 +68,7 @@ namespace velneNex.Umbrella.Tests.Collections
 		[Fact]
 		public void LazyList_and_ListAdapter_convert_both_ways()
 		{
+			Assert.Equal(2, new LazyList<int>(() => new List<int> { 1, 2 })[1]);
 			var created = 0;
 			var lazy = new LazyList<int>(() => { created++; return new List<int> { 1, 2 }; });
 			Assert.Equal(0, created);

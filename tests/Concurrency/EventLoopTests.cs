@@ -67,14 +67,17 @@ namespace velneNex.Umbrella.Tests.Concurrency
 			var loop = create();
 			var clock = new TestScheduler();
 			var periods = new List<ISchedulerPerformancePeriod>();
+			var closing = DateTimeOffset.MinValue;
 			using (((IObservable<ISchedulerPerformancePeriod>)((dynamic)loop).GetPerformanceStats(clock, TimeSpan.FromSeconds(1))).Subscribe(periods.Add))
 			{
 				var item = loop.CreatePriorityScheduler(1, "measured");
 				await Observable.Start(() => Thread.Sleep(10), item);
 				await Task.Delay(50);
+				closing = DateTimeOffset.Now;
 				clock.AdvanceBy(TimeSpan.FromSeconds(1).Ticks);
 			}
 
+			Assert.True(periods.Single().Start < closing - TimeSpan.FromMilliseconds(50));
 			var usage = periods.Single().Usage.Single();
 			Assert.Equal(SchedulerPerformancePeriodStateType.Completed, usage.State);
 			Assert.True(usage.Duration >= TimeSpan.FromMilliseconds(5));

@@ -66,6 +66,19 @@ namespace velneNex.Umbrella.Tests.Presentation
 		}
 
 		[Fact]
+		public void Executing_again_cancels_the_previous_execution()
+		{
+			var scheduler = new Microsoft.Reactive.Testing.TestScheduler();
+			var results = new List<string>();
+			ICommand command = new ReactiveAsyncCommand<string, string>("Twice", scheduler, scheduler, _ => true, (p, ct) => Task.FromResult(p + (ct.IsCancellationRequested ? " cancelled" : " done")), results.Add, (e, ct) => Task.CompletedTask);
+
+			command.Execute("first");
+			command.Execute("second");
+			scheduler.Start();
+			Assert.Equal(new[] { "first cancelled", "second done" }, results);
+		}
+
+		[Fact]
 		public void DelegateCommand_runs_its_action_when_it_can()
 		{
 			var runs = new List<int>();

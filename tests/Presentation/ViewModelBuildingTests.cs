@@ -42,6 +42,7 @@ namespace velneNex.Umbrella.Tests.Presentation
 			{
 				Build(vmb => vmb.Properties(pb => pb
 					.Attach("Name", ct => Task.FromResult("first"), async (string value, CancellationToken ct) => Written.Add(value))
+					.Attach(this.GetProperty("Nick"), () => Observable.Return("Ann").Concat(Observable.Never<string>()), async (string value, CancellationToken ct) => Written.Add(value))
 					.Attach("Data", ct => Loading.Task)
 					.Attach("Lazy", () => Observable.Defer(() => { Interlocked.Increment(ref LazySubscriptions); return Observable.Return(1); }), b => b.SubscribeOnGetValue())));
 			}
@@ -51,8 +52,21 @@ namespace velneNex.Umbrella.Tests.Presentation
 		public async Task Two_way_task_backed_and_lazy_properties()
 		{
 			TestApp.Setup();
-			var vm = new Form { ServiceLocator = TestApp.Context };
+			var vm = new Form();
+			var shown = 0;
+			vm.PropertyChanged += (s, e) =>
+			{
+				if ("Ann".Equals(vm["Nick"]) && Interlocked.Exchange(ref shown, 1) == 0)
+				{
+					vm["Nick"] = "Bob";
+					vm["Nick"] = "Cy";
+				}
+			};
+			vm.ServiceLocator = TestApp.Context;
 
+			await Until(() => vm.Written.Contains("Cy"));
+			Assert.Equal(new[] { "Bob", "Cy" }, vm.Written);
+			Assert.Equal("Cy", (await vm.GetProperty("Nick").Value.FirstAsync()).Value);
 			await Until(() => "first".Equals(vm["Name"]));
 			vm["Name"] = "second";
 			await Until(() => vm.Written.Contains("second"));
@@ -123,6 +137,7 @@ namespace velneNex.Umbrella.Tests.Presentation
 			await Until(() => element.DataContext == vm);
 			Assert.Equal(12, vm.GetParameter<int>("Id"));
 			Assert.Null(vm.GetParameter("Other"));
+			Assert.Throws<ArgumentNullException>(() => vm.GetRequiredParameter("Other"));
 		}
 	}
 }

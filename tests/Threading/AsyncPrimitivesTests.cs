@@ -41,6 +41,13 @@ namespace velneNex.Umbrella.Tests.Threading
 			signal.Release();
 			Assert.True(await waiting.WaitAsync(TimeSpan.FromSeconds(5)));
 
+			var queued = new[] { signal.Wait(CancellationToken.None), signal.Wait(CancellationToken.None) };
+			Assert.False(queued[0].IsCompleted);
+			signal.Release(3);
+			Assert.Equal(new[] { true, true }, await Task.WhenAll(queued).WaitAsync(TimeSpan.FromSeconds(5)));
+			Assert.True(await signal.Wait(CancellationToken.None));
+			Assert.False(signal.Wait(CancellationToken.None).IsCompleted);
+
 			Assert.False(await signal.Wait(new CancellationToken(true)));
 		}
 

@@ -47,6 +47,10 @@ namespace velneNex.Umbrella.Tests.Web
 		{
 			var builder = _factory.Get(new Uri(_server.Root + "api")).AppendPath("/items").Param("b", "2").Param("a", "1 2");
 			Assert.Equal(_server.Root + "api/items?a=1%202&b=2", builder.Uri.AbsoluteUri);
+			QueryExecutionExtensions.AllowDuplicateParameters = true;
+			var repeated = _factory.Get(new Uri(_server.Root + "api")).Param("a", "1").Param("a", "2");
+			QueryExecutionExtensions.AllowDuplicateParameters = false;
+			Assert.Equal(_server.Root + "api?a=1&a=2", repeated.Uri.AbsoluteUri);
 
 			builder.Header("X-Test", "1");
 			Assert.Throws<InvalidOperationException>(() => builder.Header("X-Test", "1"));

@@ -12,9 +12,9 @@ namespace velneNex.Umbrella.Collections
 		{
 			get
 			{
-				// Casts the base Target, so a Target that is not an IList makes every index-based
-				// member throw InvalidCastException.
-				return (IList<T>)base.Target;
+				// Casts Target, so a Target that is not an IList makes every index-based member
+				// throw InvalidCastException.
+				return (IList<T>)this.Target;
 			}
 		}
 		public ListDecorator()

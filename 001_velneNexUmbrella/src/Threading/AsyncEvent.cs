@@ -1,7 +1,7 @@
 /*
  * A counting async signal: Wait takes one unit right away if the count is positive, otherwise it
- * queues a completion source. Release adds to the count, then completes at most one queued waiter
- * with true. The count is updated with lock-free compare-exchange loops, and the queue is guarded
+ * queues a completion source. Release completes up to its count of queued waiters with true, each
+ * taking one unit, and adds what is left to the count. The count is updated with lock-free compare-exchange loops, and the queue is guarded
  * by locking on itself.
  */
 using System.Collections.Generic;
@@ -69,22 +69,24 @@ namespace velneNex.Umbrella.Threading
 		}
 
 		/// <summary>
-		/// Any releaseCount, e.g. 3, raises the count by that amount but completes only one queued
-		/// waiter.
+		/// Completes up to releaseCount queued waiters, e.g. 3 with two queued completes both, and
+		/// raises the count by what is left (here 1).
 		/// </summary>
 		public void Release(int releaseCount)
 		{
+			TaskCompletionSource<bool> waitingTask;
+			while (releaseCount > 0 && this.DequeueWaiter(out waitingTask))
+			{
+				waitingTask.TrySetResult(true);
+				releaseCount--;
+			}
+
 			while (true)
 			{
 				int currentCount = _currentCount;
 				var newCount = _currentCount + releaseCount;
 				if (Interlocked.CompareExchange(ref _currentCount, newCount, currentCount) == currentCount)
 				{
-					TaskCompletionSource<bool> waitingTask;
-					if (this.DequeueWaiter(out waitingTask))
-					{
-						waitingTask.TrySetResult(true);
-					}
 					return;
 				}
 			}

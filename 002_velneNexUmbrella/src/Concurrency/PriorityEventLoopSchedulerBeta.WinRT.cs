@@ -127,11 +127,13 @@ namespace velneNex.Umbrella.Concurrency
 		/// </summary>
 		private ISchedulerPerformancePeriod GetAccumulatedUsage(ref DateTimeOffset periodStart)
 		{
+			DateTimeOffset start;
 			TimeSpan periodLength;
 			ISchedulerPerformancePeriodUsage[] accumulated;
 			lock (_usageGate)
 			{
 				var currentTime = Now;
+				start = periodStart;
 				periodLength = currentTime - periodStart;
 				if (_usageCurrentScheduler != null)
 				{
@@ -148,9 +150,7 @@ namespace velneNex.Umbrella.Concurrency
 				_usagesAccumulator.Clear();
 				periodStart = currentTime;
 			}
-			// periodStart has already been moved to the current time here, so Start is the end of
-			// the measured span, not its beginning.
-			return new SchedulerPerformancePeriod(periodStart, periodLength, accumulated);
+			return new SchedulerPerformancePeriod(start, periodLength, accumulated);
 		}
 		#endregion
 

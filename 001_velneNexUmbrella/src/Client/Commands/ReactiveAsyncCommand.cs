@@ -203,11 +203,11 @@ namespace velneNex.Umbrella.Client.Commands
 					}
 				}
 
-				_tokenSource = new CancellationTokenSource();
+				var tokenSource = _tokenSource = new CancellationTokenSource();
 
 				IsExecuting = true;
 
-				_scheduler.ScheduleTask((_, __) => ExecuteInternal(parameter, _tokenSource.Token, _tokenSource));
+				_scheduler.ScheduleTask((_, __) => ExecuteInternal(parameter, tokenSource.Token, tokenSource));
 			}
 		}
 

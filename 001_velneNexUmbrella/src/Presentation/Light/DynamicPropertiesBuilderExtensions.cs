@@ -176,12 +176,7 @@ namespace velneNex.Umbrella.Presentation.Light
 				{
 					var disposables = new CompositeDisposable(2);
 
-					observableBuilder()
-						.Select(v => new PropertyChangedMessage(builder, v))
-						.Subscribe(s)
-						.DisposeWith(disposables);
-
-					//Changes
+					//Changes, observed before the first value can show
 					s
 						.Where(m => m.Source != builder)
 						.Select(m => (T)(m.Value ?? default(T)))
@@ -190,6 +185,11 @@ namespace velneNex.Umbrella.Presentation.Light
 						{
 							e.Log().Error("An error occured in the dynamic property", e);
 						})
+						.DisposeWith(disposables);
+
+					observableBuilder()
+						.Select(v => new PropertyChangedMessage(builder, v))
+						.Subscribe(s)
 						.DisposeWith(disposables);
 
 					return disposables;

@@ -65,8 +65,8 @@ namespace velneNex.Umbrella.Presentation.Light
 
 			public void OnNext(PropertyChangedMessage value)
 			{
-				_handler(_owner, value);
 				_source.OnNext(value);
+				_handler(_owner, value);
 			}
 
 			public IDisposable Subscribe(IObserver<PropertyChangedMessage> observer)

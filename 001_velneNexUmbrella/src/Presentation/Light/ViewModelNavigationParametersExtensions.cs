@@ -39,7 +39,7 @@ namespace velneNex.Umbrella.Presentation.Light
 				: __viewModelParameters.GetValue<string>(
 					viewModel,
 					parameterName,
-					() => { throw new ArgumentNullException(parameterName); });
+					() => { throw new ArgumentNullException(parameterName); }) ?? throw new ArgumentNullException(parameterName);
 		}
 
 		public static TOutput GetParameter<TOutput>(this ViewModelBase viewModel, string parameterName)
