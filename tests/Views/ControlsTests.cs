@@ -84,13 +84,15 @@ namespace velneNex.Umbrella.Tests.Views
 	
 		private class Person : ViewModelBase
 		{
+			public readonly BehaviorSubject<string[]> Towns = new BehaviorSubject<string[]>(new[] { "Oslo" });
+
 			public Person()
 			{
 				Build(vmb => vmb
 					.Properties(pb => pb.Attach("Name", () => "Al").Attach("City", () => "Oslo"))
 					.StructuredContent(Form, sc => sc.Template("Form")
 						.Field(Name).Label("Name").Template("Text").Required("Name is required", 1)
-						.Field(City).Label("City").Template("Text")));
+						.Field(City).Label("City").Template("Text").ReferenceData(Towns)));
 			}
 
 			public IDynamicProperty<IStructuredContentSource> Form => this.GetProperty<IStructuredContentSource>();
@@ -132,6 +134,43 @@ namespace velneNex.Umbrella.Tests.Views
 			await Until(() => "Rome".Equals(person["City"]));
 			TestApp.OnUIThread(() => fields()[0].Value = "");
 			await Until(() => fields()[0].Errors.Contains("Name is required"));
+			TestApp.OnUIThread(() => Window.Current.Content = null);
+		}
+
+		[Fact]
+		public async Task StructuredContentPresenter_keeps_one_value_subscription_and_reuses_its_views_by_default()
+		{
+			TestApp.Setup();
+			var sources = await Task.WhenAll(Enumerable.Range(0, 2).Select(_ => new Person { ServiceLocator = TestApp.Context }).Select(async p => (p, await p.Form.Value.Where(x => x != null).FirstAsync().Timeout(TimeSpan.FromSeconds(5)))));
+			var root = new ContentControl { Name = "PART_Root" };
+			var presenter = TestApp.OnUIThread(() =>
+			{
+				var p = new StructuredContentPresenter { DataTemplateLocator = n => new DataTemplate(() => n == "Form" ? new Panel() : new FrameworkElement()) };
+				p.Source = sources[0].Item2;
+				p.AddView(root);
+				Window.Current.Content = p;
+				return p;
+			});
+			Func<Android.Views.View[]> views = () => ((Panel)root.Content)?.Children.ToArray() ?? new Android.Views.View[0];
+			Func<StructuredContentDataContext> city = () => (StructuredContentDataContext)((FrameworkElement)views()[1]).DataContext;
+			await Until(() => views().Length == 2 && "Oslo".Equals(city().Value));
+
+			sources[0].p.Towns.OnNext(new[] { "Oslo", "Rome" });
+			await Until(() => ((string[])city().Reference).Length == 2);
+			var changes = 0;
+			TestApp.OnUIThread(() => city()).PropertyChanged += (s, e) => changes += e.PropertyName == "Value" && "Bergen".Equals(((StructuredContentDataContext)s).Value) ? 1 : 0;
+			sources[0].p["City"] = "Bergen";
+			await Until(() => changes > 0);
+			await Task.Delay(100);
+			Drain();
+			Assert.Equal(1, changes);
+
+			var shown = TestApp.OnUIThread(views);
+			TestApp.OnUIThread(() => presenter.Source = null);
+			Assert.Null(TestApp.OnUIThread(() => root.Content));
+			TestApp.OnUIThread(() => presenter.Source = sources[1].Item2);
+			await Until(() => views().Length == 2);
+			Assert.All(TestApp.OnUIThread(views), v => Assert.Contains(v, shown));
 			TestApp.OnUIThread(() => Window.Current.Content = null);
 		}
 	

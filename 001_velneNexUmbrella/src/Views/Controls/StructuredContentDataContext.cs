@@ -61,6 +61,7 @@ namespace velneNex.Umbrella.Views.Controls
 		/// whatever its count.
 		/// </summary>
 		private readonly CompositeDisposable _subscriptions = new CompositeDisposable(4);
+		private readonly SerialDisposable _valuesSubscription = new SerialDisposable();
 		private readonly IScheduler _dispatcherScheduler;
 
 		internal StructuredContentDataContext(IContentFieldBase field, IScheduler dispatcherScheduler, IObservable<Tuple<double, double>> indexSource, IObservable<ICommand> contextualCommand = null)
@@ -184,8 +185,9 @@ namespace velneNex.Umbrella.Views.Controls
 			IScheduler dispatcherScheduler)
 		{
 			var readableField = (IContentReadableField)field;
-			// Each emitted reference sets Reference, then adds another Values subscription to
-			// _subscriptions, so values start flowing only after the first reference.
+			_valuesSubscription.DisposeWith(_subscriptions);
+			// Each emitted reference sets Reference, then replaces the Values subscription, so
+			// values start flowing only after the first reference.
 			if (readableField.Reference != null)
 			{
 				readableField
@@ -211,7 +213,7 @@ namespace velneNex.Umbrella.Views.Controls
 
 		private void SubscribeToValues(IContentReadableField readableField, IScheduler dispatcherScheduler)
 		{
-			readableField
+			_valuesSubscription.Disposable = readableField
 				.Values
 				.ObserveOnEventLoop(dispatcherScheduler)
 				.SubscribeOn(Schedulers.Default)
@@ -231,8 +233,7 @@ namespace velneNex.Umbrella.Views.Controls
 				}, ex =>
 				{
 					this.Log().Error(ex);
-				})
-				.DisposeWith(_subscriptions);
+				});
 		}
 
 		private void SubscribeToContextualCommand(

@@ -197,6 +197,7 @@ namespace velneNex.Umbrella.Views.Controls
 		private void PartialInitialize()
 		{
 			DataTemplateLocator = DataTemplateLocatorDefault;
+			_pool.Enabled = PoolingEnabled;
 		}
 
 		private bool IsTemplateFileReady()
