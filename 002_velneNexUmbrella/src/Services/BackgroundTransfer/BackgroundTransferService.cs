@@ -160,11 +160,13 @@ namespace velneNex.Umbrella.Services.BackgroundTransfer
 					
 					lock(_currentItemSubjects)
 					{
-						// The subscription starts the transfer immediately; it is added to the
-						// list under the same lock so Cancel and Remove can find it once running,
-						// and the lock keeps ObserveScope from snapshotting the list mid-insert.
+						// The subscription counts the transfer in the stats at once, even if Cancel or
+						// Remove come before the background scheduler starts it; it is added to the
+						// list under the same lock so Cancel and Remove can find it, and the lock
+						// keeps ObserveScope from snapshotting the list mid-insert.
 						var request = Observable.Defer(() => CreateRequest(item))
 							.SubscribeOn(_backgroundWorkScheduler)
+							.UpdateStats(GetInternalStats(item.Scope))
 							.Subscribe(subject);
 
 						AddSubject(subject, request);
@@ -225,8 +227,7 @@ namespace velneNex.Umbrella.Services.BackgroundTransfer
 			// out.
 			return upstream
 				.Do(_ => item.LastUpdateDate = DateTime.UtcNow)
-				.Finally(() => Remove(item))
-				.UpdateStats(GetInternalStats(item.Scope));
+				.Finally(() => Remove(item));
 		}
 		
 
