@@ -50,6 +50,10 @@ namespace velneNex.Umbrella.Tests.Navigation
 		{
 		}
 
+		public class BasketPage : FrameworkElement
+		{
+		}
+
 		/// <summary>
 		/// Keeps the data of the view pool in memory.
 		/// </summary>
@@ -76,11 +80,12 @@ namespace velneNex.Umbrella.Tests.Navigation
 		}
 
 		/// <summary>
-		/// An application with a Home and a Detail activity, displayed in a panel of the window.
+		/// An application with a Home, Other and Detail flow and a top Basket activity, displayed in a panel of the window
+		/// (the flow in one layout on a pane of the panel, which shows one page at a time, if <paramref name="inPane"/>).
 		/// </summary>
 		internal class App
 		{
-			public App(bool isTopDetail = false)
+			public App(bool isTopDetail = false, bool inPane = false)
 			{
 				TestApp.Setup();
 				var provider = new ActivityProvider();
@@ -88,15 +93,29 @@ namespace velneNex.Umbrella.Tests.Navigation
 					.AddStep(provider.Content<HomeViewModel>(b => b.IsHome = true, "Home"))
 					.AddStep(provider.Content<OtherViewModel>("Other"))
 					.AddStep(provider.Content<DetailViewModel>(b => b.IsTop = isTopDetail, "Detail")), "Main");
+				provider.Flow(fb => fb.AddStep(provider.Content<OtherViewModel>(b => b.IsTop = true, "Basket")), "Basket");
 
 				Panel = TestApp.OnUIThread(() => new Panel());
 				TestApp.OnUIThread(() => Window.Current.Content = Panel);
 
 				var presenter = new PanelViewPresenterAdapter(Panel, "Root", TestApp.UIThread);
-				Layouts = new LayoutRegistry()
-					.RegisterPage<HomePage>(presenter, "Home")
-					.RegisterPage<OtherPage>(presenter, "Other")
-					.RegisterPage<DetailPage>(presenter, "Detail");
+				Layouts = new LayoutRegistry().RegisterPage<BasketPage>(presenter, "Basket");
+				if (inPane)
+				{
+					var pane = ViewPresenter<Pane>.Create<Pane>(presenter, p => p, "Pane");
+					var layout = new LayoutInfos { Name = "Pane", Factory = () => new SingleViewLayout(pane, "Pane") };
+					layout.Views.Add(new velneNex.Umbrella.Activities.ViewActivities.LayoutViewInfos("Home", typeof(HomePage)));
+					layout.Views.Add(new velneNex.Umbrella.Activities.ViewActivities.LayoutViewInfos("Other", typeof(OtherPage)));
+					layout.Views.Add(new velneNex.Umbrella.Activities.ViewActivities.LayoutViewInfos("Detail", typeof(DetailPage)));
+					Layouts.Register(layout);
+				}
+				else
+				{
+					Layouts
+						.RegisterPage<HomePage>(presenter, "Home")
+						.RegisterPage<OtherPage>(presenter, "Other")
+						.RegisterPage<DetailPage>(presenter, "Detail");
+				}
 
 				// As an application's locator does, the controller gets the pool which is created once it exists.
 				var views = new PoolProvider();
@@ -195,6 +214,21 @@ namespace velneNex.Umbrella.Tests.Navigation
 			await app.Stack(s => App.Names(s.Stack).SequenceEqual(new[] { "Home", "Detail" }));
 		}
 
+		[Fact]
+		public async Task Stopping_an_activity_over_a_released_page_of_its_flow_brings_back_that_page()
+		{
+			var app = new App(inPane: true);
+			var home = await app.Controller.Start(CancellationToken.None, new ViewActivityRequest("Home"));
+			var other = await app.Controller.Start(CancellationToken.None, new ViewActivityRequest("Other"));
+			await app.Stack(s => App.Names(s.Actives).SequenceEqual(new[] { "Other" }));
+
+			// The pane shows one page at a time: Home's view is released under Other.
+			await other.Stop(CancellationToken.None);
+
+			var stack = await app.Stack(s => App.Names(s.Stack).SequenceEqual(new[] { "Home" }));
+			Assert.Same(home, stack.Stack.Single());
+		}
+
 		public class Pane : Panel
 		{
 		}
@@ -232,6 +266,21 @@ namespace velneNex.Umbrella.Tests.Navigation
 			await ViewModelBuildingTests.Until(() => TestApp.OnUIThread(() => pane.Children.Single()) != first);
 			obfuscation.Dispose();
 			await ViewModelBuildingTests.Until(() => TestApp.OnUIThread(() => pane.Children.Single()) == first);
+		}
+
+		[Fact]
+		public async Task A_top_activity_started_over_a_flow_on_a_pane_ends_on_top_of_the_pane()
+		{
+			var app = new App(inPane: true);
+			await app.Controller.Start(CancellationToken.None, new ViewActivityRequest("Home"));
+			await app.Controller.Start(CancellationToken.None, new ViewActivityRequest("Other"));
+			await app.Controller.Start(CancellationToken.None, new ViewActivityRequest("Detail"));
+			await app.Stack(s => App.Names(s.Actives).SequenceEqual(new[] { "Detail" }));
+
+			await app.Controller.Start(CancellationToken.None, new ViewActivityRequest("Basket"));
+
+			await app.Stack(s => App.Names(s.Stack).SequenceEqual(new[] { "Home", "Basket" }) && App.Names(s.Actives).SequenceEqual(new[] { "Basket" }));
+			Assert.IsType<BasketPage>(app.Children.Last());
 		}
 
 		[Fact]

@@ -240,7 +240,7 @@ namespace velneNex.Umbrella.Views.Activities
 		/// <param name="ct"></param>
 		/// <param name="activity">The stopped activity</param>
 		/// <param name="force">
-		/// Forces the stop of the group when the stopped activity was its last active instance.
+		/// Forces the stop of the group when the stopped activity was its last instance.
 		/// </param>
 		/// <remarks>
 		/// The graphical element has been detached
@@ -259,7 +259,7 @@ namespace velneNex.Umbrella.Views.Activities
 					.GetValueOrDefaultAndRemove(activity)
 					?.Dispose();
 
-				doStop = _activeInstances.None();
+				doStop = _instanceCollections.Values.SelectMany(collection => collection.Items()).All(instance => instance == activity);
 			}
 
 			if (doStop)

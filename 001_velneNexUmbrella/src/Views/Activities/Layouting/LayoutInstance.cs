@@ -115,6 +115,9 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 					}
 
 					newRequest = _stack.LastOrDefault();
+
+					// The view shown again may be layouted after the removed ones are gone: only an update which empties the stack may clear it.
+					_canRemove = newRequest == null;
 				}
 
 				if (newRequest == null)

@@ -91,15 +91,18 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 			}
 			else
 			{
-				var otherLayoutsUpdate = mainLayout.Update(
+				var mainToRemove = alteredLayouts.GetValueOrDefaultAndRemove(mainLayout);
+
+				// The layouts which only lose instances may show their previous views again: they must be done before the main one shows its view on top
+				await Task.WhenAll(alteredLayouts.Select(kvp => kvp.Key.Update(ct, null, null, kvp.Value, usePageTransisitions)));
+
+				await mainLayout.Update(
 					ct,
 					instance,
 					additionals: additionals.Safe().Where(a => mainLayout.IsALayoutOf(a)).ToArray(),
-					toRemove: alteredLayouts.GetValueOrDefaultAndRemove(mainLayout),
+					toRemove: mainToRemove,
 					usePageTransitions: usePageTransisitions
 				);
-
-				await Task.WhenAll(alteredLayouts.Select(kvp => kvp.Key.Update(ct, null, null, kvp.Value, usePageTransisitions)).ToArray().Concat(otherLayoutsUpdate));
 			}
 		}
 
