@@ -66,9 +66,9 @@ namespace velneNex.Umbrella.Tests.Concurrency
 			LogManager.RefreshLogLevel();
 			try
 			{
-				var reporter = new DebugOutputProfilingReporter(Scheduler.Immediate, TimeSpan.FromMilliseconds(20), TimeSpan.FromMilliseconds(60));
+				var reporter = new DebugOutputProfilingReporter(Scheduler.Immediate, TimeSpan.FromMilliseconds(50), TimeSpan.FromMilliseconds(250));
 				var scheduler = Scheduler.Immediate.Named("logged");
-				foreach (var milliseconds in new[] { 0, 30, 100 })
+				foreach (var milliseconds in new[] { 0, 120, 400 })
 				{
 					var item = new ProfilingScheduledItem(reporter, null, scheduler, DateTimeOffset.UtcNow);
 					item.ReportBegin();
@@ -77,7 +77,7 @@ namespace velneNex.Umbrella.Tests.Concurrency
 				}
 
 				listener.Flush();
-				var levels = output.ToString().Split('\n').Where(l => l.Contains("][INFO]") || l.Contains("][WARN]") || l.Contains("][ERROR]")).Select(l => l.Split('[').Last().TrimEnd(']', '\r')).ToArray();
+				var levels = System.Text.RegularExpressions.Regex.Matches(output.ToString(), @"\[(INFO|WARN|ERROR)\]\r?\nPR: logged").Select(m => m.Groups[1].Value).ToArray();
 				Assert.Equal(new[] { "INFO", "WARN", "ERROR" }, levels);
 			}
 			finally

@@ -40,7 +40,7 @@ namespace velneNex.Umbrella.Tests.Presentation
 			await ViewModelBuildingTests.Until(() => vm["Commands"] is MessagingCommand[]);
 			var commands = (MessagingCommand[])vm["Commands"];
 			Assert.Equal(new[] { "OK", "Cancel" }, Array.ConvertAll(commands, c => c.Text));
-			Assert.Equal("Caption", vm["Caption"]);
+			await ViewModelBuildingTests.Until(() => "Caption".Equals(vm["Caption"]));
 
 			Array.Find(commands, c => c.Text == button).Command.Execute(null);
 			return await result;

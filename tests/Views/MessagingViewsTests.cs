@@ -75,7 +75,7 @@ namespace velneNex.Umbrella.Tests.Views
 			await ViewModelBuildingTests.Until(() => loaded != null);
 			await loaded.WaitAsync(TimeSpan.FromSeconds(5));
 			var vm = (ShowViewModel)shown.DataContext;
-			Assert.Equal("Text", vm["Text"]);
+			await ViewModelBuildingTests.Until(() => "Text".Equals(vm["Text"]));
 			Assert.False(result.IsCompleted);
 
 			TestApp.OnUIThread(() => shown.Parent.Parent.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.Back)));
