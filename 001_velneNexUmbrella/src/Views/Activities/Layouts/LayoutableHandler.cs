@@ -83,8 +83,8 @@ namespace velneNex.Umbrella.Views.Activities.Layouts
 			// It will trigger the 'Layouted' event on the region as soon as the LayoutedState changed.
 			var state = BuildStateObservable();
 
-			//(optimization) Prepare the layout event that will be raise on changes.
-			var layouted = state.Select(s => s == null ? null : new Views.Activities.Layouting.Layouted(Layoutable, _view.Content, s.Value, _region.Name));
+			//(optimization) Prepare the layout event that will be raise on changes (till the layoutable is destroyed).
+			var layouted = state.TakeWhile(s => s != null).Select(s => new Views.Activities.Layouting.Layouted(Layoutable, _view.Content, s.Value, _region.Name));
 
 			// (optimization) Small subject that will provide us the LayoutedState that currently apply.
 			var stateProvider = state.TakeWhile(s => s != null).Select(s => s.Value);
@@ -119,8 +119,8 @@ namespace velneNex.Umbrella.Views.Activities.Layouts
 			var currentState = regionViewStates.Concat(viewStateOfTheLayoutableView).Min();
 			if (currentState == ViewState.Destroyed)
 			{
-				// If this layoutable has been destroyed, it is removed from the region
-				if (viewStateOfTheLayoutableView == ViewState.Destroyed)
+				// If this layoutable has been destroyed (not by Destroy, which removes it from the region itself), it is removed from the region
+				if (viewStateOfTheLayoutableView == ViewState.Destroyed && !destroying)
 				{
 					_isDestroyed = true;
 					_region.Remove(this);
