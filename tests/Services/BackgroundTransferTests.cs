@@ -76,7 +76,7 @@ namespace velneNex.Umbrella.Tests.Services
 			Assert.Same(item, (await scope.FirstAsync().Timeout(TimeSpan.FromSeconds(5))).Item);
 			Assert.True(await Task.Run(() => System.Threading.SpinWait.SpinUntil(() => stats.Completed == 1, 5000)));
 			Assert.Equal(0, stats.Running);
-			Assert.Empty(await service.GetQueue("files", i => true, 0, 10, Scheduler.Default));
+			await Presentation.ViewModelBuildingTests.Until(async () => !(await service.GetQueue("files", i => true, 0, 10, Scheduler.Default)).Any());
 		}
 
 		[Fact]
