@@ -234,6 +234,26 @@ namespace velneNex.Umbrella.Tests.Navigation
 		}
 
 		[Fact]
+		public async Task Going_back_twice_on_a_flow_on_a_pane_shows_each_previous_page_with_its_view_model()
+		{
+			var app = new App(inPane: true);
+			var home = await app.Controller.Start(CancellationToken.None, new ViewActivityRequest("Home"));
+			var other = await app.Controller.Start(CancellationToken.None, new ViewActivityRequest("Other"));
+			await app.Controller.Start(CancellationToken.None, new ViewActivityRequest("Detail"));
+			await app.Stack(s => App.Names(s.Actives).SequenceEqual(new[] { "Detail" }));
+
+			foreach (var previous in new[] { other, home })
+			{
+				await app.Controller.RestorePrevious(CancellationToken.None);
+
+				await app.Stack(s => s.Actives.SequenceEqual(new[] { previous }) && s.Stack.LastOrDefault() == previous);
+				var viewModel = await previous.GetViewModel(CancellationToken.None);
+				await ViewModelBuildingTests.Until(() => TestApp.OnUIThread(() => ((app.Panel.Children.Single() as Pane)?.Children.LastOrDefault() as FrameworkElement)?.DataContext) == viewModel);
+			}
+			Assert.Same(home, (await app.Stack(s => true)).Stack.Single());
+		}
+
+		[Fact]
 		public async Task A_nested_presenter_stacks_forward_unstacks_backward_and_obfuscates()
 		{
 			TestApp.Setup();

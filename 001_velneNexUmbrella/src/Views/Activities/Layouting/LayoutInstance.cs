@@ -27,6 +27,7 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 		private readonly List<LayoutStackItem> _stack = new List<LayoutStackItem>();
 		private readonly Subject<Unit> _stackChanged = new Subject<Unit>();
 		private bool _canRemove = true;
+		private bool _canClear = true;
 
 		private readonly Lazy<ILayout> _layout;
 		private readonly LayoutInfos _infos;
@@ -191,6 +192,9 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 							}
 						}
 					}
+
+					// The view shown again may be layouted after the current ones are gone: only a hide which empties the layout may clear its stack.
+					_canClear = previousMainView == null;
 				}
 
 				if (previousMainView == null)
@@ -242,7 +246,7 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 				_canRemove = allowRemove;
 
 				return new CompositeDisposable(
-					Disposable.Create(() => _canRemove = true),
+					Disposable.Create(() => _canRemove = _canClear = true),
 					@lock
 				);
 			}
@@ -259,7 +263,7 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 			{
 				if (items.None())
 				{
-					if (_canRemove)
+					if (_canRemove && _canClear)
 					{
 						this.Log().InfoFormat("No more views in layout '{0}', hide it.", Name);
 						_stack.Clear();
