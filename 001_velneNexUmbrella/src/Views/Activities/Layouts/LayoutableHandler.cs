@@ -83,12 +83,12 @@ namespace velneNex.Umbrella.Views.Activities.Layouts
 			// It will trigger the 'Layouted' event on the region as soon as the LayoutedState changed.
 			var state = BuildStateObservable();
 
-			//(optimization) Prepare the layout event that will be raise on changes (till the layoutable is destroyed).
-			var layouted = state.TakeWhile(s => s != null).Select(s => new Views.Activities.Layouting.Layouted(Layoutable, _view.Content, s.Value, _region.Name));
-
 			// (optimization) Small subject that will provide us the LayoutedState that currently apply.
 			var stateProvider = state.TakeWhile(s => s != null).Select(s => s.Value);
 			_view.SetState(stateProvider);
+
+			//(optimization) Prepare the layout event that will be raise on changes (till the layoutable is destroyed).
+			var layouted = stateProvider.Select(s => new Views.Activities.Layouting.Layouted(Layoutable, _view.Content, s, _region.Name));
 
 			// Now setup the layouted event, each time the state changed.
 			_layoutedObservableRegistration.Disposable = _region.RegisterLayoutedObservable(layouted);
