@@ -24,6 +24,7 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 			Main = main;
 
 			_instances[main.Activity] = main;
+			_stack.Add(main); // The main is activable even before its view is layouted (a newer request may hide it first).
 		}
 
 		public ViewActivityInstance Main { get; }
