@@ -109,10 +109,20 @@ namespace velneNex.Umbrella.Async
 
 		public void RunAsync(ActionAsync<AsyncReference<T>> operation)
 		{
-			new SingleAssignmentDisposable()
-				.DisposeWith(_asynchronousOperations)
-				.Disposable = _scheduler.ScheduleTask(
-				(ct, _) => operation(ct, this));
+			var subscription = new SingleAssignmentDisposable()
+				.DisposeWith(_asynchronousOperations);
+			subscription.Disposable = _scheduler.ScheduleTask(
+				async (ct, _) =>
+				{
+					try
+					{
+						await operation(ct, this);
+					}
+					finally
+					{
+						_asynchronousOperations.Remove(subscription);
+					}
+				});
 		}
 
 		public void Dispose()
