@@ -208,11 +208,20 @@ namespace velneNex.Umbrella
 							SynchronizationContext previousCtx = SynchronizationContext.Current;
 							SynchronizationContext.SetSynchronizationContext(subscriptionScheduler.ToSynchronizationContext());
 
-							taskProvider()
-								.ToObservable()
-								.Subscribe(observer);
-
-							SynchronizationContext.SetSynchronizationContext(previousCtx);
+							try
+							{
+								taskProvider()
+									.ToObservable()
+									.Subscribe(observer);
+							}
+							catch (Exception e)
+							{
+								observer.OnError(e);
+							}
+							finally
+							{
+								SynchronizationContext.SetSynchronizationContext(previousCtx);
+							}
 						})
 				)
 				.AsAsyncValue();
@@ -259,7 +268,9 @@ namespace velneNex.Umbrella
 				// aggregation, while an error from any step goes straight to the observer.
 				bool gotValue = false;
 
-				fetcherSubscription.Disposable = _source(accumulator).Subscribe(
+				var currentStep = new SingleAssignmentDisposable();
+				fetcherSubscription.Disposable = currentStep;
+				currentStep.Disposable = _source(accumulator).Subscribe(
 					onNext: next =>
 					{
 						lastAccumulator = _accumulatorComposer(accumulator, next);

@@ -61,6 +61,13 @@ namespace velneNex.Umbrella.Tests.Core
 
 			Assert.Equal(7, await total);
 			Assert.Equal(new[] { 0, 3, 7 }, seen);
+
+			// A step that gives its value at once, followed by one that ends later.
+			var later = AsyncValue.AsyncAggregate(
+				0,
+				acc => acc == 0 ? AsyncValue.Return(5, Scheduler.Immediate) : AsyncValue.Empty<int>(Scheduler.Default),
+				(acc, next) => acc + next);
+			Assert.Equal(5, await later.Timeout(TimeSpan.FromSeconds(5)));
 		}
 
 		[Fact]
