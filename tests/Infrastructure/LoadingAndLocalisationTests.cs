@@ -69,6 +69,8 @@ namespace velneNex.Umbrella.Tests.Infrastructure
 				var container = new UnityContainer();
 				var locator = new UnityLocator(container);
 				ServiceLocator.SetLocatorProvider(() => locator);
+				var before = DateTime.Now;
+				Assert.InRange(Clock.Now, before, DateTime.Now);
 				FixedClock.Register();
 				var first = Clock.Now;
 				Thread.Sleep(20);

@@ -1,3 +1,4 @@
+extern alias CommonServiceLocator;
 using System;
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Practices.Unity;
@@ -9,7 +10,11 @@ namespace velneNex.Umbrella.Calendar
     {
         private static IClock Inner
         {
-            get { return ServiceLocator.Current.GetInstance<IClock>() ?? SystemClock.Instance; }
+            get
+            {
+                try { return ServiceLocator.Current.GetInstance<IClock>() ?? SystemClock.Instance; }
+                catch (CommonServiceLocator::Microsoft.Practices.ServiceLocation.ActivationException) { return SystemClock.Instance; }
+            }
         }
 
         #region DateTime Properties (Local)
