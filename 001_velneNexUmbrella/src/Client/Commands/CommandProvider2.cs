@@ -94,7 +94,14 @@ namespace velneNex.Umbrella.Client.Commands
 			}
 			else
 			{
+				var previous = default(ICommand);
+				this._commands.Lock.Read(c => c.TryGetValue(propertyName, out previous));
 				_commands[propertyName] = command = builder();
+				var previousDisposable = previous as IDisposable;
+				if (previousDisposable != null && !ReferenceEquals(previous, command))
+				{
+					previousDisposable.Dispose();
+				}
 			}
 
 			return (T)command;
