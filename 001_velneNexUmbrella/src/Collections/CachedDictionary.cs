@@ -123,12 +123,16 @@ namespace velneNex.Umbrella.Collections
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
         {
             CheckDisposed();
-            return _dictionary
-                .Select(kvp =>
-                {
-                    return new KeyValuePair<TKey, TValue>(kvp.Key, kvp.Value.Value);
-                })
-                .GetEnumerator();
+            lock (_gate)
+            {
+                return _dictionary
+                    .Select(kvp =>
+                    {
+                        return new KeyValuePair<TKey, TValue>(kvp.Key, kvp.Value.Value);
+                    })
+                    .ToList()
+                    .GetEnumerator();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -281,8 +285,8 @@ namespace velneNex.Umbrella.Collections
                         entry.DateTime = _scavengingScheduler.Now;
                         return;
                     }
+                    Add(key, value);
                 }
-                Add(key, value);
             }
         }
 
@@ -291,8 +295,11 @@ namespace velneNex.Umbrella.Collections
             get
             {
                 CheckDisposed();
-                // Returns the inner dictionary's own key collection, not a copy.
-                return _dictionary.Keys;
+                lock (_gate)
+                {
+                    // Returns a copy of the inner dictionary's keys taken under the lock.
+                    return _dictionary.Keys.ToList();
+                }
             }
         }
 
