@@ -22,20 +22,23 @@ namespace velneNex.Umbrella.Concurrency
 
 		public IScheduler2 GetForPriority(SchedulingPriority priority)
 		{
-			if (_schedulers.ContainsKey(priority))
+			lock (_schedulers)
 			{
-				return _schedulers[priority];
+				if (_schedulers.ContainsKey(priority))
+				{
+					return _schedulers[priority];
+				}
+
+				var offset = (byte)priority + _basePriority;
+				var scheduler = _rootScheduler.CreatePriorityScheduler(offset);
+
+				if (_schedulerDecoratorFactory != null)
+				{
+					scheduler = _schedulerDecoratorFactory(_basePriority, scheduler);
+				}
+
+				return _schedulers[priority] = scheduler;
 			}
-
-			var offset = (byte)priority + _basePriority;
-			var scheduler = _rootScheduler.CreatePriorityScheduler(offset);
-
-			if (_schedulerDecoratorFactory != null)
-			{
-				scheduler = _schedulerDecoratorFactory(_basePriority, scheduler);
-			}
-
-			return _schedulers[priority] = scheduler;
 		}
 
 		#region Implementation of IScheduler
