@@ -142,7 +142,7 @@ namespace velneNex.Umbrella.Concurrency
 
         public override SynchronizationContext CreateCopy()
         {
-            return base.CreateCopy();
+            return new SchedulerSynchronizationContext(_source) { _dataSlots = _dataSlots };
         }
 
 		public override void Post(SendOrPostCallback d, object state)
@@ -158,6 +158,12 @@ namespace velneNex.Umbrella.Concurrency
 
 		public override void Send(SendOrPostCallback d, object state)
 		{
+			if (SynchronizationContext.Current == this)
+			{
+				d(state);
+				return;
+			}
+
 			var gate = new object();
 			var isDone = false;
 			Exception ex = null;
