@@ -50,8 +50,14 @@ namespace velneNex.Umbrella.Concurrency
 					{
 						var previous = Current;
 						SetSynchronizationContext(this);
-						d(state);
-						SetSynchronizationContext(previous);
+						try
+						{
+							d(state);
+						}
+						finally
+						{
+							SetSynchronizationContext(previous);
+						}
 					});
 			}
 
