@@ -33,6 +33,7 @@ namespace velneNex.Umbrella.Tests.Infrastructure
 			Assert.Equal("Rouge", Color.Red.Conversion().To<string>());
 			Assert.Equal("Blue", Color.Blue.Conversion().To<string>());
 			Assert.Null(((object)null).Conversion().To<string>());
+			Assert.Null(((object)null).Conversion().To(typeof(Color)));
 			Assert.Throws<InvalidOperationException>(() => new object().Conversion().To<string>());
 		}
 

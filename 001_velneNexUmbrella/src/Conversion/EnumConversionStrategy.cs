@@ -17,7 +17,7 @@ namespace velneNex.Umbrella.Conversion
 		/// </summary>
 		public bool CanConvert(object value, Type type, System.Globalization.CultureInfo culture = null)
 		{
-			if (type.IsEnum)
+			if (type.IsEnum && value != null)
 			{
 				var enumFieldName = FindValue(type, (value as string) ?? value.ToString());
 				return enumFieldName != null;
