@@ -2,6 +2,7 @@
  * Signals a change whenever the current item of the watched collection view moves. It hooks again
  * whenever the dependency reports a change.
  */
+using System;
 using System.ComponentModel;
 
 namespace velneNex.Umbrella.Dependencies
@@ -16,16 +17,34 @@ namespace velneNex.Umbrella.Dependencies
 		}
 
 		public IDependency<ICollectionView> Dependency { get; private set; }
+
+		private ICollectionView subscribedView;
+
 		/// <summary>
-		/// Runs at construction and on every change of the dependency. It is skipped while the
+		/// Runs at construction and on every change of the dependency. Nothing is hooked while the
 		/// dependency's Value is null.
 		/// </summary>
 		private void Subscribe()
 		{
-			if (this.Dependency.Value != null)
+			var view = this.Dependency.Value;
+			if (view == this.subscribedView)
 			{
-				this.Dependency.Value.CurrentChanged += (s, e) => OnPropertyChanged();
+				return;
 			}
+			if (this.subscribedView != null)
+			{
+				this.subscribedView.CurrentChanged -= OnCurrentChanged;
+			}
+			this.subscribedView = view;
+			if (view != null)
+			{
+				view.CurrentChanged += OnCurrentChanged;
+			}
+		}
+
+		private void OnCurrentChanged(object sender, EventArgs e)
+		{
+			OnPropertyChanged();
 		}
 	}
 }
