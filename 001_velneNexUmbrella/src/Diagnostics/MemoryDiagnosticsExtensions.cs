@@ -18,7 +18,7 @@ namespace velneNex.Umbrella.Diagnostics
 		{
 			var aliveInstances = memoryTracker.GetAliveInstances();
 
-			return aliveInstances.Select(instance => instance.Instance.Target.GetType()).Distinct().Select(type => new TrackedInstanceGrouping(type.FullName, aliveInstances.Where(x => x.Instance.Target.GetType() == type)));
+			return aliveInstances.Select(instance => instance.Instance.Target?.GetType()).Where(type => type != null).Distinct().Select(type => new TrackedInstanceGrouping(type.FullName, aliveInstances.Where(x => x.Instance.Target?.GetType() == type)));
 		}
 
 		public static IEnumerable<TrackedInstance> GetAliveInstances(this IMemoryTracker memoryTracker)
