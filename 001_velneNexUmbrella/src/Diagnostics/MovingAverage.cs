@@ -42,6 +42,7 @@ namespace velneNex.Umbrella.Diagnostics
 		#region Fields, Properties
 		private readonly Subject<double[]> _runningStats = new Subject<double[]>();
 		private readonly SerialDisposable _disposable = new SerialDisposable();
+		private readonly object _statsGate = new object();
 		private readonly IScheduler _probingScheduler;
 		private readonly TimeSpan _samplingPeriod;
 		private readonly Func<double> _getReading;
@@ -283,7 +284,11 @@ namespace velneNex.Umbrella.Diagnostics
 				}
 			}
 
-			_runningStats.OnNext(val_stats);
+			lock (_statsGate)
+			{
+				if (_disposable.IsDisposed) return;
+				_runningStats.OnNext(val_stats);
+			}
 
 			// ReSharper disable once ExceptionNotDocumented
 			ScheduleNextProbe();
@@ -291,9 +296,12 @@ namespace velneNex.Umbrella.Diagnostics
 
 		public void Dispose()
 		{
-			_runningStats.OnCompleted();
-			_runningStats.Dispose();
 			_disposable.Dispose();
+			lock (_statsGate)
+			{
+				_runningStats.OnCompleted();
+				_runningStats.Dispose();
+			}
 		}
 
 		#region Structs
