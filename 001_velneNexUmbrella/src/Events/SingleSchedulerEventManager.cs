@@ -169,7 +169,10 @@ namespace velneNex.Umbrella.Events
 			{
 				_raiseSubscriptions.Dispose();
 				_serialRaiseSubscriptions.Dispose();
-				_handlers.Clear();
+				lock (_handlers)
+				{
+					_handlers.Clear();
+				}
 			}
 		}
 
