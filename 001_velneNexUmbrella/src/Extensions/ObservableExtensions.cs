@@ -468,16 +468,19 @@ namespace velneNex.Umbrella.Extensions
 			// Do records an error before Finally runs, so onCompleted is skipped after an error;
 			// Finally also runs when the subscription is disposed, so onCompleted runs on disposal
 			// as well as on completion.
-			var errorOccured = false;
-			return source
-				.Do(_ => { }, err => errorOccured = true)
-				.Finally(() =>
-				{
-					if (!errorOccured)
+			return Observable.Defer(() =>
+			{
+				var errorOccured = false;
+				return source
+					.Do(_ => { }, err => errorOccured = true)
+					.Finally(() =>
 					{
-						onCompleted();
-					}
-				});
+						if (!errorOccured)
+						{
+							onCompleted();
+						}
+					});
+			});
 		}
 
 		/// <summary>
@@ -603,17 +606,20 @@ namespace velneNex.Umbrella.Extensions
 			// previousValue starts at default(T), so the first call receives that default as its
 			// previous value. Example with ints 5, 7, 9: selector sees (0, 5), (5, 7), then (7,
 			// 9).
-			var previousValue = default(T);
+			return Observable.Defer(() =>
+			{
+				var previousValue = default(T);
 
-			return source.Select(
-				currentVal =>
-				{
-					// The old value is read before being overwritten so selector gets the previous
-					// and current pair.
-					var previous = previousValue;
-					previousValue = currentVal;
-					return selector(previous, currentVal);
-				});
+				return source.Select(
+					currentVal =>
+					{
+						// The old value is read before being overwritten so selector gets the previous
+						// and current pair.
+						var previous = previousValue;
+						previousValue = currentVal;
+						return selector(previous, currentVal);
+					});
+			});
 		}
 
 		/// <summary>
