@@ -64,7 +64,11 @@ namespace velneNex.Umbrella.Extensions
 
         public override long Seek(long offset, SeekOrigin origin)
         {
-            _nativeStream.Seek((ulong) offset);
+            var target = offset;
+            if (origin == SeekOrigin.Current) target += (long) _nativeStream.Position;
+            else if (origin == SeekOrigin.End) target += (long) _nativeStream.Size;
+            if (target < 0) throw new IOException("An attempt was made to move the position before the beginning of the stream.");
+            _nativeStream.Seek((ulong) target);
             return (long) _nativeStream.Position;
         }
 
