@@ -61,7 +61,13 @@ namespace velneNex.Umbrella.Extensions
             throw new NotImplementedException();
         }
 
-        public ulong Position { get; private set; }
+        private ulong _position;
+
+        public ulong Position
+        {
+            get { return _sourceStream.CanSeek ? (ulong) _sourceStream.Position : _position; }
+            private set { _position = value; }
+        }
 
         public void Seek(ulong position)
         {
