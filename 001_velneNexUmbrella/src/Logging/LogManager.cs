@@ -2,6 +2,7 @@
  * Lazily builds one logger repository, taken from the service locator or a default, and hands out
  * one Log per name, cached in a dictionary.
  */
+extern alias CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +30,10 @@ namespace velneNex.Umbrella.Logging
 				return ServiceLocator.Current.GetInstance<ILoggerRepository>() ?? new DefaultLoggerRepository();
 			}
 			catch (NullReferenceException)
+			{
+				return new DefaultLoggerRepository();
+			}
+			catch (CommonServiceLocator::Microsoft.Practices.ServiceLocation.ActivationException)
 			{
 				return new DefaultLoggerRepository();
 			}
