@@ -61,7 +61,9 @@ namespace velneNex.Umbrella.Logging
 				try
 				{
 					BuildEndpoint();
-					_socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+					var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+					_socket?.Close();
+					_socket = socket;
 				}
 				catch (Exception e)
 				{
@@ -69,6 +71,11 @@ namespace velneNex.Umbrella.Logging
 					// and _socket keeps its previous value, possibly null.
 					this.Log().Error("Failed to start udp logging", e);
 				}
+			}
+			else if (_socket != null)
+			{
+				_socket.Close();
+				_socket = null;
 			}
 		}
 
@@ -125,7 +132,14 @@ namespace velneNex.Umbrella.Logging
 
 				// The endpoint is rebuilt at once on the caller's thread, not on the socket
 				// scheduler.
-				BuildEndpoint();
+				try
+				{
+					BuildEndpoint();
+				}
+				catch (Exception e)
+				{
+					this.Log().Error("Failed to build udp logging endpoint", e);
+				}
 			}
 		}
 		#endregion
