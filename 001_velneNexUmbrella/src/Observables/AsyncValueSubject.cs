@@ -22,12 +22,12 @@ namespace velneNex.Umbrella.Observables
 
 			lock (this)
 			{
-				_observers.Add(observer);
-			}
+				if (_isDisposed)
+				{
+					throw new ObjectDisposedException("AsyncValueSubject");
+				}
 
-			if (_isDisposed)
-			{
-				throw new ObjectDisposedException("AsyncValueSubject");
+				_observers.Add(observer);
 			}
 
 			return new DisposableAction(() =>
@@ -43,7 +43,11 @@ namespace velneNex.Umbrella.Observables
 		{
 			// Copying first lets an observer remove itself during OnNext without changing the list
 			// being enumerated.
-			var observersCopy = _observers.ToArray();
+			IObserver<T>[] observersCopy;
+			lock (this)
+			{
+				observersCopy = _observers.ToArray();
+			}
 
 			foreach (var observer in observersCopy)
 			{
