@@ -31,10 +31,9 @@ namespace velneNex.Umbrella.Observables
 		public override IDisposable Subscribe(IObserver<T> observer)
 		{
 			var subscriptions = new CompositeDisposable();
-			// The load is requested before the observer is attached. Its disposable joins the
-			// subscription's composite, so disposing the subscription also disposes that scheduled
-			// load.
-			_initialSubscribe().DisposeWith(subscriptions);
+			// The load is requested before the observer is attached. The load is shared by all
+			// observers, so its disposable is not tied to any single subscription.
+			_initialSubscribe();
 			base.Subscribe(observer).DisposeWith(subscriptions);
 
 			return subscriptions;
