@@ -81,6 +81,7 @@ namespace velneNex.Umbrella.Tests.Presentation
 			Assert.NotSame(ActivityInstance.Aborted, instance);
 			Assert.Equal(new[] { "a", "b", "c" }, runs);
 			Assert.Equal(3, instance.Parameters["ID"]);
+			Assert.Same(ConditionsValidationSummary.Empty, await instance.GetAndObserveConditionSummary().FirstAsync().Timeout(Timeout));
 		}
 
 		[Fact]

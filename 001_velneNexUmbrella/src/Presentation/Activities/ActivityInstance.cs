@@ -86,7 +86,7 @@ namespace velneNex.Umbrella.Presentation.Activities
 		{
 			if (conditions.None())
 			{
-				return Observable.Return(ConditionsValidationSummary.Empty, scheduler).Publish();
+				return Observable.Return(ConditionsValidationSummary.Empty, scheduler).Replay(1, scheduler);
 			}
 
 			var canRestore = _restoreGateCombiner.Select(canRestores => canRestores.AllTrue());
@@ -103,8 +103,8 @@ namespace velneNex.Umbrella.Presentation.Activities
 
 		public void Dispose()
 		{
-			_restoreGateCombiner.Dispose();
-			_conditionsSubscription.Dispose();
+			_restoreGateCombiner?.Dispose();
+			_conditionsSubscription?.Dispose();
 		}
 	}
 }
