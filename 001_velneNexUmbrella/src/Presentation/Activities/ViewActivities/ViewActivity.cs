@@ -35,6 +35,6 @@ namespace velneNex.Umbrella.Presentation.Activities.ViewActivities
 		public bool IsTop() => _isTop;
 
 		public override bool Equals(object obj) => (obj is ViewActivity comparedTo) && Name.Equals(comparedTo.Name, StringComparison.OrdinalIgnoreCase);
-		public override int GetHashCode() => Name.GetHashCode();
+		public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(Name);
 	}
 }
