@@ -180,7 +180,11 @@ namespace velneNex.Umbrella.Presentation.Light
 					s
 						.Where(m => m.Source != builder)
 						.Select(m => (T)(m.Value ?? default(T)))
-						.SelectMany(value => observerBuilder(value))
+						.SelectMany(value => Observable.Catch<Unit, Exception>(observerBuilder(value), e =>
+						{
+							e.Log().Error("An error occured in the dynamic property", e);
+							return Observable.Empty<Unit>();
+						}))
 						.Subscribe(Actions<Unit>.Null, e =>
 						{
 							e.Log().Error("An error occured in the dynamic property", e);
