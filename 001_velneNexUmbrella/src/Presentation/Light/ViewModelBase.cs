@@ -547,7 +547,7 @@ namespace velneNex.Umbrella.Presentation.Light
 		/// <value>The dispatcher scheduler.</value>
 		[Legacy("NV0116")]
 		[NonBindable]
-		protected IScheduler DispatcherScheduler { get; }
+		protected IScheduler DispatcherScheduler { get { return _dispatcher; } }
 
 		#region IDisposable Members
 
