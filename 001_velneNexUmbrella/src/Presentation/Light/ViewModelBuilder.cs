@@ -34,7 +34,7 @@ namespace velneNex.Umbrella.Presentation.Light
 			_buildActions.Add(new BuildAction() { Action = action, SupportsPostInjectionBuild = supportsPostInjectionBuild });
 		}
 
-		private SynchronizedDictionary<string, object> _propertyStore;
+		private SynchronizedDictionary<string, object> _propertyStore = new SynchronizedDictionary<string, object>();
 		private readonly List<BuildAction> _buildActions = new List<BuildAction>();
 	}
 }
