@@ -285,8 +285,8 @@ namespace velneNex.Umbrella.Presentation.PageState
 			get
 			{
 				EnsureStateExists(query);
-				var collected = _states[query];
-				return collected.Value;
+				StateData collected;
+				return _states.TryGetValue(query, out collected) ? collected.Value : null;
 			}
 		}
 
@@ -321,6 +321,15 @@ namespace velneNex.Umbrella.Presentation.PageState
 			{
 			
 				var not = match.Groups["not"].Success;
+
+				if (match.Groups["property"].Captures.OfType<Capture>().Any(x => !EnumValues.ContainsKey(x.Value.ToUpperInvariant())))
+				{
+					if (this.Log().IsErrorEnabled)
+					{
+						this.Log().ErrorFormat("The state [{0}] does not exist. Check that it exists in [{1}]", property, typeof(T));
+					}
+					return;
+				}
 
 				var states = match.Groups["property"].Captures.OfType<Capture>()
 					.Select(x => x.Value.ToUpperInvariant())
