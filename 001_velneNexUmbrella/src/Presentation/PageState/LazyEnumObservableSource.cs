@@ -123,6 +123,11 @@ namespace velneNex.Umbrella.Presentation.PageState
             {
                 _stubbedConditionChanged.Dispose();
             }
+            var target = _target as IDisposable;
+            if (target != null)
+            {
+                target.Dispose();
+            }
         }
     }
 
