@@ -308,6 +308,7 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders
 		private class ContentGroup : ContentGroupBase
 		{
 			private readonly IDisposable _subscription;
+			private IContentFieldBase[] _currentChildren;
 
 			internal ContentGroup(IStructuredContentGroupBuilder builder,
 				IEnumerable<StructuredContentContainerDefinition> containers)
@@ -320,6 +321,7 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders
 						.Select(BuildChild)
 						.CombineLatest()
 						.Select(x => x.Trim().ToArray())
+						.Do(x => _currentChildren = x)
 						.Subscribe(_childrenSource);
 				}
 				else
@@ -385,6 +387,14 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders
 			public override void Dispose()
 			{
 				_subscription.Dispose();
+				var currentChildren = _currentChildren;
+				if (currentChildren != null)
+				{
+					foreach (var child in currentChildren.OfType<IDisposable>())
+					{
+						child.Dispose();
+					}
+				}
 				base.Dispose();
 			}
 		}
