@@ -36,9 +36,9 @@ namespace Umbrella.Threading
             {
                 _callback(_state);
 
-                if (_period.TotalMilliseconds != -1)
+                if (_period.TotalMilliseconds != -1 && _period != TimeSpan.Zero)
                     await Task.Delay(_period, _tokenSource.Token);
-            } while (_period.TotalMilliseconds != -1);
+            } while (_period.TotalMilliseconds != -1 && _period != TimeSpan.Zero);
         }
 
         public void Dispose()
