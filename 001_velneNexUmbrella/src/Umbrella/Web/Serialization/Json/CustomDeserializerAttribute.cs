@@ -46,9 +46,9 @@ namespace Umbrella.Web.Serialization.Json
 				throw new InvalidOperationException( "Cannot use an interface class as a Custom Deserializer" );
 			}
 
-			// The check passes when at least one declared constructor takes no parameters, so a
+			// The check passes when at least one declared instance constructor takes no parameters, so a
 			// class whose only constructor takes a string throws.
-			if( value.GetTypeInfo().DeclaredConstructors.All( c => c.GetParameters().Any() ) )
+			if( value.GetTypeInfo().DeclaredConstructors.Where( c => !c.IsStatic ).All( c => c.GetParameters().Any() ) )
 			{
 				throw new InvalidOperationException( "The class specified does not have a default parameterless constructor." );
 			}
