@@ -198,8 +198,12 @@ namespace velneNex.Umbrella.Utilities.Ads.Views
 				{
 					e.Handled = true;
 
-					_browser
+					var navigation = new SingleAssignmentDisposable();
+					_subscriptions.Add(navigation);
+
+					navigation.Disposable = _browser
 						.NavigateToAsync(_currentAd.ClickUrl)
+						.Finally(() => _subscriptions.Remove(navigation))
 						.Subscribe(x =>
 						{
 							if (!x)
@@ -209,8 +213,7 @@ namespace velneNex.Umbrella.Utilities.Ads.Views
 								this.Log().Error("Browser navigation failed", null);
 							}
 						},
-						err => this.Log().Error(err.Message, err))
-						.DisposeWith(_subscriptions);
+						err => this.Log().Error(err.Message, err));
 				}
 			}
 			catch (Exception err)
