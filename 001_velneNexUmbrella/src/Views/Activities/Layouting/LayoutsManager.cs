@@ -55,7 +55,7 @@ namespace velneNex.Umbrella.Views.Activities.Layouting
 						() => new LayoutInstance(_parentController.LayoutRegistry.GetLayout(instance.Activity.Name), _stackScheduler)
 					);
 
-					if (toRemove.Any(t => t.Group != instance.Group))
+					if (toRemove.Safe().Any(t => t.Group != instance.Group))
 					{
 						// We gonna remove views from another activity group : disable page transition animations
 						usePageTransisitions = false;
