@@ -65,60 +65,74 @@ namespace velneNex.Umbrella.Views.Activities.Layouts
 
 		public async Task Update(CancellationToken ct, ILayoutable main, IEnumerable<ILayoutable> additional, bool usePageTransitions = true)
 		{
-			IDictionary<ILayoutable, LayoutableHandler> views;
-			LayoutableHandler[] removedHandlers;
-
-			using (LockUpdate())
-			{
-				lock (_viewsGate)
-				{
-					views = Views.ToDictionary(h => h.Layoutable);
-				}
-
-				var requested = (additional.Safe().Concat(main)).Trim().ToArray();
-				var added = requested.Except(views.Keys).ToArray();
-				var removed = views.Keys.Except(requested).ToArray();
-
-				foreach (var l in added)
-				{
-					views.Add(l, new LayoutableHandler(this, l));
-				}
-
-				removedHandlers = removed.Select(views.GetValueOrDefaultAndRemove).Trim().ToArray();
-
-				if (this.Log().IsInfoEnabled)
-				{
-					this.Log().InfoFormat("Region '{0}', add layouts: '{1}', and remove layouts: '{2}'.",
-						Name,
-						added.Select(l => l.ViewId.Value).JoinBy("; "),
-						removed.Select(l => l.ViewId.Value).JoinBy("; "));
-				}
-
-				if (main != null)
-				{
-					await BringIntoView(ct, views[main]);
-				}
-				else
-				{
-					var cState = await Region.GetAndObserveState().FirstAsync();
-
-					var viewToActivate = FindActivableView(cState, views.Values);
-					if (viewToActivate != null)
-					{
-						await BringIntoView(ct, viewToActivate);
-					}
-				}
-			}
-
-			Views = views.Values.ToArray();
+			IDictionary<ILayoutable, LayoutableHandler> views = null;
+			LayoutableHandler[] removedHandlers = new LayoutableHandler[0];
+			LayoutableHandler[] snapshot = new LayoutableHandler[0];
 
 			try
 			{
-				await Task.WhenAll(removedHandlers.Select(view => view.Destroy(CancellationToken.None, usePageTransitions)));
+				using (LockUpdate())
+				{
+					lock (_viewsGate)
+					{
+						snapshot = Views;
+						views = snapshot.ToDictionary(h => h.Layoutable);
+					}
+
+					var requested = (additional.Safe().Concat(main)).Trim().ToArray();
+					var added = requested.Except(views.Keys).ToArray();
+					var removed = views.Keys.Except(requested).ToArray();
+
+					foreach (var l in added)
+					{
+						views.Add(l, new LayoutableHandler(this, l));
+					}
+
+					removedHandlers = removed.Select(views.GetValueOrDefaultAndRemove).Trim().ToArray();
+
+					if (this.Log().IsInfoEnabled)
+					{
+						this.Log().InfoFormat("Region '{0}', add layouts: '{1}', and remove layouts: '{2}'.",
+							Name,
+							added.Select(l => l.ViewId.Value).JoinBy("; "),
+							removed.Select(l => l.ViewId.Value).JoinBy("; "));
+					}
+
+					if (main != null)
+					{
+						await BringIntoView(ct, views[main]);
+					}
+					else
+					{
+						var cState = await Region.GetAndObserveState().FirstAsync();
+
+						var viewToActivate = FindActivableView(cState, views.Values);
+						if (viewToActivate != null)
+						{
+							await BringIntoView(ct, viewToActivate);
+						}
+					}
+				}
 			}
 			finally
 			{
-				removedHandlers.DisposeAllOrLog("Failed to dispose a handler of region " + Name);
+				if (views != null)
+				{
+					lock (_viewsGate)
+					{
+						var current = Views;
+						Views = views.Values.Where(h => !snapshot.Contains(h) || current.Contains(h)).ToArray();
+					}
+				}
+
+				try
+				{
+					await Task.WhenAll(removedHandlers.Select(view => view.Destroy(CancellationToken.None, usePageTransitions)));
+				}
+				finally
+				{
+					removedHandlers.DisposeAllOrLog("Failed to dispose a handler of region " + Name);
+				}
 			}
 		}
 
