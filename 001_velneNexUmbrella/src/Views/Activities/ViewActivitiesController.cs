@@ -164,7 +164,8 @@ namespace velneNex.Umbrella.Views.Activities
 		{
 			// Hook the request's token to this local composite disposable
 			// to allow cancellation of the full controller when disposed.
-			ct = _localCancellation.Token;
+			using var linkedCancellation = CancellationTokenSource.CreateLinkedTokenSource(ct, _localCancellation.Token);
+			ct = linkedCancellation.Token;
 
 			// Always add current to pending remove to be backward compatible with plugins done before the single purpose of plugins
 			Funcs.TransactionalUpdate(
@@ -184,7 +185,7 @@ namespace velneNex.Umbrella.Views.Activities
 				if(invalidRemovals.Any())
 				{
 					this.Log().ErrorFormat("Plugin {0} tried to not remove some activties. A plugin MUST NOT DO THAT. If you want to keep an activity, you should restart it instead.", plugin.GetType().Name);
-					request = updatedRequest.WithToRemove(request.ToRemove.Concat(invalidRemovals).ToArray());
+					request = updatedRequest.WithToRemove(updatedRequest.ToRemove.Concat(invalidRemovals).ToArray());
 				}
 				else
 				{
