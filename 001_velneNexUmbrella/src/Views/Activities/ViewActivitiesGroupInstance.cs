@@ -52,7 +52,7 @@ namespace velneNex.Umbrella.Views.Activities
 
 		internal bool HasBeenVisible { get; set; }
 
-		internal bool IsDestroyable => HasBeenVisible && _activeInstances.None();
+		internal bool IsDestroyable { get { lock (_activeInstances) { return HasBeenVisible && _activeInstances.None(); } } }
 
 		/// <summary>
 		/// Finds the most recent instance of the given activity in this group (creates one if none exists)
@@ -143,8 +143,8 @@ namespace velneNex.Umbrella.Views.Activities
 						{
 							// The whole group should be removed
 							// As we already removed the defunct instances from the collection,
-							// we just have to return this information to our caller.
-							return new ActivityLaunchResult(null, null, null);
+							// we just have to return this information (with the removed instances) to our caller.
+							return new ActivityLaunchResult(null, null, removedInstances.ToArray());
 						}
 						else
 						{
