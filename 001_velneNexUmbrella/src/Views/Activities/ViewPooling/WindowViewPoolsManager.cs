@@ -200,7 +200,7 @@ namespace velneNex.Umbrella.Views.Activities.ViewPooling
 				.Activities
 				.Select(kvp => new { matchingActivities = kvp.Value.Count(activity => requested.Contains(activity.Activity, StringComparer.OrdinalIgnoreCase)), windowName = kvp.Key, activities = kvp.Value })
 				.Where(x => x.matchingActivities > 0) // at least one matching activity
-				.OrderBy(x=>x.matchingActivities) // order by preloadable activities count ASC
+				.OrderByDescending(x=>x.matchingActivities) // order by preloadable activities count DESC
 				.ToArray();
 			
 			var window = windows.FirstOrDefault();
