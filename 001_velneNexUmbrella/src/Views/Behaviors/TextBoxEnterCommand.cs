@@ -51,7 +51,21 @@ namespace velneNex.Umbrella.Views.Behaviors
 				(box.GetValue(SubscriptionProperty) as IDisposable)?.Dispose();
 				box.SetValue(SubscriptionProperty, Observable.FromEventPattern<KeyEventHandler, KeyRoutedEventArgs>(h => box.KeyUp += h, h => box.KeyUp -= h, Scheduler.Immediate)
 					.Where(a => a.EventArgs.Key == VirtualKey.Enter && a.Sender is TextBox)
-                    .Do(a => box_KeyUp(a.Sender, a.EventArgs))
+                    .Do(a =>
+					{
+						try
+						{
+							box_KeyUp(a.Sender, a.EventArgs);
+						}
+						catch (Exception err)
+						{
+							var log = _log.Value;
+							if (log.IsDebugEnabled)
+							{
+								log.DebugFormat("{0}: TextBoxEnterCommand KeyUp EnterCommand error: {1} ; {2}", box.Name, err.Message, err.StackTrace);
+							}
+						}
+					})
 					.Subscribe(_ => {},
 						err =>
 						{
@@ -76,7 +90,7 @@ namespace velneNex.Umbrella.Views.Behaviors
 					// is used without subscribing again.
 					var command = GetEnterCommand(box);
 
-					if (command.CanExecute(null))
+					if (command != null && command.CanExecute(null))
 					{
 						command.Execute(null);
 						e.Handled = true;
