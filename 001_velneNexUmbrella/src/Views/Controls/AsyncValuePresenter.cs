@@ -40,6 +40,7 @@ namespace velneNex.Umbrella.Views.Controls
 		private CachePolicy _cachePolicy;
 		CompositeDisposable _subscriptions;
 		SerialDisposable _preservedSizeSubscription;
+		SerialDisposable _gateSubscription;
 
 		private DataContextValue _contextData;
 
@@ -528,6 +529,7 @@ namespace velneNex.Umbrella.Views.Controls
 
             _subscriptions = new CompositeDisposable();
 			_preservedSizeSubscription = new SerialDisposable().DisposeWith(_subscriptions);
+			_gateSubscription = new SerialDisposable().DisposeWith(_subscriptions);
 
             // Establish our value subscription, the one that changes the content of the valuePresenter during the initialization
             vmInterface.FullState.StartWith(GetInitialValueContext()).ObserveOn(_scheduler()).Subscribe(
@@ -582,11 +584,10 @@ namespace velneNex.Umbrella.Views.Controls
             if (CreateControlsGateProvider != null)
             {
                 // This is mainly used for DataGrid.
-                CreateControlsGateProvider(this).WhereTrue().AsAsyncValue().ObserveOn(_scheduler()).Subscribe(_ =>
+                _gateSubscription.Disposable = CreateControlsGateProvider(this).WhereTrue().AsAsyncValue().ObserveOn(_scheduler()).Subscribe(_ =>
                     {
                         GoToStateNoGate(state, cachePolicy, force);
-                    }, exc => this.Log().Error("Error waiting for CreateControlsGate", exc))
-                    .DisposeWith(_subscriptions);
+                    }, exc => this.Log().Error("Error waiting for CreateControlsGate", exc));
             }
             else
             {
@@ -599,7 +600,7 @@ namespace velneNex.Umbrella.Views.Controls
         {
             if (!DesignTimeHelper.HasDispatcherAccess)
             {
-                Scheduler.Schedule(_scheduler(), () => GoToStateNoGate(state, cachePolicy, false));
+                Scheduler.Schedule(_scheduler(), () => GoToStateNoGate(state, cachePolicy, force));
                 return;
             }
 
@@ -809,7 +810,7 @@ namespace velneNex.Umbrella.Views.Controls
             if (elem != null)
             {
                 elem.DataContext = _contextData;
-                if (presenter.Visibility == Visibility.Visible || (this.CanReuseValueTemplateOnDataChanged && !mustReapplyTemplate))
+                if (!mustReapplyTemplate && (presenter.Visibility == Visibility.Visible || this.CanReuseValueTemplateOnDataChanged))
                 {
                     return;
                 }
