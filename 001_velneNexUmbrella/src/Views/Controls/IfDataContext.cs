@@ -144,7 +144,7 @@ namespace velneNex.Umbrella.Views.Controls
 					Log("DataContextChanged - Waiting for IWaitable in DataContext - " + dataContext.GetType());
 					_contentPresent = false;
 					_delaySubscription.Disposable = null;
-					_subscription.Disposable = waitable.WaitUntilReady.Delay(Delay, _dispatcher)
+					_subscription.Disposable = waitable.WaitUntilReady.ObserveOn(_dispatcher)
 						.SubscribeToElement(this,
 							_ =>
 							{
@@ -162,6 +162,7 @@ namespace velneNex.Umbrella.Views.Controls
 				else if (waitable2 != null)
 				{
 					_contentPresent = false;
+					_subscription.Disposable = null;
 					_delaySubscription.Disposable = null;
 
 					_delaySubscription.Disposable = _dispatcher.Schedule(async (CancellationToken token) =>
@@ -212,7 +213,7 @@ namespace velneNex.Umbrella.Views.Controls
 
 		private void Update()
 		{
-			if (DesignTimeHelper.IsInDesignTool)
+			if (DesignTimeHelper.IsInDesignTool && _contentPresenter != null)
 			{
 				_contentPresenter.ContentTemplate = null;
 				_contentPresenter.Content = Content;
