@@ -61,6 +61,7 @@ namespace velneNex.Umbrella.Views.Controls
 		{
 			base.OnContentChanged(oldContent, newContent);
 
+			PresenterHeight = 0;
 			UpdateContentHeight();
 		}
 
@@ -68,6 +69,7 @@ namespace velneNex.Umbrella.Views.Controls
 		{
 			base.OnContentTemplateChanged(oldContentTemplate, newContentTemplate);
 
+			PresenterHeight = 0;
 			UpdateContentHeight();
 		}
 
@@ -75,6 +77,7 @@ namespace velneNex.Umbrella.Views.Controls
 		{
 			base.OnContentTemplateSelectorChanged(oldContentTemplateSelector, newContentTemplateSelector);
 
+			PresenterHeight = 0;
 			UpdateContentHeight();
 		}
 
