@@ -257,6 +257,11 @@ namespace velneNex.Umbrella.Views.Controls
 		{
 			var indexSource = Observable.Return(Tuple.Create<double, double>(0, 1), Scheduler.Immediate);
 			IFrameworkElement contentControl = GenerateField(Source.ContentRoot, indexSource);
+			IDisposable rootSubscription = GetListeningSubscription(contentControl);
+			if (rootSubscription != null)
+			{
+				_subscriptions.Add(rootSubscription);
+			}
 
 			_root.Content = contentControl;
 			_pool.SetParent(contentControl, _root);
@@ -574,6 +579,7 @@ namespace velneNex.Umbrella.Views.Controls
 			if (presenter != null)
 			{
 				presenter.Content = innerControl;
+				_pool.SetParent(innerControl, presenter);
 			}
 			else
 			{
@@ -582,13 +588,13 @@ namespace velneNex.Umbrella.Views.Controls
 				if (control != null)
 				{
 					control.Content = innerControl;
+					_pool.SetParent(innerControl, control);
 				}
 				else
 				{
 					throw new InvalidOperationException("No ContentPresenter or ContentControl found in template for container " + containerName);
 				}
 			}
-			_pool.SetParent(innerControl, presenter);
 
 			return result;
 		}
