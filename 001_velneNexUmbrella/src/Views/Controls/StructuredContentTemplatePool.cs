@@ -88,7 +88,10 @@ namespace velneNex.Umbrella.Views.Controls
 		TemplatePool GetList(string templateName)
 		{
 			// A new list has MinInstances 0, so the scavenger may empty it completely.
-			return _instances.FindOrCreate(TemplateRootName + ";" + templateName, () => new TemplatePool(0, 1));
+			lock (_instances)
+			{
+				return _instances.FindOrCreate(TemplateRootName + ";" + templateName, () => new TemplatePool(0, 1));
+			}
 		}
 
 		public void ReleaseToPool()
@@ -283,6 +286,7 @@ namespace velneNex.Umbrella.Views.Controls
 						// Collect the pooled elements that are older than the time to live.
 						var ttl = DateTime.UtcNow - TimeToLive;
 
+						lock (_instances)
 						foreach (var it in _instances)
 						{
 							var list = it.Value;
