@@ -35,7 +35,7 @@ namespace velneNex.Umbrella.Views.Converters
 				if (parameter == null)
 				{
 					// When no format is available, the value's own ToString result is returned.
-					return value.ToString();
+					return value?.ToString() ?? string.Empty;
 				}
 
 				stringFormat = parameter.ToString();
