@@ -33,6 +33,14 @@ namespace velneNex.Umbrella.Tests.Views
 			}
 			Assert.Equal(0, subscribed);
 			Window.Current.Content = null;
+
+			using (source.SubscribeToElement(element, received.Add, e => { }, options: SubscribeToElementOptions.None))
+			{
+				Assert.Equal(0, subscribed);
+				Window.Current.Content = element;
+				Assert.Equal(1, subscribed);
+			}
+			Window.Current.Content = null;
 		}
 	}
 }

@@ -41,21 +41,18 @@ namespace velneNex.Umbrella.Views.Extensions
 			var keepResubscribing = (options & SubscribeToElementOptions.ResubscribeOnLoadEvenIfCompleted) == SubscribeToElementOptions.ResubscribeOnLoadEvenIfCompleted;
 			var detectIsLoaded = (options & SubscribeToElementOptions.DetectIsLoaded) == SubscribeToElementOptions.DetectIsLoaded;
 
+			var sourceEnded = new Subject<Unit>();
 			var subscribeOnLoad = GetIsLoadedObservable(element, shouldSubscribeOnLoad, detectIsLoaded)
 				.DistinctUntilChanged() // we filter any duplicated event, ex: on Android all sequence are done on unloading view (e.g. OnSizeChanged (always?) and OnWindowVisibilityChanged)
-				.SelectManyDisposePrevious(loaded => loaded ? source : Observable.Empty<T>(Scheduler.Immediate))
+				.SelectManyDisposePrevious(loaded => loaded ? source.Do(_ => { }, () => sourceEnded.OnNext(Unit.Default)) : Observable.Empty<T>(Scheduler.Immediate))
 			;
 
 			if(!keepResubscribing)
 			{
-				// This will complete the returned observable after receiving a completion notification of source, even if it's just a subscription which has been disposed on unloading!
+				// This will complete the returned observable after the subscription of source made on load completes!
 				// in this scenario, we'll eventually miss some elements we could have received on next subscriptions (e.g. subscription duration doesn't cover the element lifetime)
 				subscribeOnLoad = subscribeOnLoad
-					.TakeUntil(
-						source
-							.Materialize()
-							.Where(n => n.Kind == NotificationKind.OnCompleted || n.Kind == NotificationKind.OnError) // so source is completed
-					)
+					.TakeUntil(sourceEnded) // so source is completed
 				;
 			}
 
