@@ -1,7 +1,8 @@
 /*
  * Stand-in for Windows.UI.Xaml.Input, not the platform: key and tap event arguments that a handler
- * marks handled and the input scope names of a text box.
+ * marks handled and the input scope of a text box with its names.
  */
+using System.Collections.Generic;
 using global::Windows.System;
 
 namespace Windows.UI.Xaml.Input
@@ -31,5 +32,20 @@ namespace Windows.UI.Xaml.Input
 	{
 		Default,
 		EmailSmtpAddress
+	}
+
+	public class InputScopeName
+	{
+		public InputScopeName(InputScopeNameValue nameValue)
+		{
+			NameValue = nameValue;
+		}
+
+		public InputScopeNameValue NameValue { get; }
+	}
+
+	public class InputScope
+	{
+		public IList<InputScopeName> Names { get; } = new List<InputScopeName>();
 	}
 }

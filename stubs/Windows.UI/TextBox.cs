@@ -8,7 +8,7 @@ namespace Windows.UI.Xaml.Controls
 {
 	public class TextBox : Control
 	{
-		public InputScopeNameValue InputScope { get; set; }
+		public InputScope InputScope { get; set; }
 
 		public event KeyEventHandler KeyUp;
 

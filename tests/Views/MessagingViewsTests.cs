@@ -53,7 +53,7 @@ namespace velneNex.Umbrella.Tests.Views
 
 			Assert.Equal(Visibility.Collapsed, dontAskAgain.Visibility);
 			Assert.Equal(Visibility.Visible, textBox.Visibility);
-			Assert.Equal(InputScopeNameValue.EmailSmtpAddress, textBox.InputScope);
+			Assert.Equal(InputScopeNameValue.EmailSmtpAddress, textBox.InputScope.Names[0].NameValue);
 			Assert.Equal(Visibility.Collapsed, passwordBox.Visibility);
 		}
 

@@ -52,7 +52,7 @@ namespace velneNex.Umbrella.Views.Messaging.Prompt
 			{
 				_textBox.Visibility = Visibility.Visible;
 				_passwordBox.Visibility = Visibility.Collapsed;
-				_textBox.InputScope = GetScope(vm.Type);
+				_textBox.InputScope = new InputScope { Names = { new InputScopeName(GetScope(vm.Type)) } };
 			}
 		}
 
