@@ -16,7 +16,7 @@ namespace velneNex.Umbrella.Views.Messaging.Show
 		{
 			base.OnApplyTemplate();
 
-			_dontAskAgain = (FindName("PART_DontAskAgainToggleButton") as ToggleButton) ?? new ToggleButton();
+			_dontAskAgain = (GetTemplateChild("PART_DontAskAgainToggleButton") as ToggleButton) ?? new ToggleButton();
 
 			Update();
 		}
