@@ -55,7 +55,8 @@ namespace velneNex.Umbrella.Views.Services.ApplicationViewState
 
 			var paused = tracker
 				.ObservePause()
-				.Publish();
+				.Publish()
+				.RefCount();
 
 			var sizeChanged = tracker
 				.ObserveResume()
