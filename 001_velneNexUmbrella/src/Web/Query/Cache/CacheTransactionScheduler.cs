@@ -96,7 +96,7 @@ namespace velneNex.Umbrella.Web.Query.Cache
 				});
 			}
 
-			return this.Schedule<object>(null, (s, st) => action(s));
+			return this.Schedule<object>(null, dueTime, (s, st) => action(s));
 		}
 
 		public IDisposable Schedule(DateTimeOffset dueTime, Func<IScheduler, IDisposable> action)
@@ -113,7 +113,7 @@ namespace velneNex.Umbrella.Web.Query.Cache
 				});
 			}
 
-			return this.Schedule<object>(null, (s, st) => action(s));
+			return this.Schedule<object>(null, dueTime, (s, st) => action(s));
 		}
 	}
 }
