@@ -193,7 +193,9 @@ namespace velneNex.Umbrella.Web.Query.Cache
                     }).AsAsyncValue();
             }
 
-            return _coordinator.Observe(sourceEntity.Query, () => cachedEntity.Select(item => item.Value).WhenEmpty(FetchOriginalEntity(keepRunning: false)))
+            bool cacheOnly = QueryCacheTransaction.Current.SelectOrDefault(a => (CachePolicy?)a.Policy) == CachePolicy.CacheOnly;
+
+            return _coordinator.Observe(sourceEntity.Query, () => cachedEntity.Select(item => item.Value).WhenEmpty(cacheOnly ? Observable.Empty<T>() : FetchOriginalEntity(keepRunning: false)))
                 .SynchronizeCachePolicy()
                 .Subscribe(observer);
         }
