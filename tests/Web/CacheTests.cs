@@ -129,6 +129,13 @@ namespace velneNex.Umbrella.Tests.Web
 
 			await Query("t", CachePolicy.CacheThenRefresh);
 			Assert.Equal(2, _server.Hits("/t"));
+
+			using (new QueryCacheTransaction(CachePolicy.Inherit, TimeSpan.FromMinutes(1)))
+			{
+				inside = Query("t", CachePolicy.CacheThenRefresh).ToTask();
+			}
+			await inside;
+			Assert.Equal(2, _server.Hits("/t"));
 			Assert.Equal(TimeSpan.FromMinutes(5), new[] { new CacheMetadata("Cache-Control", "public, max-age=300") }.GetItemHttpMaxAge());
 			Assert.Null(new[] { new CacheMetadata("Cache-Control", "no-cache") }.GetItemHttpMaxAge());
 		}

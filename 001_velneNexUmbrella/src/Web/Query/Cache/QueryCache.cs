@@ -67,7 +67,7 @@ namespace velneNex.Umbrella.Web.Query.Cache
 								.Select(p =>
 								{
 									var parts = p.Split(new[] { '=' });
-									return new { Param = Uri.UnescapeDataString(parts[0]), Value = (parts.Length > 1) ? Uri.UnescapeDataString(p) : string.Empty };
+									return new { Param = Uri.UnescapeDataString(parts[0]), Value = Uri.UnescapeDataString(p) };
 								})
 								.Where(k => !_ignoredQueryParameters.Contains(k.Param))
 								.Select(k => k.Value)
@@ -101,7 +101,8 @@ namespace velneNex.Umbrella.Web.Query.Cache
 		/// <inheritdoc />
 		public IDisposable Subscribe(IObserver<QueryResponse> observer)
 		{
-			switch (QueryCacheTransaction.Current.SelectOrDefault(a => (CachePolicy?)a.Policy) ?? _defaultCachePolicy)
+			var policy = QueryCacheTransaction.Current.SelectOrDefault(a => (CachePolicy?)a.Policy) ?? _defaultCachePolicy;
+			switch (policy == CachePolicy.Inherit ? _defaultCachePolicy : policy)
 			{
 				case CachePolicy.Inherit:
 				case CachePolicy.CacheAndRefresh:
@@ -394,7 +395,16 @@ namespace velneNex.Umbrella.Web.Query.Cache
 
 					response.Headers.Add("X-Umbrella-CreationTime", new[] { DateTime.UtcNow.ToString("o") });
 
-					var cacheStreamBytes = await response.Stream.ReadBytesAsync();
+					byte[] cacheStreamBytes;
+					try
+					{
+						cacheStreamBytes = await response.Stream.ReadBytesAsync();
+					}
+					catch
+					{
+						response.Dispose();
+						throw;
+					}
 
 					// To prevent "The type of object being disposed must implement System.IDisposable or be convertible to System.IDisposable.", we
 					// keep a reference to the disposable in a local object.
