@@ -218,7 +218,14 @@ namespace velneNex.Umbrella.Concurrency
 			// _evt, but the _usageCurrent fields are not per thread.
 			while (true)
 			{
-				_evt.WaitOne();
+				try
+				{
+					_evt.WaitOne();
+				}
+				catch (ObjectDisposedException)
+				{
+					break;
+				}
 
 				ScheduledItem<int> item;
 
@@ -297,11 +304,11 @@ namespace velneNex.Umbrella.Concurrency
 										State = SchedulerPerformancePeriodStateType.Failed,
 										Scheduler = _usageCurrentScheduler
 									});
-								}
 
-								// Cleared so the finally block does not book the same run a second
-								// time as Completed.
-								_usageCurrentScheduler = null;
+									// Cleared so the finally block does not book the same run a second
+									// time as Completed.
+									_usageCurrentScheduler = null;
+								}
 							}
 						}
 					}
@@ -322,9 +329,9 @@ namespace velneNex.Umbrella.Concurrency
 									: SchedulerPerformancePeriodStateType.Completed,
 								Scheduler = _usageCurrentScheduler
 							});
-						}
 
-						_usageCurrentScheduler = null;
+							_usageCurrentScheduler = null;
+						}
 					}
 				}
 			}
@@ -436,7 +443,7 @@ namespace velneNex.Umbrella.Concurrency
 			dueTime = Scheduler.Normalize(dueTime);
 
 			if (dueTime == TimeSpan.Zero)
-				return Schedule(state, action, priority);
+				return Schedule(source, state, action, priority);
 
 			// The item that creates the timer carries no state. The real state and action are
 			// captured by the closure.
@@ -553,17 +560,17 @@ namespace velneNex.Umbrella.Concurrency
 
 			IDisposable IScheduler.Schedule<TState>(TState state, Func<IScheduler, TState, IDisposable> action)
 			{
-				return _parent.Schedule(state, action, _priority);
+				return _parent.Schedule(this, state, action, _priority);
 			}
 
 			IDisposable IScheduler.Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action)
 			{
-				return _parent.Schedule(state, dueTime, action, _priority);
+				return _parent.Schedule(this, state, dueTime, action, _priority);
 			}
 
 			IDisposable IScheduler.Schedule<TState>(TState state, DateTimeOffset dueTime, Func<IScheduler, TState, IDisposable> action)
 			{
-				return _parent.Schedule(state, dueTime, action, _priority);
+				return _parent.Schedule(this, state, dueTime, action, _priority);
 			}
 
 			public INamedScheduler Parent
