@@ -81,11 +81,12 @@ namespace velneNex.Umbrella.Concurrency
 		}
 
 		/// <summary>
-		/// When autoStart is false, this must be called after the first Schedule call; before that,
-		/// _runners is null.
+		/// When autoStart is false, this starts the runners, creating them first if no Schedule call
+		/// has done so yet.
 		/// </summary>
 		public Task[] Start()
 		{
+			EnsureThread();
 			if (!_autoStart)
 			{
 				foreach (var runner in _runners)
