@@ -63,12 +63,18 @@ namespace velneNex.Umbrella.Services.BackgroundTransfer
 			// perPage 10 skips 20 matching items.
 			var comparer = equalityComparer.Compile();
 			return AsyncValue.DeferredStart(
-				() => _currentItemSubjects
-					.Select(s => s.Item1)
-					.Where(i => scope.Equals(i.Item.Scope) && comparer(i.Item))
-					.Skip(page * perPage)
-					.Take(perPage)
-					.ToArray(),
+				() =>
+				{
+					lock (_currentItemSubjects)
+					{
+						return _currentItemSubjects
+							.Select(s => s.Item1)
+							.Where(i => scope.Equals(i.Item.Scope) && comparer(i.Item))
+							.Skip(page * perPage)
+							.Take(perPage)
+							.ToArray();
+					}
+				},
 				scheduler);
 		}
 
@@ -89,7 +95,7 @@ namespace velneNex.Umbrella.Services.BackgroundTransfer
 
 		public IObservable<IBackgroundTransferItemStatusObservable> ObserveScope(string scope)
 		{
-			return Observable.Defer(() =>
+			return Observable.Create<IBackgroundTransferItemStatusObservable>(observer =>
 			{
 				_log.InfoFormat("Register transfer scope : {0}", scope);
 
@@ -102,10 +108,11 @@ namespace velneNex.Umbrella.Services.BackgroundTransfer
 					// New observers first receive the items already queued for the scope, then the
 					// live ones pushed by Enqueue; both locks are held so no item is missed or
 					// sent twice between the snapshot and the live subject.
-					return types.StartWith(
-						_interactionScheduler,
-						_currentItemSubjects.Select(tuple => tuple.Item1).Where(x => x.Item.Scope == scope).ToArray()
-					);
+					foreach (var queued in _currentItemSubjects.Select(tuple => tuple.Item1).Where(x => x.Item.Scope == scope).ToArray())
+					{
+						observer.OnNext(queued);
+					}
+					return types.Subscribe(observer);
 				}
 			})
 				.SubscribeOn(_interactionScheduler);
@@ -273,7 +280,10 @@ namespace velneNex.Umbrella.Services.BackgroundTransfer
 					// its server reply to DownloadContent.
 					using (var content = await item.DownloadContent.GetStream(StreamMode.Truncate, _backgroundWorkScheduler).ToTask())
 					{
-						await p.GetResults().GetResultStreamAt(0).AsStreamForRead().CopyToAsync(content);
+						using (var result = p.GetResults().GetResultStreamAt(0).AsStreamForRead())
+						{
+							await result.CopyToAsync(content);
+						}
 					}
 					observer.OnNext(BackgroundTransferState.CreateComplete(null));
 					observer.OnCompleted();
@@ -331,13 +341,22 @@ namespace velneNex.Umbrella.Services.BackgroundTransfer
 			// The target stream is opened here only to make sure the storage exists; the payload
 			// is written into a temporary file and copied over when the download completes.
 			return item.DownloadContent.GetStream(StreamMode.ReadWrite, _backgroundWorkScheduler)
-				.SelectValue(stream => BuildDownload(request, item))
+				.SelectValue(stream =>
+				{
+					stream.Dispose();
+					return BuildDownload(request, item);
+				})
 				.SelectMany(download => Observable.Create<BackgroundTransferState>(observer =>
 				{
 					if(download.Status != AsyncStatus.Completed)
 					{
 						download.Progress = (_, p) =>
-							observer.OnNext(BackgroundTransferState.CreateDownload(null, p.Progress.BytesReceived * 1.0 / p.Progress.TotalBytesToReceive));
+						{
+							if (p.Progress.TotalBytesToReceive > 0)
+							{
+								observer.OnNext(BackgroundTransferState.CreateDownload(null, p.Progress.BytesReceived * 1.0 / p.Progress.TotalBytesToReceive));
+							}
+						};
 
 						download.Completed = (p, s) =>
 							_backgroundWorkScheduler.Schedule(() => ProcessDownloadCompleted(item, observer, p));
@@ -398,10 +417,12 @@ namespace velneNex.Umbrella.Services.BackgroundTransfer
 				        // replacing earlier content, and the temporary file is deleted afterwards.
 				        using (var content = await item.DownloadContent.GetStream(StreamMode.Truncate, _backgroundWorkScheduler).ToTask())
 				        {
-				            await p.GetResults()
+				            using (var result = p.GetResults()
 				                .GetResultStreamAt(0)
-				                .AsStreamForRead()
-				                .CopyToAsync(content);
+				                .AsStreamForRead())
+				            {
+				                await result.CopyToAsync(content);
+				            }
 				        }
 				        await p.GetResults().ResultFile.DeleteAsync();
 				        
