@@ -23,6 +23,7 @@ namespace velneNex.Umbrella.Tests.Services
 			Assert.Equal(5, await values.FirstAsync());
 			await settings.SetValue("k", 6);
 			Assert.Equal(6, await values.FirstAsync(v => v != 5).Timeout(System.TimeSpan.FromSeconds(5)));
+			Assert.Equal(new[] { 5, 6 }, await values.Take(2).ToArray());
 
 			var other = new SettingsService<string>(provider, Scheduler.Default);
 			Assert.Equal(6, await other.GetValue("k", () => 0).FirstAsync());

@@ -41,12 +41,12 @@ namespace velneNex.Umbrella.Services.Settings
 			// Keys become provider names through ToString, so two keys with equal ToString text
 			// share one setting.
 			var getFromProviderAsyncVal_ = _provider.GetValue<TValue>(key.ToString());
-			// When a selector is given, its value is first saved through SetValue and only then
+			// When a selector is given, its value is first saved through the provider and only then
 			// emitted. This way the default is stored for later reads.
 			var getFromDefault_ =
 				defaultSelector
 					.SelectOrDefault(s => s.Invoke())
-					?.SelectValue(value => SetValue(key, value).Select(_ => value));
+					?.SelectValue(value => _provider.SetValue(key.ToString(), value).Select(_ => value));
 			if (getFromDefault_ != null)
 			{
 				// The default runs only when the provider completes empty, meaning no value is
