@@ -143,7 +143,7 @@ namespace velneNex.Umbrella.Web.Cache
 
         private readonly string CacheDirectoryPrefix;
 
-        private static StorageFolder _cacheDirectory;
+        private StorageFolder _cacheDirectory;
 
         private readonly SynchronizedDictionary<string, CacheFile[]> _fileLists = new SynchronizedDictionary<string, CacheFile[]>();
 
@@ -180,8 +180,7 @@ namespace velneNex.Umbrella.Web.Cache
 
         private async Task<StorageFolder> GetCacheRoot()
         {
-            // The root folder is static, shared by every instance whatever its prefix; the first
-            // instance to resolve it decides the folder for all.
+            // The root folder is resolved once per instance, from that instance's own prefix.
             if (_cacheDirectory == null)
             {
                 // Up to three attempts, half a second apart. If all fail, _cacheDirectory stays
@@ -274,7 +273,16 @@ namespace velneNex.Umbrella.Web.Cache
                                 // The whole file is read into memory; a size above int.MaxValue
                                 // overflows the cast.
                                 var buffer = new byte[(int)randomStream.Size];
-                                await stream.ReadAsync(buffer, 0, (int)randomStream.Size);
+                                var offset = 0;
+                                while (offset < buffer.Length)
+                                {
+                                    var read = await stream.ReadAsync(buffer, offset, buffer.Length - offset);
+                                    if (read == 0)
+                                    {
+                                        throw new EndOfStreamException();
+                                    }
+                                    offset += read;
+                                }
                                 return new CacheItem<Stream>(file.CreationTime, new MemoryStream(buffer));
                             }
                         }
@@ -387,6 +395,7 @@ namespace velneNex.Umbrella.Web.Cache
                     catch (Exception ex)
                     {
                         _log.DebugFormat(ex);
+                        throw;
                     }
 
                     // The info file is written after the data file, so an entry becomes visible
@@ -421,9 +430,14 @@ namespace velneNex.Umbrella.Web.Cache
                                 this.Log().DebugFormat("Deleting [{0}] from the cache", infoFileName);
                             }
                             var infoFile = await StorageFile.GetFileFromPathAsync(infoFileName);
-                            // Only the info file is deleted; without it the entry is no longer
+                            // The info file is deleted first; without it the entry is no longer
                             // listed.
                             await infoFile.DeleteAsync(StorageDeleteOption.PermanentDelete);
+                            var dataFile = await folder.TryGetItemAsync(file.UniqueId.ToString());
+                            if (dataFile != null)
+                            {
+                                await dataFile.DeleteAsync(StorageDeleteOption.PermanentDelete);
+                            }
                             // Invalidates the cached listing for the folder that holds the deleted
                             // entry.
                             _fileLists.Remove(await DirectoryHash(file.CacheKey));
