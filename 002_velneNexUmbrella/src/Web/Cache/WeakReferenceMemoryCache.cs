@@ -95,14 +95,15 @@ namespace velneNex.Umbrella.Web.Cache
 				{
 					// The boxed pair itself is what the weak reference points at, so the holder
 					// list must keep this exact instance alive.
-					var cacheEntry = new KeyValuePair<DateTimeOffset, object>(_writeScheduler.Now, item);
+					var now = _writeScheduler.Now;
+					object cacheEntry = new KeyValuePair<DateTimeOffset, object>(now, item);
 					// The timeToLive argument is ignored; every entry expires on the cache-wide
 					// _timeToLive.
 					_cache[key] = new WeakReference(cacheEntry);
 
 					lock (_referenceHolder)
 					{
-						_referenceHolder.Add(cacheEntry);
+						_referenceHolder.Add(new KeyValuePair<DateTimeOffset, object>(now, cacheEntry));
 					}
 				},
 				_writeScheduler
