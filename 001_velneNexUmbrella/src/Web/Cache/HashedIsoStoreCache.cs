@@ -117,7 +117,7 @@ namespace velneNex.Umbrella.Web.Cache
                         using (var stream = _isoStore.OpenFile(directory + Path.DirectorySeparatorChar + cacheFile.UniqueId, FileMode.Open, FileAccess.Read, FileShare.Read))
                         {
                             var buffer = new byte[stream.Length];
-                            stream.Read(buffer, 0, (int)stream.Length);
+                            stream.ReadExactly(buffer, 0, (int)stream.Length);
 
 
                             return new CacheItem<Stream>(key, cacheFile.CreationTime, new MemoryStream(buffer), cacheFile.Metadata);
@@ -277,7 +277,7 @@ namespace velneNex.Umbrella.Web.Cache
                                 break;
                             }
                         }
-                        catch (IsolatedStorageException e)
+                        catch (IsolatedStorageException e) when (i < 2)
                         {
                             _log.DebugFormat(e);
                             Thread.Sleep(50);
