@@ -30,7 +30,7 @@ namespace velneNex.Umbrella.Views.Activities.Plugins
 			if (request.Instance?.Activity.IsTop() == true)
 			{
 				// Get all the activities which are not part of this update and which are not the
-				// new activity to display (cf. Issue 6001 for that second part).
+				// new activity to display.
 				// We are NOT trying to hit a back yet (as [instance to remove] may already contain
 				// some activities in view stack that are not [top] activities), we will do it later:
 				// - if there is not remaining "non top activity" in the stack -> prepend with [instance to remove] with Back request (which will exit uno app).
