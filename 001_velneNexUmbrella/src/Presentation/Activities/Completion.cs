@@ -28,7 +28,7 @@ namespace velneNex.Umbrella.Presentation.Activities
 			{
 				switch(state)
 				{
-					case 0: return "Running";
+					case NOT_COMPLETED: return "Running";
 					case STOPPED: return "Stopped";
 					case COMPLETED: return "Completed";
 					default: return "-- Unknown --";

@@ -91,7 +91,7 @@ namespace velneNex.Umbrella.Web.Cache
                     }
 
                     return this;
-                }, 3);
+                }, CacheFileAccessTries);
             }
 
             /// <summary>
@@ -128,7 +128,7 @@ namespace velneNex.Umbrella.Web.Cache
                     {
                         _log.DebugFormat(ex);
                     }
-                }, 3);
+                }, CacheFileAccessTries);
             }
 
             public async Task<string> GetInfoFileName()
@@ -294,7 +294,7 @@ namespace velneNex.Umbrella.Web.Cache
                         _log.DebugFormat(ex);
                         throw;
                     }
-                }, 3);
+                }, CacheFileAccessTries);
             }
         }
 
@@ -401,7 +401,7 @@ namespace velneNex.Umbrella.Web.Cache
                     // The info file is written after the data file, so an entry becomes visible
                     // only once its data exists.
                     file.Save();
-                }, 3);
+                }, CacheFileAccessTries);
             }
         }
 
