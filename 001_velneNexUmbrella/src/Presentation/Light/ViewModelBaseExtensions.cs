@@ -43,7 +43,7 @@ namespace velneNex.Umbrella.Presentation.Light
 			Disposable.Create(() => owner.DestroyItemViewModel(item, false))
 				.DisposeWith(item.Subscriptions);
 
-			var activity = owner.GetActivity() as IViewActivityInstance;
+			var activity = owner.GetActivity();
 			if (activity != null)
 			{
 				item.SetInstance(activity);

@@ -16,7 +16,7 @@ namespace velneNex.Umbrella.Views.Controls
 
 		public object Data
 		{
-			get { return (object)this.GetValue(DataProperty); }
+			get { return this.GetValue(DataProperty); }
 			set { this.SetValue(DataProperty, value); }
 		}
 		#endregion
@@ -28,7 +28,7 @@ namespace velneNex.Umbrella.Views.Controls
 
 		public object Parent
 		{
-			get { return (object)this.GetValue(ParentProperty); }
+			get { return this.GetValue(ParentProperty); }
 			set { this.SetValue(ParentProperty, value); }
 		}
 		#endregion
@@ -40,7 +40,7 @@ namespace velneNex.Umbrella.Views.Controls
 
 		public object Error
 		{
-			get { return (object)this.GetValue(ErrorProperty); }
+			get { return this.GetValue(ErrorProperty); }
 			set { this.SetValue(ErrorProperty, value); }
 		}
 		#endregion
@@ -53,7 +53,7 @@ namespace velneNex.Umbrella.Views.Controls
 
 		public object Presenter
 		{
-			get { return (object)this.GetValue(PresenterProperty); }
+			get { return this.GetValue(PresenterProperty); }
 			set { this.SetValue(PresenterProperty, value); }
 		}
 		#endregion

@@ -114,27 +114,25 @@ namespace velneNex.Umbrella.Views.Panels
 		private SizeF GenericMeasureOverride(SizeF availableSize)
 		{
 			if (Strategy == null
-				|| (Math.Abs(availableSize.Width - (float)0) < 4.9406564584124654E-324)
+				|| (Math.Abs(availableSize.Width) < double.Epsilon)
 				|| Visibility == Visibility.Collapsed
 				|| Children.Count == 0)
 			{
 				return StrategyBasedPanel.ZeroSize;
 			}
-			View[] array = Children.ToArray<View>();
-			return Strategy.Measure(this, (View[])array, availableSize);
+			return Strategy.Measure(this, Children.ToArray<View>(), availableSize);
 		}
 
 		private SizeF GenericArrangeOverride(SizeF finalSize)
 		{
 			if (Strategy == null
-				|| (Math.Abs(finalSize.Width - (float)0) < 4.9406564584124654E-324)
+				|| (Math.Abs(finalSize.Width) < double.Epsilon)
 				|| Visibility == Visibility.Collapsed
 				|| Children.Count == 0)
 			{
 				return StrategyBasedPanel.ZeroSize;
 			}
-			View[] array = Children.ToArray<View>();
-			return Strategy.Arrange(this, (View[])array, finalSize);
+			return Strategy.Arrange(this, Children.ToArray<View>(), finalSize);
 		}
 
 		private class StrategyBasedPanelLayouter : Layouter<StrategyBasedPanel>

@@ -43,7 +43,7 @@ namespace velneNex.Umbrella.Web.Query
         {
             if (!EnableEmptyObservable)
             {
-                cache = cache.WhenEmpty(() => AsyncValue.Return((T)default(T), scheduler));
+                cache = cache.WhenEmpty(() => AsyncValue.Return(default(T), scheduler));
             }
             return cache;
         }
