@@ -40,8 +40,7 @@ namespace velneNex.Umbrella.Conversion
 		/// </summary>
 		public T To<T>(ConversionExtensionPoint extensionPoint, System.Globalization.CultureInfo culture = null)
 		{
-			var obj = this.To(extensionPoint, typeof(T), culture);
-			return (T)obj;
+			return (T)this.To(extensionPoint, typeof(T), culture);
 		}
 
 		/// <summary>

@@ -13,10 +13,9 @@ namespace velneNex.Umbrella.Extensions
 			bool result = false;
 			T[] array = queue.ToArray();
 			queue.Clear();
-			T[] items = array;
-			for (int i = 0; i < items.Length; i++)
+			for (int i = 0; i < array.Length; i++)
 			{
-				T item = items[i];
+				T item = array[i];
 				// Example: the queue 1, 2, 3, 2 with x == 2 leaves 1, 3 and returns true.
 				if (predicate.Invoke(item))
 				{

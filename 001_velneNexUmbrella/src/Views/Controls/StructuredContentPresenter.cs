@@ -466,8 +466,7 @@ namespace velneNex.Umbrella.Views.Controls
 				}
 			}
 
-			var result2 = control as T ?? fallback;			  // Is control actually a T? Or has a presenter been found?
-			return result2;
+			return control as T ?? fallback;			  // Is control actually a T? Or has a presenter been found?
 		}
 
 		private void DisposeView(View control)
@@ -499,9 +498,8 @@ namespace velneNex.Umbrella.Views.Controls
 			}
 
 			// Or if no ContentPresenter was found...
-			var result = control as T // Is actual control a T?
+			return control as T // Is actual control a T?
 										  ?? fallback; // Or has a presenter been found?
-			return result;
 		}
 
 		private IFrameworkElement GenerateField(IContentFieldBase field, IObservable<Tuple<double, double>> indexSource)

@@ -203,13 +203,11 @@ namespace velneNex.Umbrella.Services.BackgroundTransfer
 			// upload.
 			if(item.UploadContent == null)
 			{
-				var download = new BackgroundDownloader();
-				transfer = download;
+				transfer = new BackgroundDownloader();
 			}
 			else
 			{
-				var upload = new BackgroundUploader();
-				transfer = upload;
+				transfer = new BackgroundUploader();
 			}
 			
 			transfer.Group = item.Scope;

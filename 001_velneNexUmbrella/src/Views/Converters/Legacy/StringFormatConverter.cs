@@ -15,7 +15,6 @@ namespace velneNex.Umbrella.Views.Converters.Legacy
 		#region Methods
 		public object Convert(object value, Type targetType, object parameter, string culture)
 		{
-			var cult = culture;
 			if (parameter == null)
 			{
 				// When the parameter is missing, a warning is logged and the empty pattern is
@@ -24,7 +23,7 @@ namespace velneNex.Umbrella.Views.Converters.Legacy
 				parameter = string.Empty;
 			}
 
-			return string.Format(GetFormatProvider(cult), parameter.ToString(), value);
+			return string.Format(GetFormatProvider(culture), parameter.ToString(), value);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, string culture)
