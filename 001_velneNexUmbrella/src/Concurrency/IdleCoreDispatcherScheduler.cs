@@ -45,13 +45,13 @@ namespace velneNex.Umbrella.Concurrency
 			var cancellationDisposable = new CancellationDisposable();
 
 			// This IsIdle callback is *not* cancellable
-			var isIdle = _dispatcher.RunIdleAsync(h =>
+			var idleOperation = _dispatcher.RunIdleAsync(h =>
 			{
 				// Use dispatcher only during an idle frame
 				action(this, state);
 			});
 
-			isIdle.AsTask(cancellationDisposable.Token); // Observe errors, and support cancellation
+			idleOperation.AsTask(cancellationDisposable.Token); // Observe errors, and support cancellation
 
 			return cancellationDisposable;
 		}

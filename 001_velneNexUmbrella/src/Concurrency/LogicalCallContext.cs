@@ -59,16 +59,16 @@ namespace velneNex.Umbrella.Concurrency
 		}
 
 		#region ILogicalContextInfo
-		public void SetDataSlot(string name, Func<ICallContextData, ICallContextData> data)
+		public void SetDataSlot(string name, Func<ICallContextData, ICallContextData> dataUpdater)
 		{
 			var store = SynchronizationContext.Current as ILogicalContextStore;
 			if (store != null)
 			{
-				store.SetDataSlot(name, data);
+				store.SetDataSlot(name, dataUpdater);
 				return;
 			}
 
-			Store[name] = data(Store.GetValueOrDefault(name));
+			Store[name] = dataUpdater(Store.GetValueOrDefault(name));
 		}
 
 		public T FindDataSlot<T>(string name)
@@ -206,7 +206,7 @@ namespace velneNex.Umbrella.Concurrency
 		#endregion
 
 		#region ILogicalContextStore Implementation
-		void ILogicalContextStore.SetDataSlot(string name, Func<ICallContextData, ICallContextData> data)
+		void ILogicalContextStore.SetDataSlot(string name, Func<ICallContextData, ICallContextData> dataUpdater)
 		{
 			Funcs.TransactionalUpdate(ref _dataSlots, original =>
 			{
@@ -221,7 +221,7 @@ namespace velneNex.Umbrella.Concurrency
 					}
 				}
 
-				var val = data(index >= 0 ? result[index.Value].Value : null);
+				var val = dataUpdater(index >= 0 ? result[index.Value].Value : null);
 				var slot = new KeyValuePair<string, ICallContextData>(name, val);
 
 				if (index.HasValue)

@@ -49,16 +49,16 @@ namespace velneNex.Umbrella.Extensions
 				// Create a new observable that coerse the value and subscribe to the adapted observable
 				return (from x in typesImplementingObservable
 						let coercingObserver = typeof(CoercingObserver<,>).MakeGenericType(x.ElementType, typeof(T))
-						let converter = x.ObservableType.GetMethod("Subscribe")
-						select Observable.Create<T>(cso =>
+						let subscribeMethod = x.ObservableType.GetMethod("Subscribe")
+						select Observable.Create<T>(observer =>
 						{
 							// Each subscriber gets its own CoercingObserver from the element type
 							// to T, which is handed to the interface's Subscribe by reflection.
 							// Example: a source implementing IObservable<string>, asked as T =
 							// object, gets a CoercingObserver<string, object> around the
 							// subscriber.
-							var coersedObserver = Activator.CreateInstance(coercingObserver, cso);
-							return (IDisposable)converter.Invoke(source, new object[] { coersedObserver });
+							var coersedObserver = Activator.CreateInstance(coercingObserver, observer);
+							return (IDisposable)subscribeMethod.Invoke(source, new object[] { coersedObserver });
 						})).FirstOrDefault();
 			}
 

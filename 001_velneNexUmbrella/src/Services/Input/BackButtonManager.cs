@@ -124,25 +124,25 @@ namespace velneNex.Umbrella.Services.Input
 
 			void Remove(Handler handler)
 			{
-				bool _hasRemoved;
-				Handler[] _handlers = null;
+				bool removed;
+				Handler[] remainingHandlers = null;
 
 				lock (_gate)
 				{
-					if (_hasRemoved = this._handlers.Remove(handler))
+					if (removed = this._handlers.Remove(handler))
 					{
-						_handlers = this._handlers.ToArray();
+						remainingHandlers = this._handlers.ToArray();
 					}
 
-					if (_handlers.None())
+					if (remainingHandlers.None())
 					{
 						_backSubscription.Disposable = null;
 					}
 				}
 
-				if (_hasRemoved)
+				if (removed)
 				{
-					UpdateManagers(_handlers);
+					UpdateManagers(remainingHandlers);
 				}
 			}
 

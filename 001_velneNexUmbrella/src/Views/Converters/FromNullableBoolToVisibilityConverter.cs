@@ -62,10 +62,10 @@ namespace velneNex.Umbrella.Views.Converters
 
 			var visibilityIfTrue = VisibilityIfTrue == Converters.VisibilityIfTrue.Collapsed ? Visibility.Collapsed : Visibility.Visible;
 			// Throws InvalidCastException when the value is not a Visibility.
-			var isTrueBool = (Visibility)value;
+			var visibility = (Visibility)value;
 
 			// With the default, Visible gives true and Collapsed gives false.
-			return visibilityIfTrue.Equals(isTrueBool);
+			return visibilityIfTrue.Equals(visibility);
 		}
 	}
 }

@@ -40,21 +40,21 @@ namespace velneNex.Umbrella.Web.Cache
         public IAsyncValue<CacheItem<TResult>> GetItem<TResult>(string key)
             where TResult : class
         {
-            return Observable.Create<CacheItem<TResult>>(observable =>
+            return Observable.Create<CacheItem<TResult>>(observer =>
                 {
                     var value = _cache.GetValueOrDefault(key);
                     var item = value.SelectOrDefault(r => r.Target);
                     if (item != null)
                     {
                         var reference = (ReferenceHolder)item;
-                        observable.OnNext(new CacheItem<TResult>(key, reference.CreationDate, (TResult)reference.Value, null));
+                        observer.OnNext(new CacheItem<TResult>(key, reference.CreationDate, (TResult)reference.Value, null));
                     }
                     else if (value != null)
                     {
                         _cache.Lock.Write(d => d.RemoveKeys(d.Where(p => !p.Value.IsAlive).Select(p => p.Key).ToList()));
                     }
 
-                    observable.OnCompleted();
+                    observer.OnCompleted();
 
                     return Actions.Null.ToDisposable();
                 })

@@ -171,12 +171,12 @@ namespace velneNex.Umbrella.Services.BackgroundTransfer
 						// Remove come before the background scheduler starts it; it is added to the
 						// list under the same lock so Cancel and Remove can find it, and the lock
 						// keeps ObserveScope from snapshotting the list mid-insert.
-						var request = Observable.Defer(() => CreateRequest(item))
+						var subscription = Observable.Defer(() => CreateRequest(item))
 							.SubscribeOn(_backgroundWorkScheduler)
 							.UpdateStats(GetInternalStats(item.Scope))
 							.Subscribe(subject);
 
-						AddSubject(subject, request);
+						AddSubject(subject, subscription);
 					}
 
 					// Only scopes already registered through ObserveScope have a subject; for

@@ -100,8 +100,8 @@ namespace velneNex.Umbrella.Presentation.StructuredContent.Builders.Rules
 			}
 
 			// This cannot use DynamicPropertyExtensions.When() because it allow early exit
-			var property = await _property;
-			var result = await InnerValidate(property, ct);
+			var value = await _property;
+			var result = await InnerValidate(value, ct);
 
 			_resultSubject.OnNext(result);
 
