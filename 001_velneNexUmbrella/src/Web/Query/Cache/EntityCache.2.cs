@@ -82,6 +82,7 @@ namespace velneNex.Umbrella.Web.Query.Cache
                     case CachePolicy.NoCache:
                         return NoCachePolicy(observer);
                     case CachePolicy.CacheOnly:
+                        return CacheThenRefreshPolicy(observer, cacheOnly: true);
                     case CachePolicy.CacheThenRefresh:
                         return CacheThenRefreshPolicy(observer);
                     case CachePolicy.Discard:
@@ -161,7 +162,7 @@ namespace velneNex.Umbrella.Web.Query.Cache
                 .Subscribe(observer);
         }
 
-        private IDisposable CacheThenRefreshPolicy(IObserver<T> observer)
+        private IDisposable CacheThenRefreshPolicy(IObserver<T> observer, bool cacheOnly = false)
         {
             var ttl = QueryCacheTransaction.Current.SelectOrDefault(t => t.TimeToLive);
 
@@ -192,8 +193,6 @@ namespace velneNex.Umbrella.Web.Query.Cache
                         }
                     }).AsAsyncValue();
             }
-
-            bool cacheOnly = QueryCacheTransaction.Current.SelectOrDefault(a => (CachePolicy?)a.Policy) == CachePolicy.CacheOnly;
 
             return _coordinator.Observe(sourceEntity.Query, () => cachedEntity.Select(item => item.Value).WhenEmpty(cacheOnly ? Observable.Empty<T>() : FetchOriginalEntity(keepRunning: false)))
                 .SynchronizeCachePolicy()
