@@ -59,22 +59,19 @@ namespace velneNex.Umbrella.Views.Behaviors
 						}
 						catch (Exception err)
 						{
-							var log = _log.Value;
-							if (log.IsDebugEnabled)
-							{
-								log.DebugFormat("{0}: TextBoxEnterCommand KeyUp EnterCommand error: {1} ; {2}", box.Name, err.Message, err.StackTrace);
-							}
+							LogError(err);
 						}
 					})
-					.Subscribe(_ => {},
-						err =>
-						{
-							var log = _log.Value;
-							if (log.IsDebugEnabled)
-							{
-                                log.DebugFormat("{0}: TextBoxEnterCommand KeyUp EnterCommand error: {1} ; {2}", box.Name, err.Message, err.StackTrace);
-							}
-						}));
+					.Subscribe(_ => {}, LogError));
+			}
+
+			void LogError(Exception err)
+			{
+				var log = _log.Value;
+				if (log.IsDebugEnabled)
+				{
+					log.DebugFormat("{0}: TextBoxEnterCommand KeyUp EnterCommand error: {1} ; {2}", box.Name, err.Message, err.StackTrace);
+				}
 			}
 		}
 
