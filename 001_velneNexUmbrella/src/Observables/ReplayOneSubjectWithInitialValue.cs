@@ -4,7 +4,6 @@
  * observers.
  */
 using System;
-using System.Reactive.Disposables;
 using System.Reactive.Concurrency;
 using System.Threading;
 using System.Threading.Tasks;
@@ -30,13 +29,11 @@ namespace velneNex.Umbrella.Observables
 
 		public override IDisposable Subscribe(IObserver<T> observer)
 		{
-			var subscriptions = new CompositeDisposable();
 			// The load is requested before the observer is attached. The load is shared by all
 			// observers, so its disposable is not tied to any single subscription.
 			_initialSubscribe();
-			base.Subscribe(observer).DisposeWith(subscriptions);
 
-			return subscriptions;
+			return base.Subscribe(observer);
 		}
 	}
 }
