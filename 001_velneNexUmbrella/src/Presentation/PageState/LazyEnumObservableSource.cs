@@ -123,11 +123,7 @@ namespace velneNex.Umbrella.Presentation.PageState
             {
                 _stubbedConditionChanged.Dispose();
             }
-            var target = _target as IDisposable;
-            if (target != null)
-            {
-                target.Dispose();
-            }
+            _target?.Dispose();
         }
     }
 
