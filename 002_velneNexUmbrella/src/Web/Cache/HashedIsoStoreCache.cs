@@ -273,16 +273,7 @@ namespace velneNex.Umbrella.Web.Cache
                                 // The whole file is read into memory; a size above int.MaxValue
                                 // overflows the cast.
                                 var buffer = new byte[(int)randomStream.Size];
-                                var offset = 0;
-                                while (offset < buffer.Length)
-                                {
-                                    var read = await stream.ReadAsync(buffer, offset, buffer.Length - offset);
-                                    if (read == 0)
-                                    {
-                                        throw new EndOfStreamException();
-                                    }
-                                    offset += read;
-                                }
+                                await stream.ReadExactlyAsync(buffer, 0, buffer.Length);
                                 return new CacheItem<Stream>(file.CreationTime, new MemoryStream(buffer));
                             }
                         }
