@@ -19,7 +19,9 @@ namespace velneNex.Umbrella.Tests.Utilities
 			var source = new ObservableCollection<int> { 1, 2, 3 };
 			var list = new List<string>();
 			var collection = new Collection<string>();
+			var positions = new List<int>();
 			using (new CollectionSynchronizer<int>(source, new ListImplementationSynchronizationStrategy<int, string>(list, i => i.ToString())))
+			using (new CollectionSynchronizer<int>(source, new ListImplementationSynchronizationStrategy<int, int>(positions, (item, index) => index)))
 			using (new CollectionSynchronizer<int>(source, new ListInterfaceSynchronizationStrategy<int, string>(collection, i => i.ToString())))
 			{
 				Action check = () =>
@@ -29,6 +31,9 @@ namespace velneNex.Umbrella.Tests.Utilities
 					Assert.Equal(expected, collection);
 				};
 				check();
+				source.Add(5);
+				check();
+				Assert.Equal(new[] { 0, 1, 2, 3 }, positions);
 				source.Insert(1, 4);
 				check();
 				source.RemoveAt(0);

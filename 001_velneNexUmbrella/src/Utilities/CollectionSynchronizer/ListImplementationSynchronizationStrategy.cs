@@ -32,7 +32,8 @@ namespace velneNex.Umbrella.Utilities.CollectionSynchronizer
 		{
 			if (startingIndex < 0 || startingIndex == _target.Count)
 			{
-				_target.AddRange(values.Select(_targetItemFactory));
+				var targetCount = _target.Count;
+				_target.AddRange(values.Select((s, i) => _targetItemFactory(s, i + targetCount)));
 			}
 			else
 			{
