@@ -42,18 +42,30 @@ namespace velneNex.Umbrella.Tests.Concurrency
 
 			RunBehindABlocker(loop, () =>
 			{
-				foreach (var priority in new[] { 5, 1, 3 })
+				foreach (var priority in new[] { 5, 1, -3 })
 				{
-					loop.CreatePriorityScheduler(priority, "p" + priority).Schedule(() =>
-					{
-						order.Add(priority);
-						if (order.Count == 3) done.SetResult(true);
-					});
+					loop.CreatePriorityScheduler(priority, "p" + priority).Schedule(() => order.Add(priority));
 				}
+				((IScheduler)loop).Schedule(() => done.SetResult(true));
 			});
 
 			await done.Task.WaitAsync(TimeSpan.FromSeconds(5));
-			Assert.Equal(new[] { 1, 3, 5 }, order);
+			Assert.Equal(new[] { -3, 1, 5 }, order);
+
+			// A delayed job whose timer has fired is still cancelled by its handle until it runs.
+			var delayedRan = false;
+			var delayedChecked = new TaskCompletionSource<bool>();
+			RunBehindABlocker(loop, () =>
+			{
+				var delayed = loop.CreatePriorityScheduler(1, "delayed").Schedule(TimeSpan.FromMilliseconds(1), () => delayedRan = true);
+				loop.CreatePriorityScheduler(2, "disposing").Schedule(() =>
+				{
+					Thread.Sleep(100);
+					delayed.Dispose();
+					loop.CreatePriorityScheduler(2, "after").Schedule(() => delayedChecked.SetResult(delayedRan));
+				});
+			});
+			Assert.False(await delayedChecked.Task.WaitAsync(TimeSpan.FromSeconds(5)));
 
 			loop.CreatePriorityScheduler(1, "failing").Schedule(() => throw new InvalidOperationException("item failed"));
 			Assert.Equal("item failed", (await error.WaitAsync(TimeSpan.FromSeconds(5))).Message);

@@ -277,7 +277,8 @@ namespace velneNex.Umbrella.Concurrency
                 return this.Schedule(topMostScheduler, state, action, priority);
             }
 
-            return this.Schedule(
+            var job = new SingleAssignmentDisposable();
+            return new CompositeDisposable(this.Schedule(
                 topMostScheduler,
                 default(TState),
                 (scheduler2, state2) => {
@@ -288,7 +289,7 @@ namespace velneNex.Umbrella.Concurrency
                         {
                             try
                             {
-                                this.Schedule(topMostScheduler, state, action, priority);
+                                job.Disposable = this.Schedule(topMostScheduler, state, action, priority);
                             }
                             catch (Exception)
                             {
@@ -309,7 +310,7 @@ namespace velneNex.Umbrella.Concurrency
                         }));
 
                 },
-                priority);
+                priority), job);
         }
         public IDisposable Schedule<TState>(IScheduler topMostScheduler, TState state, DateTimeOffset dueTime, Func<IScheduler, TState, IDisposable> action, int priority)
         {

@@ -448,6 +448,7 @@ namespace velneNex.Umbrella.Concurrency
 			// The item that creates the timer carries no state. The real state and action are
 			// captured by the closure.
 			var timerState = default(TState);
+			var job = new SingleAssignmentDisposable();
 			Func<IScheduler, TState, IDisposable> p1;
 
 			p1 = delegate (IScheduler scheduler2, TState state2)
@@ -458,18 +459,18 @@ namespace velneNex.Umbrella.Concurrency
 					{
 						try
 						{
-							// This will necessarily be scheduled sequenced after the timer is elapsed
-							Schedule(source, state, action, priority);
+							// This will necessarily be scheduled sequenced after the timer is elapsed;
+							// it is kept in job, so disposing the returned handle still cancels it.
+							job.Disposable = Schedule(source, state, action, priority);
 						}
 						catch (Exception)
 						{
 							// Ignore if the item is disposed during its elapsing.
-							// Note that the scheduled action will not be executed even if the it's disposed after the elapsing
 						}
 					});
 				};
 
-			return Schedule(timerState, p1, priority); // On the event loop, we just schedule the creation of the timer
+			return new CompositeDisposable(Schedule(timerState, p1, priority), job); // On the event loop, we just schedule the creation of the timer
 		}
 
 		IDisposable IScheduler.Schedule<TState>(TState state, DateTimeOffset dueTime, Func<IScheduler, TState, IDisposable> action)

@@ -371,17 +371,19 @@ namespace velneNex.Umbrella.Concurrency
 			}
 
 			// A delayed job is first queued at its priority to start a timer; when the timer
-			// fires, the real job is queued again at the same priority. Exceptions from that
-			// second Schedule call are swallowed inside the timer callback.
-			return Schedule(source, default(TState),
+			// fires, the real job is queued again at the same priority and kept in job, so the
+			// returned handle still cancels it. Exceptions from that second Schedule call are
+			// swallowed inside the timer callback.
+			var job = new SingleAssignmentDisposable();
+			return new CompositeDisposable(Schedule(source, default(TState),
 							(scheduler2, state2) => BuildTimer(dueTime, () =>
 								{
 									try
 									{
-										Schedule(source, state, action, priority);
+										job.Disposable = Schedule(source, state, action, priority);
 									}
 									catch (Exception) {}
-								}), priority);
+								}), priority), job);
 		}
 
 		protected abstract IDisposable BuildTimer(TimeSpan dueTime, Action action);
@@ -560,9 +562,7 @@ namespace velneNex.Umbrella.Concurrency
 
 				public int CompareTo(IndexedItem other)
 				{
-					// The plain subtraction can overflow for widely separated priorities, for
-					// example int.MinValue against a positive value, and so flip the order.
-					var res = Value._priority - other.Value._priority;
+					var res = Value._priority.CompareTo(other.Value._priority);
 					if (res == 0)
 					{
 						// Ids start at int.MinValue and increase, so subtracting them gives
