@@ -54,6 +54,15 @@ namespace velneNex.Umbrella.Tests.Concurrency
 			completed.Schedule(() => ran.Add("open at once"));
 			Assert.Equal("open at once", ran.Last());
 
+			var delayedGate = new AsyncSubject<bool>();
+			var clock = new TestScheduler();
+			var delayed = clock.Gated(delayedGate.AsAsyncValue()).Schedule(TimeSpan.FromSeconds(1), () => ran.Add("disposed after opening"));
+			delayedGate.OnNext(true);
+			delayedGate.OnCompleted();
+			delayed.Dispose();
+			clock.Start();
+			Assert.DoesNotContain("disposed after opening", ran);
+
 			var failing = new AsyncSubject<bool>();
 			var inner = new TestScheduler();
 			var innerDisposed = false;

@@ -15,6 +15,7 @@ namespace velneNex.Umbrella.Concurrency
     using System;
     using System.Collections.Generic;
     using System.Reactive.Concurrency;
+    using System.Reactive.Disposables;
     using System.Reactive.Linq;
     using System.Reactive.Subjects;
     using velneNex.Umbrella.Extensions;
@@ -207,12 +208,13 @@ namespace velneNex.Umbrella.Concurrency
         #endregion
 
         /// <summary>
-        /// A queued unit of work; disposing it only sets IsDisposed, which stops InnerSchedule from
-        /// handing it on when the gate opens.
+        /// A queued unit of work; disposing it sets IsDisposed, which stops InnerSchedule from
+        /// handing it on when the gate opens, and disposes what was handed on to the inner scheduler.
         /// </summary>
         private abstract class GatedItem : IDisposable
         {
             internal bool IsDisposed;
+            internal readonly SingleAssignmentDisposable Inner = new SingleAssignmentDisposable();
             internal INamedScheduler TopMostScheduler;
             internal IScheduler Scheduler;
             internal TimeSpan DueTimeOffset;
@@ -224,6 +226,7 @@ namespace velneNex.Umbrella.Concurrency
             public void Dispose()
             {
                 IsDisposed = true;
+                Inner.Dispose();
             }
             #endregion
         }
@@ -243,11 +246,11 @@ namespace velneNex.Umbrella.Concurrency
                 var namedScheduler = Scheduler as INamedScheduler;
                 if(namedScheduler == null)
                 {
-                        Scheduler.Schedule(State, referenceDateTime + DueTimeOffset, Action);
+                        Inner.Disposable = Scheduler.Schedule(State, referenceDateTime + DueTimeOffset, Action);
                 }
                 else
                 {
-                    namedScheduler.InternalSchedule(TopMostScheduler, State, referenceDateTime + DueTimeOffset, Action);
+                    Inner.Disposable = namedScheduler.InternalSchedule(TopMostScheduler, State, referenceDateTime + DueTimeOffset, Action);
                 }
             }
         }
