@@ -44,39 +44,50 @@ namespace velneNex.Umbrella.Collections
 		{
 			this.Update(delegate
 			{
-				IEnumerable<TTarget> targets = Enumerable.Select<TSource, TTarget>(Enumerable.Cast<TSource>(e.NewItems), this.To);
-
-				targets.ForEach(delegate(TTarget x)
+				// Mirrors OnTargetCollectionChanged: removed sources, and those a Replace takes out, are
+				// converted and removed from TargetItems; added ones, and those a Replace puts in, are
+				// converted and appended. A Move leaves TargetItems as it is, and a Reset clears it.
+				if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
 				{
-					this.TargetItems.Remove(x);
-				});
+					IEnumerable<TTarget> targets = Enumerable.Select<TSource, TTarget>(Enumerable.Cast<TSource>(e.OldItems), this.To);
+
+					targets.ForEach(delegate(TTarget x)
+					{
+						this.TargetItems.Remove(x);
+					});
+				}
+				if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
+				{
+					Enumerable.Select<TSource, TTarget>(Enumerable.Cast<TSource>(e.NewItems), this.To).ForEach(new Action<TTarget>(this.TargetItems.Add));
+				}
+				else if (e.Action == NotifyCollectionChangedAction.Reset)
+				{
+					this.TargetItems.Clear();
+				}
 			});
 		}
 		protected virtual void OnTargetCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
 			this.Update(delegate
 			{
-				// Added targets are converted and appended to SourceItems, and removed ones are
-				// converted and removed. Every other action, including Replace, Move and Reset,
-				// clears SourceItems.
-				if (e.Action == NotifyCollectionChangedAction.Add)
+				// Removed targets, and those a Replace takes out, are converted and removed from
+				// SourceItems; added ones, and those a Replace puts in, are converted and appended.
+				// A Move leaves SourceItems as it is, and a Reset clears it.
+				if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
+				{
+					IEnumerable<TSource> sources = Enumerable.Select<TTarget, TSource>(Enumerable.Cast<TTarget>(e.OldItems), this.From);
+					sources.ForEach(delegate(TSource x)
+					{
+						this.SourceItems.Remove(x);
+					});
+				}
+				if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
 				{
 					Enumerable.Select<TTarget, TSource>(Enumerable.Cast<TTarget>(e.NewItems), this.From).ForEach(new Action<TSource>(this.SourceItems.Add));
 				}
-				else
+				else if (e.Action == NotifyCollectionChangedAction.Reset)
 				{
-					if (e.Action == NotifyCollectionChangedAction.Remove)
-					{
-						IEnumerable<TSource> sources = Enumerable.Select<TTarget, TSource>(Enumerable.Cast<TTarget>(e.OldItems), this.From);
-						sources.ForEach(delegate(TSource x)
-						{
-							this.SourceItems.Remove(x);
-						});
-					}
-					else
-					{
-						this.SourceItems.Clear();
-					}
+					this.SourceItems.Clear();
 				}
 			});
 		}
