@@ -95,10 +95,10 @@ namespace velneNex.Umbrella.Web.Cache
             }
 
             /// <summary>
-            /// async void: callers cannot await or observe completion, so the info file may be
-            /// written after WriteStream returns.
+            /// WriteStream awaits it, so an entry is written before WriteStream returns, and a failed
+            /// write is retried and then reaches the caller.
             /// </summary>
-            public async void Save()
+            public async Task Save()
             {
                 var fileName = UniqueId + MetadataExtension;
 
@@ -127,6 +127,7 @@ namespace velneNex.Umbrella.Web.Cache
                     catch (Exception ex)
                     {
                         _log.DebugFormat(ex);
+                        throw;
                     }
                 }, CacheFileAccessTries);
             }
@@ -391,7 +392,7 @@ namespace velneNex.Umbrella.Web.Cache
 
                     // The info file is written after the data file, so an entry becomes visible
                     // only once its data exists.
-                    file.Save();
+                    await file.Save();
                 }, CacheFileAccessTries);
             }
         }
@@ -465,10 +466,15 @@ namespace velneNex.Umbrella.Web.Cache
 
         private static string GetHashCode(string key)
         {
-            // string.GetHashCode is not guaranteed stable across runtimes or processes; a changed
-            // hash sends an existing key to a different subfolder, so earlier entries are no
-            // longer found. "X8" pads to 8 hex digits, e.g. 255 becomes "000000FF".
-            return key.GetHashCode().ToString("X8", CultureInfo.InvariantCulture);
+            // string.GetHashCode changes from one run to the next, so the folders are named by a
+            // hash of the key's characters that stays the same (FNV-1a). "X8" pads to 8 hex
+            // digits, e.g. 255 becomes "000000FF".
+            var hash = 2166136261;
+            foreach (var character in key)
+            {
+                hash = (hash ^ character) * 16777619;
+            }
+            return hash.ToString("X8", CultureInfo.InvariantCulture);
         }
     }
 }
