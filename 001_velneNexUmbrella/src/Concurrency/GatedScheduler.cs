@@ -208,13 +208,13 @@ namespace velneNex.Umbrella.Concurrency
         #endregion
 
         /// <summary>
-        /// A queued unit of work; disposing it sets IsDisposed, which stops InnerSchedule from
-        /// handing it on when the gate opens, and disposes what was handed on to the inner scheduler.
+        /// A queued unit of work; disposing it disposes Inner, which stops InnerSchedule from
+        /// handing it on when the gate opens and cancels what was handed on to the inner scheduler.
         /// </summary>
         private abstract class GatedItem : IDisposable
         {
-            internal bool IsDisposed;
             internal readonly SingleAssignmentDisposable Inner = new SingleAssignmentDisposable();
+            internal bool IsDisposed { get { return Inner.IsDisposed; } }
             internal INamedScheduler TopMostScheduler;
             internal IScheduler Scheduler;
             internal TimeSpan DueTimeOffset;
@@ -225,7 +225,6 @@ namespace velneNex.Umbrella.Concurrency
 
             public void Dispose()
             {
-                IsDisposed = true;
                 Inner.Dispose();
             }
             #endregion
